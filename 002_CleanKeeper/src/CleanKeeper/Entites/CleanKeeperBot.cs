@@ -1,0 +1,6 @@
+namespace CleanKeeper
+{
+    class CleanKeeperBot
+    {
+    }
+}

@@ -1,0 +1,27 @@
+using System;
+using System.Text;
+
+using InstantBoost.Interfaces;
+
+using LorvoTia.Core.Helpers;
+
+namespace InstantBoost
+{
+    class InstantBoostCategory : IDetailCtrlItem
+    {
+        public InstantBoostCategory(IDetailCtrlItem.eDetailType type)
+        {
+            Type = type;
+        }
+
+        public string DisplayName { get => Properties.Resources.ResourceManager.GetString(Type.ToString()); }
+        public string Description { get => Properties.Resources.ResourceManager.GetString(Type + ".Description"); }
+        public IDetailCtrlItem.eDetailType Type { get; private set; }
+
+        public bool IsActive
+        {
+            get { return bool.Parse(AppSettings.GetSetting("InstantBoost." + Type, bool.TrueString)); }
+            set { AppSettings.SetSetting("InstantBoost." + Type, value.ToString()); }
+        }
+    }
+}

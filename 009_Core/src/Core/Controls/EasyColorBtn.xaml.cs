@@ -1,0 +1,194 @@
+using System.Windows;
+using System.Windows.Media;
+using System.Windows.Input;
+
+namespace LorvoTia.Core.Controls
+{
+  /// <summary>
+  /// EasyColorBtn.xaml 的交互逻辑
+  /// </summary>
+  public partial class EasyColorBtn
+  {
+    private SolidColorBrush DefaultBrush;
+    private SolidColorBrush DownBrush;
+    private SolidColorBrush HoverBrush;
+
+    public EasyColorBtn()
+    {
+      InitializeComponent();
+      Cursor = Cursors.Hand;
+
+      Loaded += EasyColorButton_Loaded;
+    }
+
+    private void EasyColorButton_Loaded(object sender, RoutedEventArgs e)
+    {
+      DefaultBrush = new SolidColorBrush(ColorDefault);
+      DownBrush = new SolidColorBrush(ColorDown);
+      HoverBrush = new SolidColorBrush(ColorHover);
+      Overlay.Background = DefaultBrush;
+      if (DependencyPropertyHelper.GetValueSource(this, MarginHoverProperty).BaseValueSource != BaseValueSource.Default)
+      {
+        _MarginHover = MarginHover;
+      }
+    }
+
+    public static RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent(nameof(Click),
+        RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(EasyColorBtn));
+
+    public event RoutedEventHandler Click
+    {
+      add { AddHandler(ClickEvent, value); }
+      remove { RemoveHandler(ClickEvent, value); }
+    }
+
+    public static RoutedEvent HoverChangeEvent = EventManager.RegisterRoutedEvent("Hoverchange",
+        RoutingStrategy.Bubble, typeof(RoutedEventHandler), typeof(EasyColorBtn));
+
+    public event RoutedEventHandler HoverChange
+    {
+      add { AddHandler(HoverChangeEvent, value); }
+      remove { RemoveHandler(HoverChangeEvent, value); }
+    }
+
+    public static readonly DependencyProperty ColorDefaultProperty = DependencyProperty.Register(
+      nameof(ColorDefault), typeof(Color), typeof(EasyColorBtn), new PropertyMetadata(Color.FromArgb(125, 0, 0, 0)));
+
+    public Color ColorDefault
+    {
+      get { return (Color) GetValue(ColorDefaultProperty); }
+      set
+      {
+        SetValue(ColorDefaultProperty, value);
+        DefaultBrush = new SolidColorBrush(ColorDefault);
+        if (!IsHover)
+        {
+          Overlay.Background = DefaultBrush;
+        }
+      }
+    }
+
+    public static readonly DependencyProperty CornerRadiusProperty = DependencyProperty.Register(
+      nameof(CornerRadius), typeof(CornerRadius), typeof(EasyColorBtn));
+
+    public CornerRadius CornerRadius
+    {
+      get { return (CornerRadius) GetValue(CornerRadiusProperty); }
+      set { SetValue(CornerRadiusProperty, value); }
+    }
+
+    public bool IsHover { get; private set; }
+
+    public static readonly DependencyProperty ColorHoverProperty = DependencyProperty.Register(
+      nameof(ColorHover), typeof(Color), typeof(EasyColorBtn));
+
+    public Color ColorHover
+    {
+      get { return (Color) GetValue(ColorHoverProperty); }
+      set
+      {
+        SetValue(ColorHoverProperty, value);
+        HoverBrush = new SolidColorBrush(ColorHover);
+        if (IsHover)
+        {
+          Overlay.Background = HoverBrush;
+        }
+      }
+    }
+
+    public static readonly DependencyProperty ColorDownProperty = DependencyProperty.Register(
+      nameof(ColorDown), typeof(Color), typeof(EasyColorBtn));
+
+    public Color ColorDown
+    {
+      get { return (Color) GetValue(ColorDownProperty); }
+      set
+      {
+        SetValue(ColorDownProperty, value);
+        DownBrush = new SolidColorBrush(ColorDown);
+      }
+    }
+
+    public static readonly DependencyProperty MarginHoverProperty = DependencyProperty.Register(
+      nameof(MarginHover), typeof(Thickness), typeof(EasyColorBtn), new PropertyMetadata());
+
+    public Thickness MarginHover
+    {
+      get { return (Thickness) GetValue(MarginHoverProperty); }
+      set
+      {
+        SetValue(MarginHoverProperty, value);
+        _MarginHover = value;
+      }
+    }
+
+    public Thickness MarginDefault
+    {
+      get { return _MarginDefault ?? _MarginOrig ?? Margin; }
+      set
+      {
+        _MarginDefault = value;
+        if (Margin != _MarginHover)
+        {
+          Margin = _MarginDefault.Value;
+        }
+      }
+    }
+
+    private Thickness? _MarginHover;
+
+    private Thickness? _MarginOrig;
+
+    private Thickness? _MarginDefault;
+
+    protected virtual void OnClick()
+    {
+      RoutedEventArgs routedEventArgs = new RoutedEventArgs(EasyColorBtn.ClickEvent, this);
+      RaiseEvent(routedEventArgs);
+    }
+
+    private void Button_Click(object sender, RoutedEventArgs e)
+    {
+      OnClick();
+    }
+
+    protected virtual void OnHoverChange()
+    {
+      RoutedEventArgs routedEventArgs = new RoutedEventArgs(EasyColorBtn.HoverChangeEvent, this);
+      RaiseEvent(routedEventArgs);
+    }
+
+    private void Btn_MouseLeave(object sender, MouseEventArgs e)
+    {
+      IsHover = false;
+      Overlay.Background = DefaultBrush;
+      if (_MarginHover != null)
+      {
+        Margin = MarginDefault;
+      }
+      OnHoverChange();
+    }
+
+    private void Btn_MouseEnter(object sender, MouseEventArgs e)
+    {
+      IsHover = true;
+      Overlay.Background = HoverBrush;
+      if (_MarginHover != null)
+      {
+        _MarginOrig = MarginDefault;
+        Margin = _MarginHover.Value;
+      }
+      OnHoverChange();
+    }
+
+    private void Btn_MouseDown(object sender, MouseButtonEventArgs e)
+    {
+      Overlay.Background = DownBrush;
+    }
+
+    private void Btn_MouseUp(object sender, MouseButtonEventArgs e)
+    {
+      Overlay.Background = HoverBrush;
+    }
+  }
+}

@@ -1,0 +1,32 @@
+using System.Windows;
+using System.Windows.Controls;
+using LorvoTia.Core.Helpers;
+
+namespace PrivacyShield.Controls
+{
+    /// <summary>
+    /// Interaction logic for BasicOuterView.xaml
+    /// </summary>
+    public partial class BasicOuterView : UserControl
+    {
+        private Report Report = Report.GetReport(PrivacyShield.Properties.Resources.SmartCheckName);
+
+        public BasicOuterView(Control control)
+        {
+            InitializeComponent();
+            InnerView.AddControl(control);
+            Loaded += BasicOuterView_Loaded;
+        }
+
+        private void BasicOuterView_Loaded(object sender, RoutedEventArgs e)
+        {
+            if (Report.Exists) OpenReportBtn.Text = Report.LastReportCaption;
+			else OpenReportBtn.Visibility = Visibility.Hidden;
+		}
+
+		private void OpenReportBtn_Click(object sender, RoutedEventArgs e)
+		{
+            Report.OpenLast();
+		}
+    }
+}

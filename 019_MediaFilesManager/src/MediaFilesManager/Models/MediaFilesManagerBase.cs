@@ -1,0 +1,37 @@
+using System;
+using LorvoTia.Core.Interfaces;
+
+namespace MediaFilesManager
+{
+    public class MediaFilesManagerBase : SmartToolBase
+    {
+        MediaFilesManagerCore MFMC = new MediaFilesManagerCore();
+
+        public MediaFilesManagerBase()
+        {
+            Id = "MediaFilesManagerBase";
+            Name = Properties.Resources.SmartToolName;
+            Description = Properties.Resources.SmartToolDescription;
+            IsPro = false;
+        }
+
+        protected override string Check()
+        {
+            long SizeTotal = 0;
+            long UsedSpaceTotal = 0;
+
+            foreach (var DriveInfoItem in MFMC.Partitions)
+            {
+                SizeTotal += DriveInfoItem.Size;
+                UsedSpaceTotal += DriveInfoItem.UsedSpace;
+            }
+
+            return String.Format(Properties.Resources.SmartToolResult, (double)((double)UsedSpaceTotal / (double)SizeTotal) * 100);
+        }
+
+        protected override System.Windows.Controls.Control CreateNewCtrl()
+        {
+            return new Controls.BasicOuterView(new Controls.MediaFilesManagerCtrl(this.MFMC));
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using System.Windows;
+using System.Windows.Controls;
+using LorvoTia.Core.Helpers;
+
+namespace SmartCleaner.Controls
+{
+  /// <summary>
+  /// Interaktionslogik für BasicOuterView.xaml
+  /// </summary>
+  public partial class BasicOuterView : UserControl
+  {
+
+    private Report Report = Report.GetReport(Properties.Resources.SmartCheckName, "");
+
+    public BasicOuterView(Control control)
+    {
+      InitializeComponent();
+      InnerView.AddControl(control);
+      Loaded += BasicOuterView_Loaded;
+    }
+
+    private void BasicOuterView_Loaded(object sender, RoutedEventArgs e)
+    {
+      if (Report.Exists)
+      {
+        OpenReportBtn.Text = Report.LastReportCaption;
+      }
+      else
+      {
+        OpenReportBtn.Visibility = Visibility.Hidden;
+      }
+    }
+
+    private void OpenReportBtn_Click(object sender, RoutedEventArgs e)
+    {
+      Report.OpenLast();
+    }
+  }
+}

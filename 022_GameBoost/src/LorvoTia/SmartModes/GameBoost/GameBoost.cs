@@ -1,0 +1,101 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using System.Windows.Controls;
+using LorvoTia.Core;
+using LorvoTia.Core.Helpers;
+using LorvoTia.Core.Interfaces;
+
+namespace GameBoost
+{
+    public class GameBoostBase : SmartModeBase
+    {
+        private static readonly string HostExeName = "GameBoostHost.exe";
+        private static readonly string HostExeKillEvent = "GameBoostHost.exe_KILLMENOW";
+
+        private readonly List<GameBoostCategory> _Categories =
+            new List<GameBoostCategory>(
+            new[]
+            {
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.services),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.startup),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.power),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.gamemode),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.prioritize),
+
+            }
+        );
+
+        public GameBoostBase():base()
+        {
+            Id = "GameBoostBase";
+            Name = Properties.Resources.SmartModeName;
+            Description = Properties.Resources.SmartModeDescription;
+        }
+
+        override protected ISmartMode.eSmartModeState CheckState()
+        {
+            if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName)).Length!=0)
+            {
+                State=ISmartMode.eSmartModeState.Active;
+            }
+            else
+            {
+                State=ISmartMode.eSmartModeState.Inactive;
+            }
+            return State;
+        }
+
+        override protected Control CreateNewConfigCtrl()
+        {
+            return new Controls.BasicOuterView(new Controls.DetailCtrl(_Categories));
+        }
+
+        override protected ISmartMode.eSmartModeState Switch()
+        {
+            CheckState();
+            if (State==ISmartMode.eSmartModeState.Inactive)
+            {
+                ProcessStartInfo prsStartInfo = new ProcessStartInfo();
+                prsStartInfo.FileName = System.IO.Path.Combine(Globals.WorkingDirectory, HostExeName);
+                prsStartInfo.WorkingDirectory=Globals.WorkingDirectory;
+                foreach (var category in _Categories)
+                {
+                    if (category.IsActive == true)
+                    {
+                        prsStartInfo.Arguments += category.Type.ToString() + " ";
+                    }
+                }
+                prsStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                Process.Start(prsStartInfo);
+                State=ISmartMode.eSmartModeState.Active;
+                MessageBox.WorkingThreadShowInformation(Properties.Resources.GameBoostRunning + "\n\n" + Properties.Resources.String1, "");
+            }
+            else
+            {
+                Process[] GameBoostExitingProcess =Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName));
+                if (GameBoostExitingProcess.Length != 0)
+                {
+                    EventWaitHandle ev = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
+                    ev.Set();
+                    int i = 0;
+                    while (!GameBoostExitingProcess[0].HasExited)
+                    {
+                        Thread.Sleep(500);
+                        i++;
+                        if (i>10)
+                        {
+                            GameBoostExitingProcess[0].Kill();
+                            break;
+                        }
+                    }
+                    ev.Reset();
+                }
+                State=ISmartMode.eSmartModeState.Inactive;
+            }
+            return State;
+        }
+    }
+}
