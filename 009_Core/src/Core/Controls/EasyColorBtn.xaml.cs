@@ -1,4 +1,6 @@
+using System;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Input;
 
@@ -7,8 +9,12 @@ namespace LorvoTia.Core.Controls
   /// <summary>
   /// EasyColorBtn.xaml 的交互逻辑
   /// </summary>
-  public partial class EasyColorBtn
+  public partial class EasyColorBtn : ContentControl
   {
+    private static ControlTemplate _template;
+    private Button Btn;
+    private Border Overlay;
+
     private SolidColorBrush DefaultBrush;
     private SolidColorBrush DownBrush;
     private SolidColorBrush HoverBrush;
@@ -17,8 +23,30 @@ namespace LorvoTia.Core.Controls
     {
       InitializeComponent();
       Cursor = Cursors.Hand;
+      HorizontalContentAlignment = HorizontalAlignment.Center;
+      VerticalContentAlignment = VerticalAlignment.Center;
 
       Loaded += EasyColorButton_Loaded;
+    }
+
+    /// <summary>
+    /// applies the template of EasyColorBtn.xaml and takes Btn and Overlay from it
+    /// </summary>
+    private void InitializeComponent()
+    {
+      if (_template == null)
+      {
+        _template = (ControlTemplate)new ResourceDictionary { Source = new Uri("/Core;component/src/Core/Controls/EasyColorBtn.xaml", UriKind.Relative) }["EasyColorBtnTemplate"];
+      }
+      Template = _template;
+      ApplyTemplate();
+      Btn = (Button)GetTemplateChild("Btn");
+      Overlay = (Border)GetTemplateChild("Overlay");
+      Btn.Click += Button_Click;
+      Btn.MouseLeave += Btn_MouseLeave;
+      Btn.MouseEnter += Btn_MouseEnter;
+      Btn.PreviewMouseDown += Btn_MouseDown;
+      Btn.PreviewMouseUp += Btn_MouseUp;
     }
 
     private void EasyColorButton_Loaded(object sender, RoutedEventArgs e)
@@ -26,6 +54,14 @@ namespace LorvoTia.Core.Controls
       DefaultBrush = new SolidColorBrush(ColorDefault);
       DownBrush = new SolidColorBrush(ColorDown);
       HoverBrush = new SolidColorBrush(ColorHover);
+      if (DependencyPropertyHelper.GetValueSource(this, ColShowProperty).BaseValueSource != BaseValueSource.Default)
+      {
+        HoverBrush = new SolidColorBrush(ColShow);
+      }
+      if (DependencyPropertyHelper.GetValueSource(this, ColHideProperty).BaseValueSource != BaseValueSource.Default)
+      {
+        DefaultBrush = ColHide as SolidColorBrush ?? new SolidColorBrush(System.Windows.Media.Colors.Transparent);
+      }
       Overlay.Background = DefaultBrush;
       if (DependencyPropertyHelper.GetValueSource(this, MarginHoverProperty).BaseValueSource != BaseValueSource.Default)
       {
@@ -78,6 +114,75 @@ namespace LorvoTia.Core.Controls
     }
 
     public bool IsHover { get; private set; }
+
+    public static readonly DependencyProperty ImageIconProperty = DependencyProperty.Register(
+      nameof(ImageIcon), typeof(ImageSource), typeof(EasyColorBtn));
+
+    public ImageSource ImageIcon
+    {
+      get { return (ImageSource) GetValue(ImageIconProperty); }
+      set { SetValue(ImageIconProperty, value); }
+    }
+
+    public static readonly DependencyProperty ColShowProperty = DependencyProperty.Register(
+      nameof(ColShow), typeof(Color), typeof(EasyColorBtn));
+
+    /// <summary>
+    /// color shown while hovered (instead of ColorHover)
+    /// </summary>
+    public Color ColShow
+    {
+      get { return (Color) GetValue(ColShowProperty); }
+      set { SetValue(ColShowProperty, value); }
+    }
+
+    public static readonly DependencyProperty ColHideProperty = DependencyProperty.Register(
+      nameof(ColHide), typeof(Brush), typeof(EasyColorBtn));
+
+    /// <summary>
+    /// brush shown while not hovered (instead of ColorDefault); null: transparent
+    /// </summary>
+    public Brush ColHide
+    {
+      get { return (Brush) GetValue(ColHideProperty); }
+      set { SetValue(ColHideProperty, value); }
+    }
+
+    public static readonly DependencyProperty GridWidthProperty = DependencyProperty.Register(
+      nameof(GridWidth), typeof(double), typeof(EasyColorBtn), new PropertyMetadata(double.NaN));
+
+    public double GridWidth
+    {
+      get { return (double) GetValue(GridWidthProperty); }
+      set { SetValue(GridWidthProperty, value); }
+    }
+
+    public static readonly DependencyProperty GridHeightProperty = DependencyProperty.Register(
+      nameof(GridHeight), typeof(double), typeof(EasyColorBtn), new PropertyMetadata(double.NaN));
+
+    public double GridHeight
+    {
+      get { return (double) GetValue(GridHeightProperty); }
+      set { SetValue(GridHeightProperty, value); }
+    }
+
+    public static readonly DependencyProperty ImageWidthProperty = DependencyProperty.Register(
+      nameof(ImageWidth), typeof(double), typeof(EasyColorBtn), new PropertyMetadata(double.NaN));
+
+    public double ImageWidth
+    {
+      get { return (double) GetValue(ImageWidthProperty); }
+      set { SetValue(ImageWidthProperty, value); }
+    }
+
+    public static readonly DependencyProperty ImageHeightProperty = DependencyProperty.Register(
+      nameof(ImageHeight), typeof(double), typeof(EasyColorBtn), new PropertyMetadata(double.NaN));
+
+    public double ImageHeight
+    {
+      get { return (double) GetValue(ImageHeightProperty); }
+      set { SetValue(ImageHeightProperty, value); }
+    }
 
     public static readonly DependencyProperty ColorHoverProperty = DependencyProperty.Register(
       nameof(ColorHover), typeof(Color), typeof(EasyColorBtn));

@@ -63,7 +63,7 @@ namespace LorvoTia.Core.Controls
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value",
             typeof(double),
-            typeof(RadialProgressBig), new PropertyMetadata(null));
+            typeof(RadialProgressBig), new PropertyMetadata(0.0));
 
         public double Value
         {
@@ -367,7 +367,7 @@ namespace LorvoTia.Core.Controls
                     SetEndPointPos(1);
                 }
 
-                ((Storyboard)FindResource("PathStoryBoard")).Begin();
+                ((Storyboard)FindResource("PathStoryBoard")).Begin(this, true);
                 this._marqueeAnimationRunning = true;
             }
         }
@@ -376,7 +376,7 @@ namespace LorvoTia.Core.Controls
         {
             if (this._marqueeAnimationRunning)
             {
-                ((Storyboard)FindResource("PathStoryBoard")).Stop();
+                ((Storyboard)FindResource("PathStoryBoard")).Stop(this);
                 this._marqueeAnimationRunning = false;
             }
         }

@@ -54,7 +54,7 @@ namespace LorvoTia.Core.Interfaces
         protected abstract string CurrentResultText { get; set; }
         public string Result { get { return CurrentResultText; } }
 
-        public eResultState ResultState { get; protected set; } = eResultState.UnknownState;
+        public eResultState ResultState { get; protected set; } = eResultState.Unkown;
         public bool ReCheckIsPossible { get; protected set; } = false;
         public bool DetailsAvailable { get; protected set; } = true;
         public bool AutoSolveIsPossible { get; protected set; } = true;
@@ -100,6 +100,7 @@ namespace LorvoTia.Core.Interfaces
         {
             SmartCheckStateChangeEventArgs EventArgs = new SmartCheckStateChangeEventArgs();
             EventArgs.OldState = State;
+            EventArgs.State = State;
             EventArgs.ResultState = ResultState;
 
             StateChange.Invoke(this, EventArgs);
@@ -110,6 +111,7 @@ namespace LorvoTia.Core.Interfaces
             EventArgs.OldState = State;
             EventArgs.ResultState = ResultState;
             State = eSmartCheckState.Canceling;
+            EventArgs.State = State;
             StateChange.Invoke(this, EventArgs);
             if (actionTask != null)
             {
@@ -142,7 +144,7 @@ namespace LorvoTia.Core.Interfaces
                 if (State == eSmartCheckState.Checking)  // Cancel was not pressed while check (no rather on state change was pressed)
                 {
                     EventArgs.OldState = State;
-                    State = ((ResultState == eResultState.Bad) ? eSmartCheckState.Checked : eSmartCheckState.Ok);
+                    State = ((ResultState == eResultState.Bad) ? eSmartCheckState.Checked : eSmartCheckState.Solved);
                     EventArgs.State = State;
 
                     StateChange.Invoke(this, EventArgs);

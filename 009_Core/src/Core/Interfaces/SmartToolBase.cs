@@ -10,7 +10,11 @@ namespace LorvoTia.Core.Interfaces
     {
         #region vars and getter/setter
 
-        public string Id { get; protected set; } = null;
+        private string _id = null;
+        /// <summary>
+        /// setting the Id (first thing each tool's ctor does) starts the state check, so its result is saved under the Id
+        /// </summary>
+        public string Id { get { return _id; } protected set { _id = value; if (actionTask == null) { BeginCheckAsync(); } } }
         public string Name { get; protected set; } = null;
 
         public string Description { get; protected set; } = null;
@@ -91,7 +95,6 @@ namespace LorvoTia.Core.Interfaces
         #region ctor
         public SmartToolBase() : base()
         {
-            BeginCheckAsync();
         }
         #endregion
 

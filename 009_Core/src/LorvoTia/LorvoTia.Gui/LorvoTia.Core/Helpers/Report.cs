@@ -56,7 +56,7 @@ namespace LorvoTia.Core.Helpers
             {
                 oOpenReport.Flush();
             }
-            Process.Start(ReportFolder);
+            Process.Start(new ProcessStartInfo(ReportFolder) { UseShellExecute = true });
         }
 
         public static string LastReportCaption
@@ -215,7 +215,7 @@ namespace LorvoTia.Core.Helpers
                 FileSystemAccessRule rule = new FileSystemAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), FileSystemRights.Modify, AccessControlType.Allow);
                 FileSecurity FileSecurity = new FileSecurity();
                 FileSecurity.SetAccessRule(rule);
-                File.Create(reportFilePath, 10, FileOptions.None, FileSecurity).Close();
+                new FileInfo(reportFilePath).Create(FileMode.Create, FileSystemRights.Modify, FileShare.ReadWrite, 10, FileOptions.None, FileSecurity).Close();
             }
             return new FileStream(reportFilePath, FileMode.Create, FileAccess.Write, FileShare.ReadWrite);
         }

@@ -30,15 +30,18 @@ namespace LorvoTia.Core.Helpers
             _ManagedWindows.Add(new ManagedWindow(Id, Show));
         }
 
-        public static void ShowWindow(string Id)
+        public static bool ShowWindow(string Id)
         {
+            bool shown = false;
             foreach (var oManagedWindow in _ManagedWindows)
             {
                 if (Id.Equals(oManagedWindow.Id))
                 {
                     oManagedWindow.Show();
+                    shown = true;
                 }
             }
+            return shown;
         }
     }
 }
