@@ -1,6 +1,8 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media.Imaging;
+using LorvoTia.Core.Helpers;
 
 namespace SmartProtect.Controls
 {
@@ -24,6 +26,10 @@ namespace SmartProtect.Controls
         public PromptUpgradeCtrl()
         {
             InitializeComponent();
+            Img1.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "PromptUpgradeScanDupl.png")));
+            ImgAlt1.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "PromptUpgradeUninstallWizard.png")));
+            Img2.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "PromptUpgradeScanMedia.png")));
+            ImgAlt2.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "PromptUpgradeUpdateSoftware.png")));
             this.Loaded += PromptUpgradeCtrl_Loaded;
         }
 

@@ -1,6 +1,9 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
+using LorvoTia.Core.Helpers;
 
 namespace SmartProtect.Controls
 {
@@ -32,7 +35,9 @@ namespace SmartProtect.Controls
         eWindowsStoreSubscriptionCtrlMode Mode = eWindowsStoreSubscriptionCtrlMode.LifetimeYear;
         public WindowsStoreSubcriptionCtrl(eWindowsStoreSubscriptionCtrlMode mode = eWindowsStoreSubscriptionCtrlMode.LifetimeYear)
         {
+            Mode = mode;
             InitializeComponent();
+            ImageLeft.Source = ImageRight.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "SubscriptionSelected.png")));
             this.Loaded += WindowsStoreSubcriptionCtrl_Loaded;
         }
 

@@ -22,7 +22,7 @@ using Windows.System;
 using LorvoTia.Core;
 using LorvoTia.Core.Helpers;
 using Microsoft.Win32;
-using LorvoTia.Core.MessageBox;
+using static LorvoTia.Core.MessageBox;
 using SmartProtect.Controls;
 using SmartProtect.Properties;
 
@@ -393,7 +393,7 @@ namespace SmartProtect
 
             Dialogs.ShowModal(SubcriptionCtrl, IsProtectProduct(ProtectProduct.CloudManager) ? Resources.CM_SubTitle : Resources.SubTitle, 0.8, 0.8, true);
 
-            if (SubcriptionCtrl.SubscriptionState == WindowsStoreSubcriptionCtrl.eSubscriptionState.NoState) return;
+            if (SubcriptionCtrl.SubscriptionState == WindowsStoreSubcriptionCtrl.eSubscriptionState.Canceled) return;
 
             LicenseType type;
             switch (SubcriptionCtrl.SubscriptionState)
@@ -690,9 +690,8 @@ namespace SmartProtect
             if (context == null)
             {
                 context = Windows.Services.Store.StoreContext.GetDefault();
-                var initContext = (IInitializeWithWindow)(object)context;
                 IntPtr hwnd = Process.GetCurrentProcess().MainWindowHandle;
-                initContext.Initialize(hwnd);
+                WinRT.Interop.InitializeWithWindow.Initialize(context, hwnd);
             }
             return context;
         }
@@ -732,7 +731,7 @@ namespace SmartProtect
                     if (ticks < DateTime.Now.Ticks)
                     {
                         RateAppMessageBoxShown = true;
-                        if (ShowMessageBox.Invoke(Resources.RatingText, Resources.RatingTitle, MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+                        if (ShowMessageBox.Invoke(Resources.RatingText, Resources.RatingTitle, MessageBoxButton.YesNo, false) == MessageBoxResult.Yes)
                         {
                             try
                             {
@@ -955,6 +954,7 @@ namespace SmartProtect
 
         private void Init()
         {
+            taskInit = Task.Run(LoadComputerId);
         }
 
         #region Computer ID
