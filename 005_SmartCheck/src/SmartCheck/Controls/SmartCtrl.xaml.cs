@@ -119,14 +119,14 @@ namespace SmartCheck.Controls {
         }
         private void CheckAll() {
             foreach (ISmartCheck smartCheck in SmartChecks) {
-                if ((smartCheck.State == ISmartCheck.eSmartCheckState.Unchecked) || (smartCheck.State == ISmartCheck.eSmartCheckState.ResultIssues) || (smartCheck.State == ISmartCheck.eSmartCheckState.ResultOk)) {
+                if ((smartCheck.State == ISmartCheck.eSmartCheckState.Unkown) || (smartCheck.State == ISmartCheck.eSmartCheckState.Checked) || (smartCheck.State == ISmartCheck.eSmartCheckState.Solved)) {
                     smartCheck.StartAction();
                 }
             }
         }
         private void RefreshCheckAllBtn() {
             foreach (ISmartCheck smartCheck in SmartChecks) {
-                if (smartCheck.State != ISmartCheck.eSmartCheckState.Unchecked) {
+                if (smartCheck.State != ISmartCheck.eSmartCheckState.Unkown) {
                     BtnCheckAll.IsEnabled = false;
                     return;
                 }
@@ -136,7 +136,7 @@ namespace SmartCheck.Controls {
             BtnCheckAll.IsEnabled = true;
         }
         private void SmartCheckCtrl_StateChange(object sender, ISmartCheck.SmartCheckStateChangeEventArgs e) {
-            if (e.ResultState == ISmartCheck.eResultState.Issues) {
+            if (e.ResultState == ISmartCheck.eResultState.Bad) {
                 OpenIssuesCount++;
             }
             else {
@@ -146,7 +146,7 @@ namespace SmartCheck.Controls {
                 }
             }
             RefreshCheckAllBtn();
-            StateChange(sender, e);
+            StateChange?.Invoke(sender, e);
         }
         private Dictionary<object, double> _progressObjects = new Dictionary<object, double>();
         private void SmartCheckCtrl_ProgressChange(object sender, ISmartCheck.SmartCheckProgressChangeEventArgs e) {
@@ -168,13 +168,13 @@ namespace SmartCheck.Controls {
                 _progressObjects.Clear();
                 MainProgress.SetStateUnknown();
                 foreach (ISmartCheck smartCheck in SmartChecks) {
-                    if (smartCheck.ResultState == ISmartCheck.eResultState.Ok) {
+                    if (smartCheck.ResultState == ISmartCheck.eResultState.Good) {
                         MainProgress.SetStateOK();
                         break;
                     }
                 }
                 foreach (ISmartCheck smartCheck in SmartChecks) {
-                    if (smartCheck.ResultState == ISmartCheck.eResultState.Issues) {
+                    if (smartCheck.ResultState == ISmartCheck.eResultState.Bad) {
                         MainProgress.SetStateWARN();
                         break;
                     }
@@ -232,11 +232,11 @@ namespace SmartCheck.Controls {
         }
 
         public void CheckIfUnlocked() {
-            if (Protector.Instance.IsOnSale) {
+            if (Protector.Instance.State == Protector.eProtectState.Unlocked) {
                 ProGrid.Visibility = System.Windows.Visibility.Hidden;
             }
             else {
-                ProGrid.Visibility = System.Windows.Visibility.Hidden;
+                ProGrid.Visibility = System.Windows.Visibility.Visible;
             }
         }
     }

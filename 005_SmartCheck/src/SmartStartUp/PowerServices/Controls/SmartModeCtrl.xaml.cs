@@ -103,7 +103,7 @@ namespace SmartCheck.Controls
                 if (_customStepSwitch != null)
                 {
                     bool[] premiumSteps = smartModeBase.PremiumSteps;
-                    if (premiumSteps != null && SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.BASIC)
+                    if (premiumSteps != null && SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Locked)
                     {
                         _customStepSwitch.LockedSteps = premiumSteps;
 
@@ -157,7 +157,7 @@ namespace SmartCheck.Controls
 
             SmartMode.StateChange += SmartMode_StateChange;
             BtnSwitch.IsChecked = (SmartMode.State == ISmartMode.eSmartModeState.On);
-            BtnSwitch.IsEnabled = (SmartMode.State != ISmartMode.eSmartModeState.InProgress);
+            BtnSwitch.IsEnabled = (SmartMode.State != ISmartMode.eSmartModeState.Changing);
 
             if (!SmartMode.CtrlAvailable)
             {
@@ -182,7 +182,7 @@ namespace SmartCheck.Controls
 
             if (!SmartMode.IsFree)
             {
-                if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.BASIC)
+                if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Locked)
                 {
                     BtnSwitch.IsLocked = true;
                     BtnConfig.Visibility = Visibility.Hidden;
@@ -226,7 +226,7 @@ namespace SmartCheck.Controls
         void Update_StateChange(object sender, ISmartMode.SmartModeStateChangeEventArgs e)
         {
             BtnSwitch.IsChecked = (SmartMode.State == ISmartMode.eSmartModeState.On);
-            BtnSwitch.IsEnabled = (SmartMode.State != ISmartMode.eSmartModeState.InProgress);
+            BtnSwitch.IsEnabled = (SmartMode.State != ISmartMode.eSmartModeState.Changing);
             RefreshLogo();
         }
 
@@ -244,15 +244,15 @@ namespace SmartCheck.Controls
 
             if (SmartProtect.Protector.Instance.Unlock())
             {
-                Firework.Fire();
+                LorvoTia.Core.Firework.Fire();
                 UnlockableWindow.CheckIfUnlocked();
             }
 
-            if (SmartMode.IsFree || SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.PREMIUM)
+            if (SmartMode.IsFree || SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
             {
                 BtnSwitch.IsLocked = false;
             }
-            if (_customStepSwitch != null && SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.PREMIUM)
+            if (_customStepSwitch != null && SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
             {
                 _customStepSwitch.LockedSteps = null;
             }
@@ -264,7 +264,7 @@ namespace SmartCheck.Controls
 
         private void BtnSwitch_Click(object sender, RoutedEventArgs e)
         {
-            if (SmartMode.IsFree || SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.PREMIUM)
+            if (SmartMode.IsFree || SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
             {
                 BtnSwitch.IsLocked = false;
                 SmartMode.StartSwitch();
@@ -283,7 +283,7 @@ namespace SmartCheck.Controls
 
         private void BtnConfig_Click(object sender, RoutedEventArgs e)
         {
-            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.PREMIUM)
+            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
             {
                 ShowDetail(SmartMode, new ShowDetailCtrlEventArgs() { DetailCtrl = SmartMode.ConfigCtrl });
             }
