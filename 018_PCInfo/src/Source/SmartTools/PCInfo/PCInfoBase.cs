@@ -126,8 +126,8 @@ namespace PCInfo
                     using (var mngCpu = GetMngObj("Win32_Processor"))
                     {
                         _cpu = mngCpu.GetPropertyValue("Name") as string;
-                        uint numberOfCores = (uint)mngCpu.GetPropertyValue("NumberOfLogicalProcessors");
-                        _cpu += " (" + numberOfCores.ToString() + " cores)";
+                        uint numberOfCores = (uint)mngCpu.GetPropertyValue("NumberOfCores");
+                        _cpu += " (" + numberOfCores.ToString() + " cores, " + mngCpu.GetPropertyValue("NumberOfLogicalProcessors") + " threads)";
                         var mhz = (uint)mngCpu.GetPropertyValue("CurrentClockSpeed") / 1000.0;
                         _cpu += " ~" + mhz.ToString() + " GHz";
                     }
@@ -242,7 +242,7 @@ namespace PCInfo
                     foreach (var mngObj in mngObjs)
                     {
                         var name = mngObj.GetPropertyValue("Caption") as string;
-                        string size = Globals.SizeInBytesToString((ulong)mngObj.GetPropertyValue("Size"), true);
+                        string size = Globals.SizeInBytesToString(Convert.ToUInt64(mngObj.GetPropertyValue("Size")), true);
                         _disks.Add(name + " (" + size + ") ");
                     }
                 }
