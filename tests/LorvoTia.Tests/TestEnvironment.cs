@@ -1,0 +1,33 @@
+using System;
+using System.IO;
+using System.Runtime.CompilerServices;
+
+namespace LorvoTia.Tests
+{
+    /// <summary>
+    /// Points HOME (and so AppSettings.AppDataPath, settings.sgd and the log) at a temp folder before any test runs.
+    /// </summary>
+    internal static class TestEnvironment
+    {
+        public static string Home { get; private set; }
+
+        [ModuleInitializer]
+        internal static void Init()
+        {
+            Home = Path.Combine(Path.GetTempPath(), "LorvoTiaTests-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Home);
+            Environment.SetEnvironmentVariable("HOME", Home);
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+        }
+
+        /// <summary>
+        /// a new empty folder below the temp home
+        /// </summary>
+        public static string NewFolder()
+        {
+            string path = Path.Combine(Home, Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+    }
+}
