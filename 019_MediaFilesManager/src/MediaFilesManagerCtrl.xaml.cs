@@ -20,7 +20,7 @@ namespace MediaFilesManager.Controls {
     /// </summary>
     public partial class MediaFilesManagerCtrl : UserControl {
         public MediaFilesManagerCore MFMC { get; private set; }
-        private Dictionary<LorvoTia.Core.Controls.EasyColorBtn, Label> _partitionButtons = new Dictionary<LorvoTia.Core.Controls.EasyColorBtn, Label>();
+        private List<PartitionBtn> _partitionButtons = new List<PartitionBtn>();
 
         private int currentPartitionIndex = 0;
         private BasicInnerView InnerViewParent;
@@ -40,38 +40,18 @@ namespace MediaFilesManager.Controls {
 
             for (int i = 0; i < mfmc.Partitions.Count; i++) {
                 ColumnDefinition columnDef = new ColumnDefinition();
-                columnDef.Width = new GridLength(50);
+                columnDef.Width = GridLength.Auto;
                 MenuBtnGrid.ColumnDefinitions.Add(columnDef);
 
-                LorvoTia.Core.Controls.EasyColorBtn btn = new LorvoTia.Core.Controls.EasyColorBtn();
-                btn.Tag = i.ToString();
+                PartitionBtn btn = new PartitionBtn(mfmc.Partitions[i], i);
                 btn.Click += PartitionBtn_Click;
-                btn.HoverChange += PartitionBtn_HoverChange;
-                btn.ToolTip = mfmc.Partitions[i].DisplaySize;
-                if (i == 0) {
-                    btn.ColorDefault = Colors.Green;
-                } else {
-                    btn.ColorDefault = Colors.GreyLight;
-                }
-                btn.ColorHover = Colors.Green;
                 btn.Margin = new Thickness(5, 0, 5, 0);
-                btn.MarginHover = btn.Margin;
-
-                Label lbl = new Label();
-                lbl.Foreground = Brushs.GreyDark;
-                lbl.Content = mfmc.Partitions[i].Name;
-                lbl.FontFamily = Fonts.Bold;
-                lbl.IsHitTestVisible = false;
-                lbl.VerticalAlignment = VerticalAlignment.Center;
-                lbl.HorizontalAlignment = HorizontalAlignment.Center;
 
                 MenuBtnGrid.Children.Add(btn);
-                MenuBtnGrid.Children.Add(lbl);
 
                 Grid.SetColumn(btn, MenuBtnGrid.ColumnDefinitions.Count - 1);
-                Grid.SetColumn(lbl, MenuBtnGrid.ColumnDefinitions.Count - 1);
 
-                _partitionButtons.Add(btn, lbl);
+                _partitionButtons.Add(btn);
             }
 
             TypeFilter.Add(MediaFile.MediaFileType.Audio, true);
@@ -83,38 +63,17 @@ namespace MediaFilesManager.Controls {
         }
 
         private void RefreshPartitionsButtons() {
-            foreach (var buttonDic in _partitionButtons) {
-                int index = int.Parse(buttonDic.Key.Tag as string);
-                if (currentPartitionIndex == index) {
-                    buttonDic.Key.ColorHover = Colors.Green;
-                    buttonDic.Key.ColorDefault = Colors.Green;
-                    _partitionButtons[buttonDic.Key].Foreground = Brushs.GreyLight;
-                    buttonDic.Key.IsEnabled = false;
-                } else {
-                    buttonDic.Key.IsEnabled = true;
-                    buttonDic.Key.ColorHover = Colors.Green;
-                    buttonDic.Key.ColorDefault = Colors.GreyLight;
-                    _partitionButtons[buttonDic.Key].Foreground = Brushs.GreyDark;
-                    if (buttonDic.Key.IsHover) {
-                        _partitionButtons[buttonDic.Key].Foreground = Brushs.GreyLight;
-                    }
-                }
-            }
-        }
-
-        private void PartitionBtn_HoverChange(object sender, RoutedEventArgs e) {
-            LorvoTia.Core.Controls.EasyColorBtn button = sender as LorvoTia.Core.Controls.EasyColorBtn;
-            if (button != null) {
-                RefreshPartitionsButtons();
+            foreach (var button in _partitionButtons) {
+                button.Pressed = currentPartitionIndex == button.Index;
             }
         }
 
         private void PartitionBtn_Click(object sender, RoutedEventArgs e) {
-            LorvoTia.Core.Controls.EasyColorBtn button = sender as LorvoTia.Core.Controls.EasyColorBtn;
+            PartitionBtn button = sender as PartitionBtn;
             if (button != null) {
-                int index = int.Parse(button.Tag as string);
+                int index = button.Index;
                 if (currentPartitionIndex != index) {
-                    SetCurrentPartitionIndex(int.Parse(button.Tag as string));
+                    SetCurrentPartitionIndex(button.Index);
                     RefreshPartitionsButtons();
                 }
             }
@@ -261,6 +220,7 @@ namespace MediaFilesManager.Controls {
         private void SizeSlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e) {
             minSize = (long)e.NewValue;
             MinSizeText.Text = Globals.SizeInBytesToString((ulong)e.NewValue, true);
+            SizeSlider.ToolTip = string.Format(Properties.Resources.UISizeSlider, (long)e.NewValue / 1048576);
             Refresh();
         }
 

@@ -346,11 +346,11 @@ namespace SmartDiskView.Controls
             {
                 if (Item.SubItems == null)
                 {
-                    System.Diagnostics.Process.Start(Path.GetDirectoryName(Item.Path));
+                    LorvoTia.Core.Helpers.Globals.OpenUrl(Path.GetDirectoryName(Item.Path));
                 }
                 else
                 {
-                    System.Diagnostics.Process.Start(Item.Path);
+                    LorvoTia.Core.Helpers.Globals.OpenUrl(Item.Path);
                 }
             }
         }

@@ -17,6 +17,7 @@ namespace MediaFilesManager.Controls
         public BasicInnerView()
         {
             InitializeComponent();
+            ImgLock.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(System.IO.Path.Combine(LorvoTia.Core.Helpers.Globals.AbsoluteResourcesDirectory, "lock.png")));
             BtnBack.IsEnabled = false;
             BtnBack.Opacity = 0.5;
             BtnCaption.Opacity = 0.5;
@@ -46,7 +47,7 @@ namespace MediaFilesManager.Controls
                 BtnBack.IsEnabled = true;
                 BtnBack.Opacity = 1;
                 BtnCaption.Opacity = 1;
-                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.eProtectState_IsValid)
+                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                 {
                     ImgLock.Visibility = Visibility.Visible;
                 }
@@ -75,7 +76,7 @@ namespace MediaFilesManager.Controls
                 this.BtnBack.IsEnabled = true;
                 this.BtnBack.Opacity = 1;
                 this.BtnCaption.Opacity = 1;
-                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.eProtectState_IsValid)
+                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                 {
                     ImgLock.Visibility = Visibility.Visible;
                 }
@@ -89,10 +90,10 @@ namespace MediaFilesManager.Controls
                 var fileToRemove = CurrentFiles.Where(m => m.IsSelected == true);
                 if (fileToRemove.Count() > 0)
                 {
-                    if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.eProtectState_IsValid)
+                    if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                     {
                         LorvoTia.Core.UnlockableWindow.ClickUnlock();
-                        if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.eProtectState_IsValid)
+                        if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                         {
                             return;
                         }
@@ -105,7 +106,7 @@ namespace MediaFilesManager.Controls
                         ConfirmationMsg = String.Format(Properties.Resources.UIConfirmation, fileToRemove.Count());
                     }
 
-                    if (LorvoTia.Core.MessageBox.WorkingThreadShowConfirmation(ConfirmationMsg) == MessageBoxResult.OK)
+                    if (LorvoTia.Core.MessageBox.WorkingThreadShowConfirmation(ConfirmationMsg, Properties.Resources.SmartToolName) == MessageBoxResult.OK)
                     {
                         this.mfmControl.DeleteFiles(fileToRemove);
                         LorvoTia.Core.Firework.Fire();
