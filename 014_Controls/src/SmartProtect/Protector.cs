@@ -451,7 +451,7 @@ namespace SmartProtect
 
         private void LaunchMsStoreRunner()
         {
-            foreach (string fileName in new string[] { "MsStoreRunner.exe", "SmartProtect.dll", "Core.dll" })
+            foreach (string fileName in new string[] { "MsStoreRunner.exe", "MsStoreRunner.dll", "MsStoreRunner.runtimeconfig.json", "SmartProtect.dll", "Core.dll", "Microsoft.Windows.SDK.NET.dll", "WinRT.Runtime.dll", "Newtonsoft.Json.dll", "BCrypt-Net-Next.dll" })
             {
                 try
                 {
