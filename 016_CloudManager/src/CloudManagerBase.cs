@@ -30,7 +30,7 @@ namespace CloudManager
 		{
 			if (string.IsNullOrEmpty(providerName))
 			{
-				StateText = "";
+				StateText = Resources.SmartToolResult;
 				return;
 			}
 			StateText = string.Format(Resources.ConnectedTo, providerName);

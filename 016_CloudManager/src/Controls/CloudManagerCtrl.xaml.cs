@@ -1,4 +1,5 @@
 using CloudManager.Providers;
+using static CloudManager.Providers.CloudFile;
 using SmartProtect;
 using System;
 using System.Collections.Generic;
@@ -32,16 +33,6 @@ namespace CloudManager.Controls
 
         // All loaded files from cloud
         private List<CloudFile>? _allFiles;
-
-        // Category file extensions
-        private static readonly HashSet<string> PhotoExtensions = new(StringComparer.OrdinalIgnoreCase)
-        { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".tiff", ".tif", ".webp", ".heic", ".heif", ".raw", ".svg", ".ico" };
-        private static readonly HashSet<string> VideoExtensions = new(StringComparer.OrdinalIgnoreCase)
-        { ".mp4", ".avi", ".mkv", ".mov", ".wmv", ".flv", ".webm", ".m4v", ".mpg", ".mpeg", ".3gp", ".ts" };
-        private static readonly HashSet<string> DocumentExtensions = new(StringComparer.OrdinalIgnoreCase)
-        { ".pdf", ".doc", ".docx", ".xls", ".xlsx", ".ppt", ".pptx", ".txt", ".rtf", ".odt", ".ods", ".odp", ".csv", ".epub" };
-        private static readonly HashSet<string> MusicExtensions = new(StringComparer.OrdinalIgnoreCase)
-        { ".mp3", ".wav", ".flac", ".aac", ".ogg", ".wma", ".m4a", ".opus", ".aiff", ".alac" };
 
         // Category sizes
         private List<CloudCategory> _categorySizes;
@@ -161,7 +152,7 @@ namespace CloudManager.Controls
         /// </summary>
         private void ShowNotLoggedIn()
         {
-            _currentProviderType = eCloudProvider.OneDrive;
+            _currentProviderType = eCloudProvider.None;
             _provider = null;
             _allFiles = null;
             _categorySizes = null;
@@ -406,7 +397,7 @@ namespace CloudManager.Controls
                 _duplicateTask = Task.Run(() =>
                 {
                     var s = Stopwatch.StartNew();
-                    var result = CloudDuplicatesView.ComputeGroups(files.Where(f => !f.IsFolder && f.Size > 0).ToList());
+                    var result = DuplicateGroup.ComputeGroups(files.Where(f => !f.IsFolder && f.Size > 0).ToList());
                     s.Stop();
                     return result;
                 });
@@ -884,7 +875,7 @@ namespace CloudManager.Controls
         private void BtnOpenOnline_Click(object sender, RoutedEventArgs e)
         {
             if (_provider != null)
-                Process.Start(_provider.WebUrl);
+                Globals.OpenUrl(_provider.WebUrl);
         }
 
         /// <summary>
@@ -903,6 +894,7 @@ namespace CloudManager.Controls
 
             AppSettings.SetSetting("CloudManager_LastProvider", "-1");
             AppSettings.SetSetting("CloudManager_LastProviderName", "");
+            CloudManagerBase.Instance?.UpdateConnectionState("");
             ShowNotLoggedIn();
         }
 
@@ -968,7 +960,7 @@ namespace CloudManager.Controls
                             ratingChecked = true;
                             if (Protector.Instance.IsProtectProduct(Protector.ProtectProduct.CloudManager))
                             {
-                                if (Protector.Instance.State == Protector.eProtectState.Activated)
+                                if (Protector.Instance.State == Protector.eProtectState.Unlocked)
                                 {
                                     Protector.Instance.PromptUserToRateApp();
                                 }

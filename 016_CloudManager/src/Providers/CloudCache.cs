@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 using LorvoTia.Core.Helpers;
 
@@ -73,6 +74,32 @@ namespace CloudManager.Providers
 			{
 				Logger.Instance.Error("[CloudCache] Save " + provider + " ERROR: " + ex.Message);
 			}
+		}
+
+		/// <summary>
+		/// Syncs from the cached list and its change token if there is one (sync gets the cache),
+		/// else lists everything (sync gets null). A failed change sync clears the cache and lists everything.
+		/// </summary>
+		public static async Task<List<CloudFile>> SyncAsync(string provider, string driveId, Func<CloudCacheData, Task<List<CloudFile>>> sync)
+		{
+			CloudCacheData cache = Load(provider, driveId);
+			if (cache != null)
+			{
+				try
+				{
+					return await sync(cache);
+				}
+				catch (OperationCanceledException)
+				{
+					throw;
+				}
+				catch (Exception ex)
+				{
+					Logger.Instance.Error("[CloudCache] Change sync " + provider + " failed, full sync: " + ex.Message);
+					Clear(provider, driveId);
+				}
+			}
+			return await sync(null);
 		}
 
 		public static void Clear(string provider, string driveId)

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using CloudManager.Providers;
-using CloudManager.Views;
 using SmartProtect;
 using LorvoTia.Core;
 using LorvoTia.Core.Controls;
@@ -373,6 +372,35 @@ namespace CloudManager.Controls
         public string DisplaySize { get; set; }
         public long Size { get; set; }
         public List<DuplicateCopy> Copies { get; set; }
+
+        /// <summary>
+        /// Groups files by content hash, or by name+size when the file has no hash.
+        /// Returns only groups with 2+ members, ordered by file size (largest first).
+        /// </summary>
+        public static List<DuplicateGroup> ComputeGroups(List<CloudFile> validFiles)
+        {
+            return validFiles
+                .GroupBy(f => string.IsNullOrEmpty(f.Hash) ? f.Name + "|" + f.Size : f.Hash)
+                .Where(g => g.Count() >= 2)
+                .Select(g =>
+                {
+                    var first = g.First();
+                    return new DuplicateGroup
+                    {
+                        FileName = first.Name,
+                        Size = first.Size,
+                        DisplaySize = Globals.SizeInBytesToString((ulong)first.Size, true),
+                        Copies = g.Select(f => new DuplicateCopy
+                        {
+                            Path = f.Path.TrimStart('/'),
+                            FileName = f.Name,
+                            FileId = f.Id
+                        }).ToList()
+                    };
+                })
+                .OrderByDescending(g => g.Size)
+                .ToList();
+        }
     }
 
     public class DuplicateCopy

@@ -107,7 +107,7 @@ namespace CloudManager.Controls
 			TreemapGrid.RowDefinitions.Clear();
 			TreemapGrid.ColumnDefinitions.Clear();
 
-			TxtPath.Text = _currentFolder.Path + " (" + Globals.SizeInBytesToString((ulong)_currentFolder.Size, useBinaryPrefix: true) + ")";
+			TxtPath.Text = _currentFolder.Path + " (" + Globals.SizeInBytesToString((ulong)_currentFolder.Size, dual: true) + ")";
 
 			bool canGoBack = _navigationStack.Count > 0;
 			BtnBack.IsEnabled = canGoBack;
@@ -259,7 +259,7 @@ namespace CloudManager.Controls
 			};
 			var sizeBlock = new TextBlock
 			{
-				Text = Globals.SizeInBytesToString((ulong)item.Size, useBinaryPrefix: true),
+				Text = Globals.SizeInBytesToString((ulong)item.Size, dual: true),
 				FontFamily = LorvoTia.Core.Fonts.Light,
 				FontSize = 10,
 				Foreground = Brushes.White,
@@ -283,7 +283,7 @@ namespace CloudManager.Controls
 				Child = stack,
 				Cursor = item.IsFolder ? Cursors.Hand : Cursors.Arrow
 			};
-			border.ToolTip = item.Name + "\n" + Globals.SizeInBytesToString((ulong)item.Size, useBinaryPrefix: true);
+			border.ToolTip = item.Name + "\n" + Globals.SizeInBytesToString((ulong)item.Size, dual: true);
 
 			if (item.IsFolder)
 			{

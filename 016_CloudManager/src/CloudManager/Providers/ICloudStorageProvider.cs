@@ -7,6 +7,7 @@ namespace CloudManager.Providers
 {
 	public enum eCloudProvider
 	{
+		None,
 		OneDrive,
 		Dropbox,
 		GoogleDrive

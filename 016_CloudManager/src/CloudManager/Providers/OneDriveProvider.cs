@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -21,7 +22,7 @@ namespace CloudManager.Providers
     {
         private const string ClientId = "YOUR_CLIENT_ID";
         private const string Authority = "https://login.microsoftonline.com/consumers";
-        private const string GraphBaseUrl = "https://graph.microsoft.com/v1.0";
+        private readonly string GraphBaseUrl = ConfigurationManager.AppSettings["CloudManager_OneDriveApiUrl"] ?? "https://graph.microsoft.com/v1.0";
         private static readonly string[] Scopes = { "Files.ReadWrite.All", "User.Read" };
 
         private IPublicClientApplication _msalClient;
@@ -47,6 +48,14 @@ namespace CloudManager.Providers
                 .Build();
 
             EnableTokenCache();
+        }
+
+        /// <summary>
+        /// Starts with a token acquired elsewhere (tests hand one in for the stand-in service).
+        /// </summary>
+        internal OneDriveProvider(AuthenticationResult authResult) : this()
+        {
+            _authResult = authResult;
         }
 
         /// <summary>
@@ -243,6 +252,10 @@ namespace CloudManager.Providers
                     totalSw.Stop();
                     return delta;
                 }
+                catch (OperationCanceledException)
+                {
+                    throw;
+                }
                 catch (Exception)
                 {
                     // Delta sync failed (expired token, network error) → full sync
@@ -269,6 +282,7 @@ namespace CloudManager.Providers
             var fileCount = 0;
             string deltaLink = null;
             var totalSw = Stopwatch.StartNew();
+            var folderPaths = new Dictionary<string, string>();
 
             try
             {
@@ -301,10 +315,7 @@ namespace CloudManager.Providers
 
                         var isFolder = item["folder"] != null;
                         var size = item["size"]?.Value<long>() ?? 0;
-                        var parentPath = item["parentReference"]?["path"]?.ToString() ?? "/";
-                        if (parentPath.StartsWith("/drive/root:"))
-                            parentPath = parentPath.Substring("/drive/root:".Length);
-                        if (string.IsNullOrEmpty(parentPath)) parentPath = "/";
+                        var parentPath = ResolveParentPath(item, folderPaths);
 
                         allFiles.Add(new CloudFile
                         {
@@ -366,6 +377,7 @@ namespace CloudManager.Providers
                 totalSw.Stop();
                 Logger.Instance.Error($"[OneDrive] FullSync ERROR after {totalSw.ElapsedMilliseconds}ms: {ex.GetType().Name} - {ex.Message}");
                 Logger.Instance.Error($"[OneDrive] StackTrace: {ex.StackTrace}");
+                throw;
             }
 
             return allFiles;
@@ -383,12 +395,14 @@ namespace CloudManager.Providers
 
             // Start with cached files as a Dictionary for efficient merge
             var fileMap = new Dictionary<string, CloudFile>(StringComparer.OrdinalIgnoreCase);
+            var folderPaths = new Dictionary<string, string>();
             long totalBytes = 0;
 
             var loopCount = 0;
             foreach (var f in cache.Files)
             {
                 fileMap[f.Id] = f;
+                if (f.IsFolder) folderPaths[f.Id] = f.Path.TrimEnd('/') + "/" + f.Name;
                 if (!f.IsFolder) totalBytes += f.Size;
 
                 loopCount++;
@@ -433,10 +447,7 @@ namespace CloudManager.Providers
 
                         var isFolder = item["folder"] != null;
                         var size = item["size"]?.Value<long>() ?? 0;
-                        var parentPath = item["parentReference"]?["path"]?.ToString() ?? "/";
-                        if (parentPath.StartsWith("/drive/root:"))
-                            parentPath = parentPath.Substring("/drive/root:".Length);
-                        if (string.IsNullOrEmpty(parentPath)) parentPath = "/";
+                        var parentPath = ResolveParentPath(item, folderPaths);
 
                         var file = new CloudFile
                         {
@@ -488,6 +499,20 @@ namespace CloudManager.Providers
         }
 
 
+        /// <summary>
+        /// Parent path from parentReference.id (delta results carry no parentReference.path).
+        /// Folders register their own path for their children; unknown parents (the root) give "/".
+        /// </summary>
+        private static string ResolveParentPath(JToken item, Dictionary<string, string> folderPaths)
+        {
+            var parentId = item["parentReference"]?["id"]?.ToString();
+            if (parentId == null || !folderPaths.TryGetValue(parentId, out var parentPath))
+                parentPath = "/";
+            if (item["folder"] != null)
+                folderPaths[item["id"].ToString()] = parentPath.TrimEnd('/') + "/" + item["name"];
+            return parentPath;
+        }
+
         #endregion
 
         #region Graph API Helper
@@ -529,7 +554,7 @@ namespace CloudManager.Providers
                 
                 // DELETE /me/drive/items/{item-id}
                 // Note: The full URL is built here because GraphGetAsync is for GET queries
-                var url = $"https://graph.microsoft.com/v1.0/me/drive/items/{fileId}";
+                var url = $"{GraphBaseUrl}/me/drive/items/{fileId}";
                 
                 var request = new HttpRequestMessage(HttpMethod.Delete, url);
                 request.Headers.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue("Bearer", _authResult.AccessToken);
@@ -559,8 +584,8 @@ namespace CloudManager.Providers
                 // GET /me/drive/items/{item-id}?$select=@microsoft.graph.downloadUrl,webUrl
                 var url = "/me/drive/items/" + itemId + "?$select=@microsoft.graph.downloadUrl,webUrl";
                 var response = await GraphGetAsync(url);
-                // Prefer the direct download URL if available, otherwise the SharePoint webUrl
-                return response["@microsoft.graph.downloadUrl"]?.ToString() ?? response["webUrl"]?.ToString();
+                // The webUrl opens the item in the OneDrive web app (not the download URL)
+                return response["webUrl"]?.ToString();
             }
             catch (Exception ex)
             {
@@ -581,17 +606,17 @@ namespace CloudManager.Providers
             // If we already pre-warmed this session AND preferred browser is running, just open URL directly
             if (_sessionPreWarmed && IsBrowserRunning())
             {
-                Process.Start(url);
+                Globals.OpenUrl(url);
                 return;
             }
 
             // First call: pre-warm session by opening OneDrive homepage
             // This ensures SSO/cookies are loaded before opening the actual file/folder
-            Process.Start(WebUrl);
+            Globals.OpenUrl(WebUrl);
             await Task.Delay(3000);
             _sessionPreWarmed = true;
 
-            Process.Start(url);
+            Globals.OpenUrl(url);
         }
 
         /// <summary>

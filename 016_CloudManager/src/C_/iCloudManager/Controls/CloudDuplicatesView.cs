@@ -101,43 +101,11 @@ namespace CloudManager.Controls
 
             var validFiles = _allFiles.Where(f => !f.IsFolder && f.Size > 0).ToList();
 
-            _groups = ComputeGroups(validFiles);
+            _groups = DuplicateGroup.ComputeGroups(validFiles);
 
-            if (_groups.Count > 0)
-                DisplayGroups();
+            DisplayGroups();
         }
         #endregion
-
-        /// <summary>
-        /// Groups files by content hash, or by name+size when the file has no hash.
-        /// Returns only groups with 2+ members, ordered by file size (largest first).
-        /// </summary>
-        public static List<DuplicateGroup> ComputeGroups(List<CloudFile> validFiles)
-        {
-            return validFiles
-                .GroupBy(f => string.IsNullOrEmpty(f.Hash) ? f.Name + "|" + f.Size : f.Hash)
-                .Where(g => g.Count() >= 2)
-                .Select(g =>
-                {
-                    var first = g.First();
-                    return new DuplicateGroup
-                    {
-                        FileName = first.Name,
-                        Size = first.Size,
-                        DisplaySize = Globals.SizeInBytesToString((ulong)first.Size, true),
-                        Copies = g.Select(f => new DuplicateCopy
-                        {
-                            Path = f.Path.TrimStart('/'),
-                            FileName = f.Name,
-                            FileId = f.Id
-                        }).ToList()
-                    };
-                })
-                .OrderByDescending(g => g.Size)
-                .ToList();
-        }
-
-
 
         #region DISPLAY
         private void DisplayGroups()
@@ -193,7 +161,7 @@ namespace CloudManager.Controls
                 TxtSelectionInfo.Text = string.Format(CloudManager.Properties.Resources.SelectionInfo, selected.Count, Globals.SizeInBytesToString((ulong)totalSize, true));
                 DeletePanel.Opacity = 1.0;
                 DeletePanel.IsHitTestVisible = true;
-                if (Protector.Instance.State != Protector.eProtectState.ENABLE)
+                if (Protector.Instance.State != Protector.eProtectState.Unlocked)
                     ImgLock.Visibility = Visibility.Visible;
             }
             else
@@ -209,10 +177,10 @@ namespace CloudManager.Controls
         #region ACTIONS
         private void BtnDelete_Click(object sender, RoutedEventArgs e)
         {
-            if (Protector.Instance.State != Protector.eProtectState.ENABLE)
+            if (Protector.Instance.State != Protector.eProtectState.Unlocked)
             {
                 UnlockableWindow.ClickUnlock();
-                if (Protector.Instance.State != Protector.eProtectState.ENABLE)
+                if (Protector.Instance.State != Protector.eProtectState.Unlocked)
                     return;
                 ImgLock.Visibility = Visibility.Collapsed;
             }
@@ -231,10 +199,10 @@ namespace CloudManager.Controls
 
         private async void FilePath_Click(object sender, MouseButtonEventArgs e)
         {
-            if (Protector.Instance.State != Protector.eProtectState.ENABLE)
+            if (Protector.Instance.State != Protector.eProtectState.Unlocked)
             {
                 UnlockableWindow.ClickUnlock();
-                if (Protector.Instance.State != Protector.eProtectState.ENABLE)
+                if (Protector.Instance.State != Protector.eProtectState.Unlocked)
                     return;
             }
 
