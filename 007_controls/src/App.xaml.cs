@@ -113,9 +113,15 @@ namespace LorvoTia
 		#endregion
 
 		#region CheckForUpdate
-		async Task CheckForUpdate()
+		internal async Task CheckForUpdate()
 		{
-			await Updater.Instance.IsUpdateAvailableCheckAsync();
+			if (Globals.CommandLineArgs.NoCheckForUpdate || !AppSettings.CheckForUpdate)
+				return;
+			if (await Updater.Instance.IsUpdateAvailableCheckAsync()
+				&& Core.MessageBox.WorkingThreadShowConfirmation(LorvoTia.Properties.Resources.AutoUpdateText, LorvoTia.Properties.Resources.AutoUpdateTitle) == MessageBoxResult.OK)
+			{
+				await Updater.Instance.StartDownload();
+			}
 		}
 		#endregion
 

@@ -9,7 +9,6 @@ using System.Windows.Threading;
 
 using LorvoTia.helpers;
 using SmartProtect;
-using SmartProtect.License;
 using ProcessViewer;
 using CleanKeeper;
 using SmartCheck;
@@ -38,6 +37,7 @@ namespace LorvoTia
 			FontFamily = Core.Fonts.Default;
 
 			Loaded += MainWindow_Loaded;
+			Updater.Instance.DownloadComplete += UpdateDownloadComplete;
 			Core.MessageBox.ShowMessageBox += MessageBox_ShowMessageBox;
 			Core.Firework.DispatchFire += ShowFirework;
 			UnlockableWindow.CheckIfUnlockedMainWindow += CheckIfUnlocked;
@@ -99,6 +99,8 @@ namespace LorvoTia
 
 			//give Focus to app so keystrokes are possible
 			Keyboard.Focus(this);
+
+			_ = ((App)Application.Current).CheckForUpdate();
 		}
 
 		private void MainWindow_Activated(object sender, EventArgs e)
@@ -132,6 +134,7 @@ namespace LorvoTia
 		{
 			Logger.Instance.Debug("MainWindow_Loaded");
 			Firework.SetOnStop(FireworkStopped);
+			BtnPro.ImgSrc = new System.Windows.Media.Imaging.BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "BtnPro.png")));
 			CheckIfUnlocked();
 			Headline.SmartToolsMenu.ShowSmartTool += SmartToolsMenu_ShowSmartTool;
 		}
@@ -144,7 +147,7 @@ namespace LorvoTia
 
 			try
 			{
-				if (Protector.Instance.State == Protector.eProtectState.eInactive)
+				if (Protector.Instance.State == Protector.eProtectState.Locked)
 				{
                     string wdlt = AppSettings.GetSetting("welcomeDlgLastTime", "0");
 					DateTime time;
@@ -212,7 +215,7 @@ namespace LorvoTia
 		void SmartToolsMenu_ShowSmartTool(object sender, Controls.SmartToolsMenu.ShowSmartToolEventArgs e)
 		{
 			CurrentCtrl = e.Ctrl;
-			if (e.IsProTool && (Protector.Instance.State == Protector.eProtectState.eInactive))
+			if (e.IsProTool && (Protector.Instance.State == Protector.eProtectState.Locked))
 			{
 				ProGrid.Visibility = Visibility.Visible;
 			}
@@ -292,7 +295,7 @@ namespace LorvoTia
 		public void CheckIfUnlocked()
 		{
 			Logger.Instance.Debug("CheckIfUnlocked");
-			if (Protector.Instance.State == Protector.eProtectState.eUnlocked)
+			if (Protector.Instance.State == Protector.eProtectState.Unlocked)
 			{
 				ProGrid.Visibility = Visibility.Hidden;
 			}

@@ -1,14 +1,17 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.Serialization.Json;
 
 using LorvoTia.Core.Helpers;
-using LorvoTia.settings;
-using LorvoTia.StartupPrograms;
+using LorvoTia.Core.Interfaces;
 using LorvoTia.Controls;
 using LorvoTia.Core;
 
 namespace LorvoTia.Manager
 {
+	/// <summary>
+	/// Owns the smart checks, modes and tools of the parts in the build (one creation line each, in the order shown).
+	/// </summary>
 	class SmartManager
 	{
 		public static SmartManager Instance
@@ -19,8 +22,40 @@ namespace LorvoTia.Manager
 		private static readonly Lazy<SmartManager> instance =
 			new Lazy<SmartManager>(() => new SmartManager());
 
+		public List<ISmartCheck> SmartChecks { get; } = new List<ISmartCheck>();
+		public List<ISmartMode> SmartModes { get; } = new List<ISmartMode>();
+		public List<ISmartTool> SmartTools { get; } = new List<ISmartTool>();
+
 		private SmartManager()
 		{
+			#region smart checks
+
+			#endregion
+
+			#region smart modes
+
+			#endregion
+
+			#region smart tools
+			SmartTools.Add(new SmartDiskView.SmartDiskViewBase());
+			SmartTools.Add(new MediaFilesManager.MediaFilesManagerBase());
+			SmartTools.Add(new CloudManager.CloudManagerBase());
+			SmartTools.Add(new CloudManager.CloudManagerBase());
+
+			#endregion
+		}
+
+		/// <summary>
+		/// openSmartTool shows a tool by Id; Dialogs.OpenSmartTool and WindowManager.ShowWindow lead there.
+		/// </summary>
+		public void Init(Dialogs.DelegateOpenSmartTool openSmartTool)
+		{
+			Dialogs.OpenSmartTool = openSmartTool;
+			foreach (ISmartTool smartTool in SmartTools)
+			{
+				string id = smartTool.Id;
+				WindowManager.RegisterWindow(id, () => Dialogs.ShowSmartTool(id));
+			}
 		}
 	}
 }

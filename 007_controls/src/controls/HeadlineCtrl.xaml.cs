@@ -15,6 +15,7 @@ using LorvoTia.Core.Controls;
 using LorvoTia.Core.Helpers;
 using LorvoTia.Core.Interfaces;
 using LorvoTia.helpers;
+using static LorvoTia.Controls.Promo;
 
 namespace LorvoTia.Controls
 {
@@ -56,6 +57,7 @@ namespace LorvoTia.Controls
             Logger.Instance.Debug("HeadlineCtrl");
 
             DataContext = this;
+            BackgroundColor = Core.Colors.BlueDark;
 
             InitializeComponent();
             Loaded += HeadlineCtrl_Loaded;
@@ -76,10 +78,16 @@ namespace LorvoTia.Controls
         void HeadlineCtrl_Loaded(object sender, RoutedEventArgs e)
         {
             Logger.Instance.Debug("HeadlineCtrl_Loaded");
+            ImgLogo.Source = ResourceImage("Logo.png");
+            BtnPro.ImgSrc = ResourceImage("BtnPro.png");
+            BtnInfo.ImgSrc = ResourceImage("btnInfo.png");
+            BtnMinimize.ImgSrc = ResourceImage("btnMinimize.png");
+            BtnClose.ImgSrc = ResourceImage("btnCloseApp.png");
+            SaleCloseBtn.ImgSrc = BtnClose.ImgSrc;
 
             CheckIfUnlocked();
 
-            LblVersion.Text = "4.1.0.0";
+            LblVersion.Text = Globals.MainExeVersion;
 
             _pcInfoBase = new PCInfoBase();
             LblPCInfo.Text = _pcInfoBase.Name;
@@ -100,7 +108,8 @@ namespace LorvoTia.Controls
             if (origHeight == 0.0)
             {
                 origHeight = Application.Current.MainWindow.Height;
-                Application.Current.MainWindow.Height = Application.Current.MainWindow.MaxHeight;
+                Application.Current.MainWindow.Top = SystemParameters.WorkArea.Top;
+                Application.Current.MainWindow.Height = Math.Min(Application.Current.MainWindow.MaxHeight, SystemParameters.WorkArea.Height);
             }
             else
             {
@@ -111,7 +120,8 @@ namespace LorvoTia.Controls
             if (origWidth == 0.0)
             {
                 origWidth = Application.Current.MainWindow.Width;
-                Application.Current.MainWindow.Width = Application.Current.MainWindow.MaxWidth;
+                Application.Current.MainWindow.Left = SystemParameters.WorkArea.Left;
+                Application.Current.MainWindow.Width = Math.Min(Application.Current.MainWindow.MaxWidth, SystemParameters.WorkArea.Width);
             }
             else
             {
@@ -134,7 +144,7 @@ namespace LorvoTia.Controls
 
             if (SmartProtect.Protector.Instance.Unlock())
             {
-                Firework.Fire(false);
+                Core.Firework.Fire(false);
                 UnlockableWindow.CheckIfUnlocked();
             }
 
@@ -149,7 +159,7 @@ namespace LorvoTia.Controls
         {
             Logger.Instance.Debug("HeadlineCtrl_CheckIfUnlocked");
 
-            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Registered)
+            if (SmartProtect.Protector.Instance.State == SmartProtect.Protector.eProtectState.Unlocked)
             {
                 ImgLogo.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "LogoPro.png")));
                 BtnPro.Visibility = Visibility.Hidden;
@@ -252,11 +262,29 @@ namespace LorvoTia.Controls
             }
         }
 
+        private static BitmapImage ResourceImage(string fileName)
+        {
+            return new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, fileName)));
+        }
+
+        private void SaleCloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            SaleGrid.Visibility = Visibility.Collapsed;
+        }
+
+        private static readonly HttpClient _httpClient = new HttpClient();
+    }
+
+    /// <summary>
+    /// Sale banner: language choice and model of the promo server's answer
+    /// </summary>
+    public static class Promo
+    {
         // --------------------------------------------------
         // Helpers
         // --------------------------------------------------
 
-        private static string GetLanguageKey()
+        internal static string GetLanguageKey()
         {
             string lang = System.Globalization.CultureInfo.CurrentUICulture
                 .TwoLetterISOLanguageName
@@ -277,7 +305,7 @@ namespace LorvoTia.Controls
             return lang + "_" + region;
         }
 
-        private static PromoStrings GetBestMatchingStrings(
+        internal static PromoStrings GetBestMatchingStrings(
             PromoResponse response,
             string langKey)
         {
@@ -305,10 +333,10 @@ namespace LorvoTia.Controls
             return response.Strings.Values.FirstOrDefault();
         }
 
-        private static Color ToColor(string hex)
+        internal static Color ToColor(string hex)
         {
             if (string.IsNullOrWhiteSpace(hex))
-                return Colors.Transparent;
+                return System.Windows.Media.Colors.Transparent;
 
             try
             {
@@ -316,11 +344,11 @@ namespace LorvoTia.Controls
             }
             catch
             {
-                return Colors.Transparent;
+                return System.Windows.Media.Colors.Transparent;
             }
         }
 
-        private static SolidColorBrush ToBrush(string hex)
+        internal static SolidColorBrush ToBrush(string hex)
         {
             return new SolidColorBrush(ToColor(hex));
         }
@@ -397,13 +425,6 @@ namespace LorvoTia.Controls
         }
 
         #endregion
-
-        private void SaleCloseBtn_Click(object sender, RoutedEventArgs e)
-        {
-            SaleGrid.Visibility = Visibility.Collapsed;
-        }
-
-        private static readonly HttpClient _httpClient = new HttpClient();
     }
 
     #endregion

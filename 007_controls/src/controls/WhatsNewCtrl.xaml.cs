@@ -120,6 +120,10 @@ namespace LorvoTia.Controls
     /// </summary>
     public static class WhatsNewHelper
     {
+        // the folder that holds News\ and the running version (a test sets its own)
+        internal static string WorkingDirectory = Globals.WorkingDirectory;
+        internal static string ExeVersion = Globals.MainExeVersion;
+
         /// <summary>
         /// The content files of the running version, or null when there is no content for it.
         /// </summary>
@@ -127,12 +131,12 @@ namespace LorvoTia.Controls
         {
             try
             {
-                string version = GetShortVersion(Globals.MainExeVersion);
+                string version = GetShortVersion(ExeVersion);
 
                 if (version == null)
                     return null;
 
-                string dir = Path.Combine(Globals.WorkingDirectory, "News", version);
+                string dir = Path.Combine(WorkingDirectory, "News", version);
 
                 if (!Directory.Exists(dir))
                     return null;
@@ -178,7 +182,7 @@ namespace LorvoTia.Controls
         /// </summary>
         public static bool ShouldShow()
         {
-            string version = GetShortVersion(Globals.MainExeVersion);
+            string version = GetShortVersion(ExeVersion);
 
             if (version == null)
                 return false;
@@ -195,7 +199,7 @@ namespace LorvoTia.Controls
         /// </summary>
         public static void MarkAsShown()
         {
-            string version = GetShortVersion(Globals.MainExeVersion);
+            string version = GetShortVersion(ExeVersion);
 
             if (version != null)
                 AppSettings.SetSetting("whatsNewVersion", version);
