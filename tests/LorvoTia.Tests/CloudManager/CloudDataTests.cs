@@ -83,7 +83,7 @@ namespace LorvoTia.Tests.CloudManager
             var cache = CloudCache.Load("dropbox", account);
 
             Assert.Equal("cursor-1", cache.DeltaToken);
-            Assert.Equal(new[] { "/Photos/a.jpg", "//Photos" }, cache.Files.Select(f => f.Path + "/" + f.Name));
+            Assert.Equal(new[] { "/Photos|a.jpg", "/|Photos" }, cache.Files.Select(f => f.Path + "|" + f.Name));
             Assert.Equal("H", cache.Files[0].Hash);
             Assert.True(cache.Files[1].IsFolder);
             Assert.Null(CloudCache.Load("googledrive", account));
