@@ -40,7 +40,6 @@ namespace LorvoTia.Manager
 			SmartTools.Add(new SmartDiskView.SmartDiskViewBase());
 			SmartTools.Add(new MediaFilesManager.MediaFilesManagerBase());
 			SmartTools.Add(new CloudManager.CloudManagerBase());
-			SmartTools.Add(new CloudManager.CloudManagerBase());
 
 			#endregion
 		}
