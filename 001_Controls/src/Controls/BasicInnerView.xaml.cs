@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using LorvoTia.Core;
-using LorvoTia.Core.ClearClasses;
 using UninstallWizard.Properties;
 
 namespace UninstallWizard.Controls
@@ -118,7 +117,7 @@ namespace UninstallWizard.Controls
                 BtnSubline.Opacity = 1;
                 BtnBackText.Opacity = 1;
 
-                if(SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.UNLOCKED)
+                if(SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                 {
                     this.ImgLock.Visibility = Visibility.Visible;
                 }
@@ -131,11 +130,11 @@ namespace UninstallWizard.Controls
 
         private void Btn_Click(object sender, RoutedEventArgs e)
         {
-            if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.UNLOCKED)
+            if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
             {
                 LorvoTia.Core.UnlockableWindow.ClickUnlock();
 
-                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.UNLOCKED)
+                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                 {
                     return;
                 }
@@ -164,11 +163,11 @@ namespace UninstallWizard.Controls
 
         private void OnDoubleClickUninstall(UninstallProduct product)
         {
-            if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.UNLOCKED)
+            if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
             {
                 LorvoTia.Core.UnlockableWindow.ClickUnlock();
 
-                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.UNLOCKED)
+                if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                 {
                     return;
                 }

@@ -265,6 +265,124 @@ namespace UninstallWizard
             System
         }
 
+        /// <summary>
+        /// Works out the silent uninstall command for Inno (_is1), Adobe Flash/Shockwave, Wise, MSI and NSIS uninstallers.
+        /// </summary>
+        internal static string QuietCommandline(string keyName, string displayName, string uninstallCommandline)
+        {
+            UninstallProduct uninstallProduct = new UninstallProduct() { DisplayName = displayName, UninstallCommandline = uninstallCommandline };
+            if (keyName.EndsWith("_is1"))
+            {
+                int i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
+                if (i > 4)
+                {
+                    uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
+                    if (i < uninstallProduct.QuietUninstallCommandline.Length && uninstallProduct.QuietUninstallCommandline[i] == '"')
+                    {
+                        i += 1;
+                    }
+                    else
+                    {
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
+                        i += 2;
+                    }
+                    uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i, " /VERYSILENT /SUPPRESSMSGBOXES /NORESTART");
+                }
+            }
+            else
+            {
+                var dpc = uninstallProduct.DisplayName.ToLower();
+                var cmd = uninstallProduct.UninstallCommandline.ToLower();
+
+                if (dpc.Contains("adobe"))
+                    if (dpc.Contains("flash") || dpc.Contains("shockwave"))
+                    {
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline + " -uninstall";
+                        return uninstallProduct.QuietUninstallCommandline;
+                    }
+
+                if (cmd.Contains("unwise.exe"))
+                {
+                    var i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
+                    if (i > 4)
+                    {
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
+                        if (i < uninstallProduct.QuietUninstallCommandline.Length && uninstallProduct.QuietUninstallCommandline[i] == '"')
+                        {
+                            i += 1;
+                        }
+                        else
+                        {
+                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
+                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
+                            i += 2;
+                        }
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i, " /S");
+                    }
+                }
+                else if (cmd.Contains("msiexec.exe"))
+                {
+                    var i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
+                    if (i > 4)
+                    {
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
+                        if (i < uninstallProduct.QuietUninstallCommandline.Length && uninstallProduct.QuietUninstallCommandline[i] == '"')
+                        {
+                            i += 1;
+                        }
+                        else
+                        {
+                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
+                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
+                            i += 2;
+                        }
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i, " /qn");
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Replace("/I", " /X");
+                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Replace("/i", " /X");
+                    }
+
+                }
+                else
+                {
+                    string f = PathFromCommandline(uninstallProduct.UninstallCommandline).Trim();
+                    if (File.Exists(f))
+                    {
+                        using (FileStream x = File.OpenRead(f))
+                        {
+                            byte[] b = new byte[1024 * 1024];
+                            x.Read(b, 0, (int)Math.Min(1024 * 1024, x.Length));
+                            if (System.Text.Encoding.ASCII.GetString(b).Contains("Nullsoft.NSIS"))
+                            {
+                                int i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
+                                if (i > 4)
+                                {
+                                    uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
+                                    if (i < uninstallProduct.QuietUninstallCommandline.Length &&
+                                        uninstallProduct.QuietUninstallCommandline[i] == '"')
+                                    {
+                                        i += 1;
+                                    }
+                                    else
+                                    {
+                                        uninstallProduct.QuietUninstallCommandline =
+                                            uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
+                                        uninstallProduct.QuietUninstallCommandline =
+                                            uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
+                                        i += 2;
+                                    }
+
+                                    uninstallProduct.QuietUninstallCommandline =
+                                        uninstallProduct.QuietUninstallCommandline.Insert(i, " /S");
+                                }
+                            }
+                        }
+                    }
+                }
+            }
+            return uninstallProduct.QuietUninstallCommandline;
+        }
+
         private static UninstallProduct TryFromRegKey(RegistryKey key, bool CheckOnlyIfValid = false)
         {
             try
@@ -303,7 +421,7 @@ namespace UninstallWizard
                     return uninstallProduct;
                 uninstallProduct.Manufacturer = (string)key.GetValue("Publisher");
                 DateTime installdate;
-                if (DateTime.TryParse((string)key.GetValue("InstallDate"), out installdate))
+                if (DateTime.TryParseExact((string)key.GetValue("InstallDate"), "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out installdate))
                     uninstallProduct.InstallDate = installdate;
                 var iconPath = (string)key.GetValue("DisplayIcon");
                 if (!string.IsNullOrEmpty(iconPath))
@@ -351,117 +469,7 @@ namespace UninstallWizard
 
                 uninstallProduct.Category = FindCategory(uninstallProduct);
 
-                if (key.Name.EndsWith("_is1"))
-                {
-                    int i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
-                    if (i > 4)
-                    {
-                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
-                        if (i < uninstallProduct.QuietUninstallCommandline.Length && uninstallProduct.QuietUninstallCommandline[i] == '"')
-                        {
-                            i += 1;
-                        }
-                        else
-                        {
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
-                            i += 2;
-                        }
-                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i, " /VERYSILENT /SUPPRESSMSGBOXES /NORESTART");
-                    }
-                }
-                else
-                {
-                    var dpc = uninstallProduct.DisplayName.ToLower();
-                    var cmd = uninstallProduct.UninstallCommandline.ToLower();
-
-                    if (dpc.Contains("adobe"))
-                        if (dpc.Contains("flash") || dpc.Contains("shockwave"))
-                        {
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline + " -uninstall";
-                            goto next0;
-                        }
-
-                    if (cmd.Contains("unwise.exe"))
-                    {
-                        var i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
-                        if (i > 4)
-                        {
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
-                            if (i < uninstallProduct.QuietUninstallCommandline.Length && uninstallProduct.QuietUninstallCommandline[i] == '"')
-                            {
-                                i += 1;
-                            }
-                            else
-                            {
-                                uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
-                                uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
-                                i += 2;
-                            }
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i, " /S");
-                        }
-                    }
-                    else if (cmd.Contains("msiexec.exe"))
-                    {
-                        var i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
-                        if (i > 4)
-                        {
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
-                            if (i < uninstallProduct.QuietUninstallCommandline.Length && uninstallProduct.QuietUninstallCommandline[i] == '"')
-                            {
-                                i += 1;
-                            }
-                            else
-                            {
-                                uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
-                                uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
-                                i += 2;
-                            }
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Insert(i, " /qn");
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Replace("/I", " /X");
-                            uninstallProduct.QuietUninstallCommandline = uninstallProduct.QuietUninstallCommandline.Replace("/i", " /X");
-                        }
-
-                    }
-                    else
-                    {
-                        string f = PathFromCommandline(uninstallProduct.UninstallCommandline).Trim();
-                        if (File.Exists(f))
-                        {
-                            using (FileStream x = File.OpenRead(f))
-                            {
-                                byte[] b = new byte[1024 * 1024];
-                                x.Read(b, 0, (int)Math.Min(1024 * 1024, x.Length));
-                                if (System.Text.Encoding.ASCII.GetString(b).Contains("Nullsoft.NSIS"))
-                                {
-                                    int i = uninstallProduct.UninstallCommandline.ToLower().IndexOf(".exe") + 4;
-                                    if (i > 4)
-                                    {
-                                        uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline;
-                                        if (i < uninstallProduct.QuietUninstallCommandline.Length &&
-                                            uninstallProduct.QuietUninstallCommandline[i] == '"')
-                                        {
-                                            i += 1;
-                                        }
-                                        else
-                                        {
-                                            uninstallProduct.QuietUninstallCommandline =
-                                                uninstallProduct.QuietUninstallCommandline.Insert(0, "\"");
-                                            uninstallProduct.QuietUninstallCommandline =
-                                                uninstallProduct.QuietUninstallCommandline.Insert(i + 1, "\"");
-                                            i += 2;
-                                        }
-
-                                        uninstallProduct.QuietUninstallCommandline =
-                                            uninstallProduct.QuietUninstallCommandline.Insert(i, " /S");
-                                    }
-                                }
-                            }
-                        }
-                    }
-                }
-
-                next0:
+                uninstallProduct.QuietUninstallCommandline = QuietCommandline(key.Name, uninstallProduct.DisplayName, uninstallProduct.UninstallCommandline);
 
                 uninstallProduct.ProgramPath = (string)key.GetValue("InstallLocation");
 
@@ -472,7 +480,7 @@ namespace UninstallWizard
                 }
                 else
                 {
-                    uninstallProduct.Size = key.GetValue("EstimatedSize") != null ? (Int32)key.GetValue("EstimatedSize") : 0;
+                    uninstallProduct.Size = SizeFromEstimatedSize(key.GetValue("EstimatedSize"));
                     AppSettings.SetSetting("SIZE." + uninstallProduct.RegKey, uninstallProduct.Size.ToString());
                     if (EnableAsyncSizeCalc && !string.IsNullOrEmpty(uninstallProduct.ProgramPath))
                     {
@@ -545,6 +553,14 @@ namespace UninstallWizard
             }
             return null;
         }
+        /// <summary>
+        /// EstimatedSize in the uninstall key is given in KB.
+        /// </summary>
+        internal static long SizeFromEstimatedSize(object estimatedSize)
+        {
+            return estimatedSize != null ? (Int32)estimatedSize * 1024L : 0;
+        }
+
         public delegate void SizeCheckDoneHandler();
 
         public event SizeCheckDoneHandler SizeCheckDone;
@@ -654,7 +670,7 @@ namespace UninstallWizard
 
         public bool IsSizeCalculating { get { return SizeTask != null && !SizeTask.IsCompleted; } }
 
-        private static string CleanUpDisplayName(string name)
+        internal static string CleanUpDisplayName(string name)
         {
             var regexp = "[\\d]+\\.{1}[\\d]+((\\.{1}[\\d]+)+)?";
             name = System.Text.RegularExpressions.Regex.Replace(name, regexp, "");
@@ -664,7 +680,7 @@ namespace UninstallWizard
             while (name.Contains("  "))
                 name = name.Replace("  ", " ");
             name = name.Trim(' ');
-            name = name.Trim('v');
+            name = System.Text.RegularExpressions.Regex.Replace(name, @"^[vV]\s|\s[vV]$", "");
             name = name.Trim('-');
             name = name.Trim(' ');
             name = name.Trim('-');
@@ -750,7 +766,7 @@ namespace UninstallWizard
             return null;
         }
 
-        private static string ExtractMsiProductCode(string commandline)
+        internal static string ExtractMsiProductCode(string commandline)
         {
             try
             {
@@ -802,19 +818,28 @@ namespace UninstallWizard
             return path.Trim();
         }
 
+        /// <summary>
+        /// Puts quotes around the program path of the command line, if it has none.
+        /// </summary>
+        internal static string QuoteCommandline(string commandline)
+        {
+            var checkPath = PathFromCommandline(commandline);
+            var pos = commandline.IndexOf(checkPath);
+            if (pos >= 0)
+            {
+                if (pos == 0 || commandline[pos - 1] != '"')
+                    commandline = commandline.Insert(pos++, "\"");
+                if (pos + checkPath.Length == commandline.Length || commandline[pos + checkPath.Length] != '"')
+                    commandline = commandline.Insert(pos + checkPath.Length, "\"");
+            }
+            return commandline;
+        }
+
         private void Uninstall(string commandline, UninstallDoneDelegate uninstallDone, UninstallCancelDelegate uninstallCancel)
         {
             try
             {
-                var checkPath = PathFromCommandline(commandline);
-                var pos = commandline.IndexOf(checkPath);
-                if (pos >= 0)
-                {
-                    if (pos == 0 || commandline[pos - 1] != '"')
-                        commandline = commandline.Insert(pos, "\"");
-                    if (pos + checkPath.Length == commandline.Length || commandline[pos + checkPath.Length] != '"')
-                        commandline = commandline.Insert(pos + checkPath.Length, "\"");
-                }
+                commandline = QuoteCommandline(commandline);
 
                 bool inProgress = true;
                 bool retryUnquoted = false;

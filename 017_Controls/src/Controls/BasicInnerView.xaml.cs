@@ -26,6 +26,7 @@ namespace SoftwareUpdate.Controls
       InitializeComponent();
       this.BtnBack.IsEnabled = false;
       this.BtnBack.Opacity = 0.5;
+      this.BtnBackText.Text = Prop.Resources.UIBtnCaption;
       this.BtnSubline.Text = Prop.Resources.UIBtnCaptionSubline0;
       this.BtnSubline.Opacity = 0.5;
       Loaded += BasicInnerView_Loaded;
@@ -89,7 +90,7 @@ namespace SoftwareUpdate.Controls
         this.BtnBack.Opacity = 1.0;
         this.BtnSubline.Opacity = 1.0;
         this.BtnBackText.Opacity = 1.0;
-        if (Protector.Instance.State == Protector.eProtectState.Ok)
+        if (Protector.Instance.State == Protector.eProtectState.Unlocked)
           return;
         this.ImgLock.Visibility = Visibility.Visible;
       }
@@ -97,10 +98,10 @@ namespace SoftwareUpdate.Controls
 
     private void Btn_Click(object sender, RoutedEventArgs e)
     {
-      if (Protector.Instance.State != Protector.eProtectState.Ok)
+      if (Protector.Instance.State != Protector.eProtectState.Unlocked)
       {
         UnlockableWindow.ClickUnlock();
-        if (Protector.Instance.State != Protector.eProtectState.Ok)
+        if (Protector.Instance.State != Protector.eProtectState.Unlocked)
           return;
         this.ImgLock.Visibility = Visibility.Collapsed;
       }

@@ -3,7 +3,10 @@ namespace SoftwareUpdate.Controls
   #region using
   using System.Windows;
   using System.Windows.Controls;
+  using System.Windows.Input;
+  using System.Windows.Media;
   using LorvoTia.Core.Helpers;
+  using SoftwareUpdate.UpdaterEngine;
 
   #endregion
 
@@ -23,6 +26,20 @@ namespace SoftwareUpdate.Controls
     }
 
     public DetailListItem() => this.InitializeComponent();
+
+    // ignore the update for the installed version of this product
+    private void Ignore_Click(object sender, MouseButtonEventArgs e)
+    {
+      UpdateMachine.Instance.SetOnBlacklist(DataSource);
+      UpdateMachine.Instance.UpdateProducts.Remove(DataSource);
+      DataSource.IsSelected = false;
+      SoftwareUpdateBase.Instance?.Refresh();
+      DependencyObject parent = this;
+      while (parent != null && !(parent is UpdateView))
+        parent = VisualTreeHelper.GetParent(parent);
+      (parent as UpdateView)?.Refresh();
+      e.Handled = true;
+    }
   }
   #endregion
 }

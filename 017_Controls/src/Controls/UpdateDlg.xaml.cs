@@ -6,7 +6,6 @@ namespace SoftwareUpdate.Controls
   using System.Threading.Tasks;
   using System.Windows;
   using System.Windows.Controls;
-  using SoftwareUpdate.UpdaterEngine.Helpers;
   using Tools = LorvoTia.Core.Helpers.Globals;
   using Prop = SoftwareUpdate.Properties;
   using LorvoTia.Core;
@@ -138,7 +137,7 @@ namespace SoftwareUpdate.Controls
       else
       {
         CurrentStep.Text = string.Format(Prop.Resources.DlgStep1Text, _products.Count);
-        CurrentStepContent.Text = Prop.Resources.DlgStep1Content;
+        CurrentStepContent.Text = string.Format(Prop.Resources.DlgStep1Content, _products.Count);
       }
       BtnNext1.Visibility = Visibility.Visible;
       BtnText.Visibility = Visibility.Visible;

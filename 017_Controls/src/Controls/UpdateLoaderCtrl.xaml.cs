@@ -23,6 +23,7 @@ namespace SoftwareUpdate.Controls
     public UpdateLoaderCtrl()
     {
       this.InitializeComponent();
+      this.CurrentStep.Text = Properties.Resources.LoaderText;
       Loaded += new RoutedEventHandler(this.UpdateLoaderCtrl_Loaded);
       if (UpdateLoaderCtrl._productsLoaded || this._loadTask != null)
         return;

@@ -77,11 +77,26 @@ namespace SoftwareUpdate.Controls
       else
       {
         filtered = _sortAscending
-          ? filtered.OrderBy(p => p.VersionAvailable, StringComparer.OrdinalIgnoreCase)
-          : filtered.OrderByDescending(p => p.VersionAvailable, StringComparer.OrdinalIgnoreCase);
+          ? filtered.OrderBy(p => p.VersionAvailable, Comparer<string>.Create(CompareVersions))
+          : filtered.OrderByDescending(p => p.VersionAvailable, Comparer<string>.Create(CompareVersions));
       }
 
       ItemList.ItemsSource = filtered.ToList();
+    }
+
+    // compares "1.10.2" after "1.9": numeric parts as numbers, others as text
+    private static int CompareVersions(string a, string b)
+    {
+      string[] pa = (a ?? "").Split('.', '-', ' '), pb = (b ?? "").Split('.', '-', ' ');
+      for (int i = 0; i < Math.Max(pa.Length, pb.Length); i++)
+      {
+        string x = i < pa.Length ? pa[i] : "", y = i < pb.Length ? pb[i] : "";
+        int c = long.TryParse(x, out long nx) && long.TryParse(y, out long ny)
+          ? nx.CompareTo(ny) : StringComparer.OrdinalIgnoreCase.Compare(x, y);
+        if (c != 0)
+          return c;
+      }
+      return 0;
     }
 
     private void UpdateSortArrows()

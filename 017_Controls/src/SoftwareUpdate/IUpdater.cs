@@ -9,6 +9,7 @@ namespace SoftwareUpdate
         int LastUpdatesFound { get; set; }
         void TerminateCurrentUpdateProcess();
         Task<bool> Update(UpdateProduct product);
+        event ProgressEventHandler Progress;
 
         public delegate void UpdaterCheckDoneEventHandler(object sender);
         public delegate void NewProductFoundEventHandler(object sender, IUpdaterEventArgs e);

@@ -9,7 +9,6 @@ using System.Windows.Controls;
 using System.Windows.Shapes;
 using LorvoTia.Core;
 using LorvoTia.Core.Helpers;
-using UninstallWizard.Helpers;
 using UninstallWizard.Properties;
 
 namespace UninstallWizard.Controls
@@ -72,20 +71,20 @@ namespace UninstallWizard.Controls
         private bool triedManual = false;
         private void NextProduct()
         {
-            Skipped = false;
             int justUninstalled = currentProduct - 1;
             if (justUninstalled >= 0 && !_dryRun)
             {
                 if (!Products[justUninstalled].IsInstalled) minSize += Products[justUninstalled].Size;
                 // if quiet installer failed, retry with manual
-                else if (!triedManual && Products[justUninstalled].IsQuietInstall)
+                else if (!triedManual && !Skipped && Products[justUninstalled].IsQuietInstall)
                 {
                     triedManual = true;
                     CurrentStepContent.Text = string.Format(Properties.Resources.DlgStep2ManualForced, Products[justUninstalled].DisplayName);
-                    Products[justUninstalled].StartUninstall(StartNextProduct, IsSkipped, forceManual: true);
+                    Products[justUninstalled].StartUninstall(StartNextProduct, IsSkipped, ForceManual: true);
                     return;
                 }
             }
+            Skipped = false;
             triedManual = false;
             
             if (currentProduct == Products.Count)

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using LorvoTia.Core.Helpers;
-using UninstallWizard.Helpers;
 using Window = System.Windows.Window;
 
 namespace UninstallWizard.Controls

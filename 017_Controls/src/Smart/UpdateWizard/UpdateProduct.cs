@@ -61,6 +61,12 @@ namespace SoftwareUpdate
             wingetLine = wingetLine.Remove(pos, wingetLine.Length - pos);
             VersionInstalled = VersionInstalled.Trim();
             wingetLine = wingetLine.Trim();
+            // winget marks a version below or above the known range with "< " or "> "
+            if (wingetLine.EndsWith("<") || wingetLine.EndsWith(">"))
+            {
+                VersionInstalled = wingetLine.Substring(wingetLine.Length - 1) + " " + VersionInstalled;
+                wingetLine = wingetLine.Remove(wingetLine.Length - 1).Trim();
+            }
             //id
             pos = wingetLine.LastIndexOf(' ');
             if (pos < 0)
@@ -72,7 +78,14 @@ namespace SoftwareUpdate
             Id = Id.Trim();
             //name
             Name = wingetLine.Trim();
-            LoadIcon();
+            try
+            {
+                LoadIcon();
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                // WPF is not at hand (tests): the product goes without icon
+            }
         }
 
         private void LoadIcon()

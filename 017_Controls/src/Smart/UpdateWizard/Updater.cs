@@ -37,7 +37,14 @@ namespace SoftwareUpdate
         {
             LastUpdatesFound = 0;
             ProgressChange(0, IUpdater.ProgressStep.SearchUpgrades);
-            AsyncCheck();
+            try
+            {
+                AsyncCheck();
+            }
+            catch (Exception ex)
+            {
+                LorvoTia.Core.Helpers.Logger.Instance.Exception(ex, "Updater check");
+            }
             ProgressChange(100, IUpdater.ProgressStep.SearchUpgrades);
             if (UpdaterCheckDone != null)
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Configuration;
 using System.Net.Http;
 using System.Web;
 using LorvoTia.Core.Helpers;
@@ -65,11 +66,13 @@ namespace SoftwareUpdate.UpdaterEngine
                 {
                     UpdateProducts.Add(e.Product);
                 }
-                if (!IsOnlineCounted(e.Product))
+                // base address of the package statistics, e.g. https://host/api/package/ (no key, no post)
+                string statisticsUrl = ConfigurationManager.AppSettings["PackageStatisticsURL"];
+                if (!string.IsNullOrEmpty(statisticsUrl) && !IsOnlineCounted(e.Product))
                 {
                     try
                     {
-                        _httpClient.PostAsync("https://login.example/api/package/" + HttpUtility.UrlEncode(e.Product.Id) + "/increment", null).GetAwaiter().GetResult();
+                        _httpClient.PostAsync(statisticsUrl + HttpUtility.UrlEncode(e.Product.Id) + "/increment", null).GetAwaiter().GetResult();
                         SetOnOnlineCounted(e.Product);
                     }
                     catch (Exception exc)

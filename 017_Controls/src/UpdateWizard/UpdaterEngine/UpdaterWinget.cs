@@ -29,7 +29,6 @@ namespace SoftwareUpdate.UpdaterEngine
             {
                 Logger.Instance.Info("GetUpgrades");
             }
-            bool hasFoundSomething = false;
             using (var p = new Process())
             {
                 p.StartInfo = new ProcessStartInfo
@@ -43,51 +42,61 @@ namespace SoftwareUpdate.UpdaterEngine
                 };
 
                 p.Start();
-                string result = "";
-                List<string> allResults = new List<string>();
-                int headIndex = -1;
-                while ((result = p.StandardOutput.ReadLine()) != null)
-                {
-                    if (headIndex < 0 && result.StartsWith("----"))
-                    {
-                        headIndex = allResults.Count - 1;
-                    }
-                    else
-                    {
-                        if (!IsProgressLine(result, IUpdater.ProgressStep.SearchUpgrades))
-                        {
-                            allResults.Add(result);
-                        }
-                    }
-                }
-
-                //remove all first lines incl. headline "----- ...."
-                allResults.RemoveRange(0, headIndex + 1);
-
-                if (headIndex >= 0)
-                {
-                    foreach (var line in allResults)
-                    {
-                        try
-                        {
-                            var product = new UpdateProduct(this, line);
-                            if (!string.IsNullOrEmpty(product.Id) && !UpdateMachine.Instance.IsOnBlacklist(product))
-                            {
-                                if (!noEvent)
-                                {
-                                    ProductFound(product);
-                                }
-                            }
-                        }
-                        catch
-                        {
-                        }
-                        hasFoundSomething = true;
-                    }
-                }
+                bool hasFoundSomething = ReadUpgrades(p.StandardOutput, noEvent);
                 p.WaitForExit();
                 return hasFoundSomething;
             }
+        }
+
+        /// <summary>
+        /// Reads the table(s) of "winget list --upgrade-available"; true if any line follows the first head line.
+        /// </summary>
+        internal bool ReadUpgrades(System.IO.TextReader output, bool noEvent)
+        {
+            bool hasFoundSomething = false;
+            string result = "";
+            List<string> allResults = new List<string>();
+            int headIndex = -1;
+            while ((result = output.ReadLine()) != null)
+            {
+                if (headIndex < 0 && result.StartsWith("----"))
+                {
+                    headIndex = allResults.Count - 1;
+                }
+                else
+                {
+                    if (!IsProgressLine(result, IUpdater.ProgressStep.SearchUpgrades))
+                    {
+                        allResults.Add(result);
+                    }
+                }
+            }
+
+            //remove all first lines incl. headline "----- ...."
+            allResults.RemoveRange(0, headIndex + 1);
+
+            if (headIndex >= 0)
+            {
+                foreach (var line in allResults)
+                {
+                    try
+                    {
+                        var product = new UpdateProduct(this, line);
+                        if (!string.IsNullOrEmpty(product.Id) && !UpdateMachine.Instance.IsOnBlacklist(product))
+                        {
+                            if (!noEvent)
+                            {
+                                ProductFound(product);
+                            }
+                        }
+                    }
+                    catch
+                    {
+                    }
+                    hasFoundSomething = true;
+                }
+            }
+            return hasFoundSomething;
         }
         private bool IsProgressLine(string line, IUpdater.ProgressStep progressStep)
         {
@@ -112,12 +121,12 @@ namespace SoftwareUpdate.UpdaterEngine
             return false;
         }
       
-        private async Task<bool> HandleOutput(Process p)
+        internal async Task<bool> HandleOutput(System.IO.TextReader output)
         {
             bool wasProgress = false;
             bool installReported = false;
             string line;
-            while ((line = await p.StandardOutput.ReadLineAsync()) != null)
+            while ((line = await output.ReadLineAsync()) != null)
             {
                 if (IsProgressLine(line, IUpdater.ProgressStep.Download))
                 {
@@ -151,19 +160,7 @@ namespace SoftwareUpdate.UpdaterEngine
                     };
 
                     p.Start();
-                    string hash = null;
-                    string line;
-                    while ((line = p.StandardOutput.ReadLine()) != null)
-                    {
-                        if (line.IndexOf("sha256", System.StringComparison.OrdinalIgnoreCase) >= 0)
-                        {
-                            var match = System.Text.RegularExpressions.Regex.Match(line, @"[0-9a-fA-F]{64}");
-                            if (match.Success)
-                            {
-                                hash = match.Value.ToLowerInvariant();
-                            }
-                        }
-                    }
+                    string hash = ReadInstallerHash(p.StandardOutput);
                     if (!p.WaitForExit(15000))
                     {
                         try { p.Kill(); } catch { }
@@ -177,6 +174,24 @@ namespace SoftwareUpdate.UpdaterEngine
                 Logger.Instance.Error("GetInstallerHash failed: " + ex.Message);
                 return null;
             }
+        }
+
+        internal static string ReadInstallerHash(System.IO.TextReader output)
+        {
+            string hash = null;
+            string line;
+            while ((line = output.ReadLine()) != null)
+            {
+                if (line.IndexOf("sha256", System.StringComparison.OrdinalIgnoreCase) >= 0)
+                {
+                    var match = System.Text.RegularExpressions.Regex.Match(line, @"[0-9a-fA-F]{64}");
+                    if (match.Success)
+                    {
+                        hash = match.Value.ToLowerInvariant();
+                    }
+                }
+            }
+            return hash;
         }
 
         // Monitors real download progress via Windows' built-in Delivery Optimization service.
@@ -222,30 +237,7 @@ while ($true) {
                 Logger.Instance.Debug("DO Monitor started for hash: " + hash);
                 try
                 {
-                    long prevDownloaded = -1;
-                    string line;
-                    while ((line = await p.StandardOutput.ReadLineAsync()) != null)
-                    {
-                        if (line.StartsWith("DO|"))
-                        {
-                            string[] parts = line.Split('|');
-                            if (parts.Length == 3 &&
-                                long.TryParse(parts[1], out long downloaded) &&
-                                long.TryParse(parts[2], out long total) &&
-                                total > 0)
-                            {
-                                // Only trust the reading if bytes are actually growing
-                                // Prevents 100% from a stale/completed entry in DO's list
-                                if (prevDownloaded >= 0 && downloaded > prevDownloaded)
-                                {
-                                    double progress = (double)downloaded / total * 100.0;
-                                    ProgressChange(System.Math.Min(progress, 99.0), IUpdater.ProgressStep.Download, downloaded, total);
-                                    _doMonitorActive = true;
-                                }
-                                prevDownloaded = downloaded;
-                            }
-                        }
-                    }
+                    await ReadDeliveryOptimization(p.StandardOutput);
                 }
                 catch (System.Exception ex)
                 {
@@ -256,6 +248,37 @@ while ($true) {
                     registration.Dispose();
                     try { if (!p.HasExited) p.Kill(); } catch { }
                     Logger.Instance.Debug("DO Monitor stopped");
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads the monitor's "DO|downloaded|total" lines and reports the download progress.
+        /// </summary>
+        internal async Task ReadDeliveryOptimization(System.IO.TextReader output)
+        {
+            long prevDownloaded = -1;
+            string line;
+            while ((line = await output.ReadLineAsync()) != null)
+            {
+                if (line.StartsWith("DO|"))
+                {
+                    string[] parts = line.Split('|');
+                    if (parts.Length == 3 &&
+                        long.TryParse(parts[1], out long downloaded) &&
+                        long.TryParse(parts[2], out long total) &&
+                        total > 0)
+                    {
+                        // Only trust the reading if bytes are actually growing
+                        // Prevents 100% from a stale/completed entry in DO's list
+                        if (prevDownloaded >= 0 && downloaded > prevDownloaded)
+                        {
+                            double progress = (double)downloaded / total * 100.0;
+                            ProgressChange(System.Math.Min(progress, 99.0), IUpdater.ProgressStep.Download, downloaded, total);
+                            _doMonitorActive = true;
+                        }
+                        prevDownloaded = downloaded;
+                    }
                 }
             }
         }
@@ -321,7 +344,7 @@ while ($true) {
                         doMonitorTask = MonitorDownloadProgress(hash, cts.Token);
                     }
 
-                    bool progressStarted = await HandleOutput(p);
+                    bool progressStarted = await HandleOutput(p.StandardOutput);
 
                     cts.Cancel();
                     if (doMonitorTask != null)
@@ -355,8 +378,7 @@ while ($true) {
                     }
                     else
                     {
-                        UpdateMachine.Instance.SetOnBlacklist(product);
-                        return true;
+                        Logger.Instance.Error("Upgrade failed, still upgradable: " + product.Id);
                     }
                     return upgradeSuccessful;
                 }
