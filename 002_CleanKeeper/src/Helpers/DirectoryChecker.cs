@@ -21,7 +21,7 @@ namespace CleanKeeper.Helpers
                     (System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + _separatorChar).ToLower(),
                     (System.Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + _separatorChar).ToLower(),
                     (System.Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + _separatorChar).ToLower(),
-                }
+                }.Where(directory => directory.Length > 1).ToList() //A special folder this system lacks would forbid the whole drive
             );
 
         private static System.Collections.ObjectModel.ReadOnlyCollection<string> _forbiddenUserDirectories = null;

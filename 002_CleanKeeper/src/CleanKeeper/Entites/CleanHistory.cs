@@ -70,9 +70,6 @@ namespace CleanKeeper
                         AddLoaded(splitted[0], splitted[1]);
                     }
                 }
-
-                //Saved --> file no longer needed
-                File.Delete(filename); 
             }
         }
 
@@ -97,6 +94,7 @@ namespace CleanKeeper
         public void Add(string FullSourcePath, string FullDestinationPath)
         {
             Entries.Insert(0, new CleanHistoryEntry(this, FullSourcePath, System.IO.Path.GetDirectoryName(FullDestinationPath)));
+            Save();
         }
 
         /// <summary>
@@ -136,6 +134,10 @@ namespace CleanKeeper
             if (lines.Count > 0)
             {
                 File.WriteAllLines(Path.Combine(SaveFolder, "history.sgd"), lines);
+            }
+            else
+            {
+                File.Delete(Path.Combine(SaveFolder, "history.sgd"));
             }
         }
 

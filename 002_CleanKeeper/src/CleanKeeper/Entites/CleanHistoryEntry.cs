@@ -71,6 +71,7 @@ namespace CleanKeeper
                     if (smallFile.Length == bigFile.Length)
                     {
                         File.Delete(fileName);
+                        Reverted = true;
                         _historyHost?.Add(fileName, Source);
                     }
                     
@@ -78,6 +79,7 @@ namespace CleanKeeper
                 else
                 {
                     File.Move(fileName, Source);
+                    Reverted = true;
                     _historyHost?.Add(fileName, Source);
                 }
             }
@@ -85,7 +87,6 @@ namespace CleanKeeper
             {
                 System.Diagnostics.Debug.Assert(false, ex.Message);
             }
-            Reverted = true;
         }
     }
 }

@@ -176,12 +176,12 @@ namespace CleanKeeper
             if (!String.IsNullOrEmpty(Exts))
             {
                 var extension = Path.GetExtension(Filename).ToLower();
-                result = extension.Length > 0 && Exts.Contains(extension);
+                result = extension.Length > 0 && Exts.Contains(extension + ".");
             }
             //Overwrite if we search by Filename
             if (!String.IsNullOrEmpty(NameContains))
             {
-                result = Path.GetFileNameWithoutExtension(Filename).ToLower().Contains(NameContains);
+                result = (result || String.IsNullOrEmpty(Exts)) && Path.GetFileNameWithoutExtension(Filename).ToLower().Contains(NameContains.ToLower());
             }                
             return result;
         }

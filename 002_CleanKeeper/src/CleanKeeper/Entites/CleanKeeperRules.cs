@@ -215,8 +215,8 @@ namespace CleanKeeper
             var i = Rules.IndexOf(oldRule);
             if (i >= 0)
             {
-                Remove(oldRule);
                 Rules.Insert(i, newRule);
+                Remove(oldRule);
             }
         }
 

@@ -1,55 +1,22 @@
-using System.IO.Compression;
-using System.Windows;
 using System.Windows.Controls;
-using LorvoTia.Core;
 
 namespace CleanKeeper.Controls
 {
-    public partial class CleanHistoryListItem : UserControl
+    public partial class CleanHistoryList : UserControl
     {
-        
+        public static CleanHistoryList GlobalHistoryList;
 
-        public static readonly DependencyProperty DataSourceProperty =
-             DependencyProperty.Register("DataSource",
-                                     typeof(CleanHistoryEntry),
-                                     typeof(CleanHistoryListItem)
-                                    );
-
-        public CleanHistoryEntry DataSource
+        public CleanHistoryList()
         {
-            get { return (CleanHistoryEntry)GetValue(DataSourceProperty); }
-            set { SetValue(DataSourceProperty, value); }
-        }
-
-        public CleanHistoryListItem()
-        {
+            GlobalHistoryList = this;
             InitializeComponent();
-            Loaded += CleanHistoryListItem_Loaded;
+            Refresh();
         }
 
-        private void CleanHistoryListItem_Loaded(object sender, RoutedEventArgs e)
+        public void Refresh()
         {
-            if (DataSource.Reverted)
-            {
-                BtnRevert.IsEnabled = false;
-                BtnRevert.Opacity = 0.5;
-                TextDecorationCollection temp = new TextDecorationCollection(Text.TextDecorations);
-                temp.Add(TextDecorations.Strikethrough);
-                Text.TextDecorations = temp;
-            }
-
-            Icon.Source = DefaultIcons.GetStockIcon(DataSource.Dest, 0u);
-        }
-
-        private void BtnRevert_Click(object sender, RoutedEventArgs e)
-        {
-            DataSource.Revert();
-            BtnRevert.IsEnabled = false;
-            BtnRevert.Opacity = 0.5;
-            TextDecorationCollection temp = new TextDecorationCollection(Text.TextDecorations);
-            temp.Add(TextDecorations.Strikethrough);
-            Text.TextDecorations = temp;
-            CleanHistoryList.GlobalHistoryList?.Refresh();
+            ItemList.ItemsSource = null;
+            ItemList.ItemsSource = CleanHistory.Instance.Entries;
         }
     }
 }

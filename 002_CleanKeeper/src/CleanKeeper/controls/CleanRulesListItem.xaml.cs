@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO.Compression;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media.Imaging;
 using LorvoTia.Core;
+using LorvoTia.Core.Helpers;
 
 namespace CleanKeeper.Controls
 {
@@ -24,6 +26,9 @@ namespace CleanKeeper.Controls
         public CleanRulesListItem()
         {
             InitializeComponent();
+            BtnUpImage.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "BtnUp.png")));
+            BtnEditImage.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "BtnEdit.png")));
+            BtnRemoveImage.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "BtnRemove.png")));
             Loaded += CleanRulesListItem_Loaded;
         }
 
