@@ -29,6 +29,7 @@ namespace CloudService
 		private readonly HttpListener _listener = new HttpListener();
 		private readonly string _token;
 		private long _seq;
+		private long _validSince;
 
 		/// <summary>Base address, e.g. "http://127.0.0.1:1234/".</summary>
 		public string Url { get; }
@@ -82,6 +83,12 @@ namespace CloudService
 			}
 		}
 
+		/// <summary>Change tokens handed out so far stop working (as the services do after a while): 410.</summary>
+		public void ExpireChangeTokens()
+		{
+			lock (_items) _validSince = _seq + 1;
+		}
+
 		private Item Find(string id) => _items.FirstOrDefault(i => i.Id == id && !i.Deleted);
 
 		private string FullPath(Item item)
@@ -99,6 +106,8 @@ namespace CloudService
 		{
 			long[] c = (string.IsNullOrEmpty(cursor) ? "0:0:0" : cursor).Split(':').Select(long.Parse).ToArray();
 			long since = c[0], offset = c[1], end = c[2] == 0 ? _seq : c[2];
+			if (since > 0 && since < _validSince)
+				throw new TimeoutException("change token expired");
 			List<Item> all = _items.Where(i => i.Seq > since && i.Seq <= end && (since > 0 || !i.Deleted)).OrderBy(i => i.Seq).ToList();
 			List<Item> page = all.Skip((int)offset).Take(PageSize).ToList();
 			ItemsServed += page.Count;
@@ -143,7 +152,7 @@ namespace CloudService
 			}
 			catch (Exception ex)
 			{
-				(status, answer) = (500, new JObject { ["error"] = ex.Message });
+				(status, answer) = (ex is TimeoutException ? 410 : 500, new JObject { ["error"] = ex.Message });
 			}
 
 			context.Response.StatusCode = status;

@@ -107,6 +107,26 @@ namespace LorvoTia.Tests.CloudManager
         [InlineData("onedrive")]
         [InlineData("dropbox")]
         [InlineData("googledrive")]
+        public async Task AnExpiredChangeTokenListsEverythingAgain(string provider)
+        {
+            var cloud = await Connect(provider);
+            await cloud.GetFilesAsync();
+            stub.ExpireChangeTokens();
+            stub.AddFile(photos, "new.png", 10);
+
+            var files = await cloud.GetFilesAsync();
+
+            Assert.Equal(6, files.Count);
+            Assert.Contains("/Photos/new.png", files.Select(FullPath));
+            int served = stub.ItemsServed;
+            Assert.Equal(6, (await cloud.GetFilesAsync()).Count);
+            Assert.Equal(0, stub.ItemsServed - served);
+        }
+
+        [Theory]
+        [InlineData("onedrive")]
+        [InlineData("dropbox")]
+        [InlineData("googledrive")]
         public async Task DeleteRemovesTheFileAndItemUrlsOpenTheWebApp(string provider)
         {
             var cloud = await Connect(provider);
