@@ -40,6 +40,8 @@ namespace LorvoTia.Manager
 			SmartTools.Add(new SmartDiskView.SmartDiskViewBase());
 			SmartTools.Add(new MediaFilesManager.MediaFilesManagerBase());
 			SmartTools.Add(new CloudManager.CloudManagerBase());
+			SmartTools.Add(new UninstallWizard.UninstallWizardBase());
+			SmartTools.Add(new SoftwareUpdate.SoftwareUpdateBase());
 
 			#endregion
 		}
