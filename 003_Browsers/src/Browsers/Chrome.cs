@@ -10,7 +10,7 @@ namespace BrowserCleaner.Browsers
     [ExcludeFromCodeCoverage]
     internal class Chrome : Browser
     {
-        private string DatabaseLocation => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"google\chrome\user data\default");
+        private string DatabaseLocation => Path.Combine(LocalAppData, @"google\chrome\user data\default");
 
         public override string DisplayName => "Google Chrome";
 
@@ -52,7 +52,7 @@ namespace BrowserCleaner.Browsers
 
         protected override int GetCache()
         {
-            var cacheFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Google\Chrome\User Data\Default\Cache");
+            var cacheFolderPath = Path.Combine(LocalAppData, @"Google\Chrome\User Data\Default\Cache");
             if (Directory.Exists(cacheFolderPath))
             {
                 return Directory.EnumerateFiles(cacheFolderPath, "*.*", SearchOption.AllDirectories).Count();
@@ -163,7 +163,7 @@ namespace BrowserCleaner.Browsers
 
         protected override int SolveCache()
         {
-            var cacheFolderPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Google\Chrome\User Data\Default\Cache");
+            var cacheFolderPath = Path.Combine(LocalAppData, @"Google\Chrome\User Data\Default\Cache");
             if (Directory.Exists(cacheFolderPath))
             {
                 foreach (var file in Directory.EnumerateFiles(cacheFolderPath, "*.*", SearchOption.AllDirectories).ToList())
@@ -219,7 +219,7 @@ namespace BrowserCleaner.Browsers
                         sqliteCommand.ExecuteNonQuery();
 
                         sqliteCommand.CommandTimeout = 1;
-                        sqliteCommand.CommandText = "DELETE FROM segments";
+                        sqliteCommand.CommandText = "DELETE FROM downloads_url_chains";
                         sqliteCommand.ExecuteNonQuery();
                     }
                 }
@@ -242,9 +242,20 @@ namespace BrowserCleaner.Browsers
                         sqliteCommand.CommandTimeout = 1;
                         sqliteCommand.CommandText = "DELETE FROM autofill";
                         sqliteCommand.ExecuteNonQuery();
+                    }
+                }
+            }
 
+            var historyPath = Path.Combine(DatabaseLocation, "History");
+            if (File.Exists(historyPath))
+            {
+                using (var sqliteConnection = new SQLiteConnection($"DataSource={historyPath}; Version=3;"))
+                {
+                    sqliteConnection.Open();
+                    using (var sqliteCommand = sqliteConnection.CreateCommand())
+                    {
                         sqliteCommand.CommandTimeout = 1;
-                        sqliteCommand.CommandText = "DELETE FROM autofill_dates";
+                        sqliteCommand.CommandText = "DELETE FROM keyword_search_terms";
                         sqliteCommand.ExecuteNonQuery();
                     }
                 }

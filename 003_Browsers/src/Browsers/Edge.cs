@@ -17,7 +17,7 @@ namespace BrowserCleaner.Browsers
 
         private List<string> _downloadHistory;
 
-        private string AppData => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Packages", "Microsoft.MicrosoftEdge_8wekyb3d8bbwe");
+        private string AppData => Path.Combine(LocalAppData, "Packages", "Microsoft.MicrosoftEdge_8wekyb3d8bbwe");
 
         public override string DisplayName => "Microsoft Edge";
 

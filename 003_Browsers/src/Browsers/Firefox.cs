@@ -10,7 +10,7 @@ namespace BrowserCleaner.Browsers
     [ExcludeFromCodeCoverage]
     internal class Firefox : Browser
     {
-        private string DatabaseLocation => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"mozilla\firefox");
+        private string DatabaseLocation => Path.Combine(RoamingAppData, @"mozilla\firefox");
 
         public override string DisplayName => "Firefox";
 
@@ -66,7 +66,7 @@ namespace BrowserCleaner.Browsers
         protected override int GetCache()
         {
             int total = 0;
-            foreach (var directory in Directory.EnumerateDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Mozilla\Firefox"), "cache2", SearchOption.AllDirectories))
+            foreach (var directory in Directory.EnumerateDirectories(Path.Combine(LocalAppData, @"Mozilla\Firefox"), "cache2", SearchOption.AllDirectories))
             {
                 total += Directory.EnumerateFiles(directory, "*.*", SearchOption.AllDirectories).Count();
             }
@@ -156,7 +156,7 @@ namespace BrowserCleaner.Browsers
         protected override int SolveCache()
         {
             int total = 0;
-            foreach (var directory in Directory.EnumerateDirectories(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"Mozilla\Firefox"), "cache2", SearchOption.AllDirectories))
+            foreach (var directory in Directory.EnumerateDirectories(Path.Combine(LocalAppData, @"Mozilla\Firefox"), "cache2", SearchOption.AllDirectories))
             {
                 foreach (var file in Directory.EnumerateFiles(directory, "*.*", SearchOption.AllDirectories))
                 {

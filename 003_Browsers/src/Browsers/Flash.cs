@@ -16,7 +16,7 @@ namespace BrowserCleaner.Browsers
 
         protected override bool IsInstalled => Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Macromedia\FlashPlayer") != null;
 
-        private string AppData => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"macromedia\flash player");
+        private string AppData => Path.Combine(RoamingAppData, @"macromedia\flash player");
 
         protected override bool SupportsCookies => false;
 
@@ -66,7 +66,7 @@ namespace BrowserCleaner.Browsers
             {
                 // Some items are locked, solve what we can...
                 var files = Directory.EnumerateFiles(AppData, "*.*", SearchOption.AllDirectories).ToList();
-                files.RemoveAll(m => m.Contains("settings.sol"));
+                files.RemoveAll(m => m.Contains(@"macromedia.com\support\flashplayer\sys\settings.sol"));
 
                 foreach (var file in files)
                 {

@@ -29,6 +29,8 @@ namespace LorvoTia.Manager
 		private SmartManager()
 		{
 			#region smart checks
+			SmartChecks.Add(new BrowserCleaner.BrowserCleanerBase());
+			SmartChecks.Add(new SmartCleaner.SmartCleanerBase());
 
 			#endregion
 

@@ -11,6 +11,7 @@ namespace SmartCleaner.Controls
     public BasicInnerView()
     {
       InitializeComponent();
+      Headline.Text = Properties.Resources.SmartCheckName;
     }
 
     public void AddControl(Control control)
