@@ -44,6 +44,8 @@ namespace LorvoTia.Manager
 			SmartTools.Add(new CloudManager.CloudManagerBase());
 			SmartTools.Add(new UninstallWizard.UninstallWizardBase());
 			SmartTools.Add(new SoftwareUpdate.SoftwareUpdateBase());
+			SmartTools.Add(new DuplicateFinder.DuplicateFinderBase());
+			SmartTools.Add(new CleanKeeper.CleanKeeperBase());
 
 			#endregion
 		}

@@ -95,7 +95,7 @@ namespace DuplicateFinder
                         cleanSuccess = false;
 
                         BasicOuterView.AddControl(_initLabel);
-                        progressCtrl.SetProgressDispatched(0);
+                        progressCtrl.SetProgressDispatched(0, "");
 
                         _fileListCreator = null;
                         _duplicateFinderAlgorithm = null;
@@ -107,7 +107,7 @@ namespace DuplicateFinder
                         Canceled = false;
                         BasicOuterView.ResetControl();
                         BasicOuterView.AddControl(progressCtrl);
-                        progressCtrl.SetProgressDispatched(0);
+                        progressCtrl.SetProgressDispatched(0, "");
 
                         Task.Factory.StartNew(() =>
                         {
@@ -147,7 +147,7 @@ namespace DuplicateFinder
                         cleanSuccess = false;
                         BasicOuterView.ResetControl();
                         BasicOuterView.AddControl(progressCtrl);
-                        progressCtrl.SetProgressDispatched(0);
+                        progressCtrl.SetProgressDispatched(0, "");
 
                         Task.Factory.StartNew(() =>
                         {
@@ -170,10 +170,17 @@ namespace DuplicateFinder
                                     // Check if file should be deleted
                                     if (fileInfo.IsSelected)
                                     {
-                                        deletedFiles++;
-                                        deletedBytes += fileInfo.Size;
-                                        deleteConditionSuccess = true;
-                                        fileInfo.DeleteFile();
+                                        try
+                                        {
+                                            fileInfo.DeleteFile();
+                                            deletedFiles++;
+                                            deletedBytes += fileInfo.Size;
+                                            deleteConditionSuccess = true;
+                                        }
+                                        catch (Exception ex)
+                                        {
+                                            Logger.Instance.Exception(ex, "DeleteFile");
+                                        }
                                     }
 
                                     var progressText = string.Format(Resources.DuplicateSkipped, duplicate.Original.Name);
@@ -191,7 +198,7 @@ namespace DuplicateFinder
                             {
                                 cleanSuccesText = string.Format(Resources.ResultText, deletedFiles.ToString(), Globals.SizeInBytesToString(deletedBytes, true));
                                 cleanSuccess = true;
-                                Firework.Fire(true);
+                                LorvoTia.Core.Firework.Fire(true);
                                 Dispatched_Next();
                             }
                             else
@@ -279,7 +286,7 @@ namespace DuplicateFinder
                     State = DuplicateFinderState.Init;
                     break;
                 case DuplicateFinderState.Cleaning:
-                    State = DuplicateFinderState.ResultView;
+                    //The cleaning task goes back to the rebuilt result list itself
                     break;
 
                 default:
@@ -334,7 +341,7 @@ namespace DuplicateFinder
                     selectedCount += item.Elements.Count(m => m.IsSelected == true);
                 }
 
-                if (LorvoTia.Core.MessageBox.WorkingThreadShowConfirmation(string.Format(Resources.Confirmation, selectedCount.ToString())) == System.Windows.MessageBoxResult.OK)
+                if (LorvoTia.Core.MessageBox.WorkingThreadShowConfirmation(string.Format(Resources.Confirmation, selectedCount.ToString()), Resources.SmartToolName) == System.Windows.MessageBoxResult.OK)
                 {
                     State = State + 1;
                 }

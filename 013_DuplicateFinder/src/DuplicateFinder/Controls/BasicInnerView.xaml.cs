@@ -13,6 +13,7 @@ namespace DuplicateFinder.Controls
         public BasicInnerView()
         {
             InitializeComponent();
+            ImgLock.Source = new System.Windows.Media.Imaging.BitmapImage(new Uri(System.IO.Path.Combine(LorvoTia.Core.Helpers.Globals.AbsoluteResourcesDirectory, "lock.png")));
             GridBtn.Opacity = 1;
             BtnAction.IsEnabled = true;
             TextBtnAction.Text = Properties.Resources.BtnOpen;
@@ -64,7 +65,7 @@ namespace DuplicateFinder.Controls
                     {
                         GridBtnAction.Opacity = 1;
                         BtnAction.IsEnabled = true;
-                        if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Valid)
+                        if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                         {
                             ImgLock.Visibility = Visibility.Visible;
                         }
@@ -103,7 +104,7 @@ namespace DuplicateFinder.Controls
             {
                 case DuplicateFinderStateManager.DuplicateFinderState.Init:
                 case DuplicateFinderStateManager.DuplicateFinderState.Done:
-                    if (Helpers.FolderPicker.ShowDialog(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)) == System.Windows.Forms.DialogResult.None)
+                    if (Helpers.FolderPicker.ShowDialog(Environment.GetFolderPath(Environment.SpecialFolder.MyPictures)) != Helpers.FolderPicker.FolderPickerResult.Closed) //NotAllowed: the scan reports ResultForbidden
                     {
                         DuplicateFinderStateManager.Instance.SetFolder(Helpers.FolderPicker.GetSelectedFolder());
                         DuplicateFinderStateManager.Instance.Next();
@@ -113,10 +114,10 @@ namespace DuplicateFinder.Controls
                     DuplicateFinderStateManager.Instance.Cancel();
                     break;
                 case DuplicateFinderStateManager.DuplicateFinderState.ResultView:
-                    if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Valid)
+                    if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                     {
                         UnlockableWindow.ClickUnlock();
-                        if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Valid)
+                        if (SmartProtect.Protector.Instance.State != SmartProtect.Protector.eProtectState.Unlocked)
                         {
                             return;
                         }

@@ -112,7 +112,7 @@ namespace DuplicateFinder.FileSystem
             if (DateTime.Now - ProgressDelay > lastProgressTime)
             {
                 lastProgressTime = DateTime.Now;
-                setProgress(progress, currentPath);
+                if (!setProgress(progress, currentPath)) throw new OperationCanceledException();
             }
         }
 

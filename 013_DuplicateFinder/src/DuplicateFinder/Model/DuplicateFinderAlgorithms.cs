@@ -176,7 +176,7 @@ namespace DuplicateFinder.Model
                     break;
                 else
                 {
-                    if (!this.setProgress(((double)++index / (double)totalCount * progressFactor + progressOffset), Properties.Resources.ProgressAlgo))
+                    if (!this.setProgress(((double)++index / (double)totalCount * progressFactor + progressOffset), string.Format(Properties.Resources.ProgressAlgo, index * 100 / totalCount)))
                         return new ConcurrentDictionary<string, FileInfo[]>();
                     try
                     {
@@ -185,7 +185,7 @@ namespace DuplicateFinder.Model
                             filesByHash.Add(hash, new List<FileInfo>());
                         filesByHash[hash].Add(file);
                     }
-                    catch (ArgumentNullException) { }
+                    catch (Exception) { }
                 }
             }
             foreach (var pair2 in filesByHash)
