@@ -26,5 +26,10 @@ namespace RegistryCleaner.Controls
         {
             DataContext = DataSource;
         }
+
+        private void SwitchButton_Click(object sender, RoutedEventArgs e)
+        {
+            DataSource.IsActive = (sender as LorvoTia.Core.Controls.SwitchButton).IsChecked;
+        }
     }
 }

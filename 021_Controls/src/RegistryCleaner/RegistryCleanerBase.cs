@@ -54,7 +54,7 @@ namespace RegistryCleaner
         /// <returns></returns>
         private bool IsCancel()
         {
-            return (State == ISmartCheck.eSmartCheckState.PerformCancel);
+            return (State == ISmartCheck.eSmartCheckState.Canceling);
         }
 
         /// <summary>
@@ -77,11 +77,11 @@ namespace RegistryCleaner
             if (count > 0)
             {
                 CurrentResultText =  String.Format(Properties.Resources.SmartCheckResultText, count);
-                return ISmartCheck.eResultState.Problems_found;
+                return ISmartCheck.eResultState.Bad;
             }
 
             CurrentResultText = Properties.Resources.SmartCheckSuccessText;
-            return ISmartCheck.eResultState.Ok;
+            return ISmartCheck.eResultState.Good;
         }
 
         protected override System.Windows.Controls.Control CreateNewDetailCtrl()
@@ -97,21 +97,21 @@ namespace RegistryCleaner
             if (count > 0)
             {
                 CurrentResultText = String.Format(Properties.Resources.SmartCheckResultText, count);
-                ResultState = ISmartCheck.eResultState.Problems_found;
+                ResultState = ISmartCheck.eResultState.Bad;
 
-                if (State == ISmartCheck.eSmartCheckState.Checked_and_ok)
+                if (State == ISmartCheck.eSmartCheckState.Solved)
                 {
-                    State = ISmartCheck.eSmartCheckState.Finished_check;
+                    State = ISmartCheck.eSmartCheckState.Checked;
                 }
              }
             else
             {
                 CurrentResultText = Properties.Resources.SmartCheckSuccessText;
-                ResultState = ISmartCheck.eResultState.Ok;
+                ResultState = ISmartCheck.eResultState.Good;
 
-                if (State == ISmartCheck.eSmartCheckState.Finished_check)
+                if (State == ISmartCheck.eSmartCheckState.Checked)
                 {
-                    State = ISmartCheck.eSmartCheckState.Checked_and_ok;
+                    State = ISmartCheck.eSmartCheckState.Solved;
                 }
             }
 
@@ -128,11 +128,11 @@ namespace RegistryCleaner
             if (count > 0)
             {
                 CurrentResultText = String.Format(Properties.Resources.SmartCheckResultText, count);
-                return ISmartCheck.eResultState.Problems_found;
+                return ISmartCheck.eResultState.Bad;
             }
 
             CurrentResultText = Properties.Resources.SmartCheckSuccessText;
-            return ISmartCheck.eResultState.Ok;
+            return ISmartCheck.eResultState.Good;
         }
     }
 }

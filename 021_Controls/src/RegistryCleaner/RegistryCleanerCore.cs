@@ -94,6 +94,8 @@ namespace RegistryCleaner
 
         List<String> _Blacklist = null;
 
+        internal static string BlacklistFile = Globals.AbsoluteResourcesDirectory + "RegistryCleanerBlacklist.json";
+
         public List<RegistryCleanerCategory> RegistryCleanerCategories = new List<RegistryCleanerCategory>();
 
         private List<RegCleanerKey> FoundKeys = new List<RegCleanerKey>();
@@ -148,7 +150,7 @@ namespace RegistryCleaner
             return result;
         }
 
-        private void SaveBlacklist()
+        internal void SaveBlacklist()
         {
             if (this.Blacklist != null)
             {
@@ -171,7 +173,6 @@ namespace RegistryCleaner
             int step = 0;
             foreach (RegCleanerKey key in this.FoundKeys)
             {
-                key.Deleted = true;
                 step++;
                 try
                 {
@@ -189,6 +190,7 @@ namespace RegistryCleaner
                             report.AddLine(Properties.Resources.SmartCheckBtnSolve + ": " + key.KeyName + "\\" + key.ValueName);
                         }
                     }
+                    key.Deleted = true;
                 }
                 catch (Exception ex)
                 {
@@ -197,13 +199,13 @@ namespace RegistryCleaner
                 }
                 setProgress((double)step / (double)(this.FoundKeys.Count));
 
-                if (isCancel()) return 0;
+                if (isCancel()) break;
             }
 
             foreach (var category in RegistryCleanerCategories)
             { 
                 int deleted = this.FoundKeys.Count(m => m.Category == category.Type && m.Deleted);
-                category.LastCount = (int.Parse(category.LastCount) - deleted).ToString();
+                if (int.TryParse(category.LastCount, out int lastCount)) category.LastCount = (lastCount - deleted).ToString();
             }
             this.FoundKeys.RemoveAll(m => m.Deleted);
 
@@ -229,13 +231,13 @@ namespace RegistryCleaner
             }
         }
 
-        private List<String> Blacklist
+        internal List<String> Blacklist
         {
             get
             {
                 if (this._Blacklist == null)
                 {
-                    this._Blacklist = JsonConvert.DeserializeObject<List<String>>(File.ReadAllText(Globals.AbsoluteResourcesDirectory + "RegistryCleanerBlacklist.json"));
+                    this._Blacklist = JsonConvert.DeserializeObject<List<String>>(File.ReadAllText(BlacklistFile));
                     for (int i = 0; i < this._Blacklist.Count; i ++)
                     {
                         this._Blacklist[i] = this._Blacklist[i].Replace("/", "\\").ToLower();
@@ -246,7 +248,7 @@ namespace RegistryCleaner
                         List<string> user_blist = JsonConvert.DeserializeObject<List<String>>(File.ReadAllText(fileName));
                         if (user_blist != null)
                         {
-                            this._Blacklist.AddRange(user_blist);
+                            this._Blacklist.AddRange(user_blist.Except(this._Blacklist));
                         }
                     }
                 }
@@ -254,7 +256,7 @@ namespace RegistryCleaner
             }
         }
 
-        private void CheckAndAddFoundKey(eRegistryCleanerCategories category, string keyName, string valueName = "")
+        internal void CheckAndAddFoundKey(eRegistryCleanerCategories category, string keyName, string valueName = "")
         {
             foreach (var bl_string in this.Blacklist)
             {
@@ -297,17 +299,7 @@ namespace RegistryCleaner
                     }
                     else if (!uninstallString.ToLower().Contains("msiexec") && !uninstallString.Contains(","))
                     {
-                        string fileName = "";
-                        int posStr = uninstallString.IndexOf("\"");
-                        int posStr2 = uninstallString.IndexOf("\"", posStr + 1);
-                        if (posStr2 > posStr && posStr >= 0)
-                        {
-                            fileName = uninstallString.Substring(posStr + 1, posStr2 - (posStr + 1));
-                        }
-                        else if (uninstallString.Contains(".exe"))
-                        {
-                            fileName = uninstallString.Substring(0, uninstallString.IndexOf(".exe") + 4);
-                        }
+                        string fileName = UninstallFileName(uninstallString);
 
                         if (!String.IsNullOrEmpty(fileName) && !File.Exists(fileName))
                         {
@@ -323,6 +315,25 @@ namespace RegistryCleaner
             }
 
             return this.FoundKeys.Count - count;
+        }
+
+        /// <summary>
+        /// the program an uninstall string starts: the quoted path, else all up to ".exe", else ""
+        /// </summary>
+        internal static string UninstallFileName(string uninstallString)
+        {
+            string fileName = "";
+            int posStr = uninstallString.IndexOf("\"");
+            int posStr2 = uninstallString.IndexOf("\"", posStr + 1);
+            if (posStr2 > posStr && posStr >= 0)
+            {
+                fileName = uninstallString.Substring(posStr + 1, posStr2 - (posStr + 1));
+            }
+            else if (uninstallString.Contains(".exe"))
+            {
+                fileName = uninstallString.Substring(0, uninstallString.IndexOf(".exe") + 4);
+            }
+            return fileName;
         }
 
         public int DoMissingSharedDll(IsCancelDelegate isCancel)
@@ -428,6 +439,10 @@ namespace RegistryCleaner
                                     break;
                                 }
                             }
+                        }
+                        if (found)
+                        {
+                            break;
                         }
                     }
                     if (!found)
