@@ -35,7 +35,7 @@ namespace ProcessViewer
 
         public event SelectChangedEventHandler? SelectChanged;
 
-        ProcessListView? ProcessListView;
+        dynamic ProcessListView; // the view, late bound: this model loads no WPF type, so it also runs without WPF (tests)
 
         TimeSpan lastTotalCpuTime = TimeSpan.Zero;
         private DateTime _lastTime = DateTime.MinValue;

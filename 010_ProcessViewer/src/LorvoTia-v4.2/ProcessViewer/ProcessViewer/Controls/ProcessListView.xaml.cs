@@ -38,6 +38,11 @@ namespace ProcessViewer.Controls
             {
                 alreadyLoaded = true;
                 this.ProcessItems.Refresh();
+                if (this.ProcessItems.Count == 0)
+                {
+                    // the very first refresh only records the time: take a real snapshot before fetching the counts
+                    this.ProcessItems.Refresh();
+                }
 
                 // Kick off count fetching on a background thread.
                 var fileNames = this.ProcessItems.Select(p => p.FileName).Distinct().ToList();
