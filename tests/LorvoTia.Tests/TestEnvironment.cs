@@ -18,6 +18,7 @@ namespace LorvoTia.Tests
             Directory.CreateDirectory(Home);
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
+            Directory.CreateDirectory(Path.Combine(Home, ".config")); // else AppDataPath falls back to the shared /usr/share
         }
 
         /// <summary>

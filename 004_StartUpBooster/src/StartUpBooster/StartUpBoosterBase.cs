@@ -57,12 +57,12 @@ namespace StartUpBooster
             if (unsafeEntries > 0)
             {
                 CurrentResultText = string.Format(Properties.Resources.SmartCheckResultText, unsafeEntries);
-                return ISmartCheck.eResultState.Warning;
+                return ISmartCheck.eResultState.Bad;
             }
             else
             {
                 CurrentResultText = string.Format(Properties.Resources.SmartCheckSuccessText, SUBCore.Items.Count);
-                return ISmartCheck.eResultState.Success;
+                return ISmartCheck.eResultState.Good;
             }
         }
 
@@ -78,11 +78,11 @@ namespace StartUpBooster
             if (remainingEntries > 0)
             {
                 CurrentResultText = string.Format(Properties.Resources.SmartCheckResultText, remainingEntries);
-                return ISmartCheck.eResultState.Warning;
+                return ISmartCheck.eResultState.Bad;
             }
 
             CurrentResultText = string.Format(Properties.Resources.SmartCheckSuccessText, SUBCore.Items.Count);
-            return ISmartCheck.eResultState.Success;
+            return ISmartCheck.eResultState.Good;
         }
     }
 }

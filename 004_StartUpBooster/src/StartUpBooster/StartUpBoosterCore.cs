@@ -29,14 +29,22 @@ namespace StartUpBooster
 
             Items.Clear();
 
-            int unsafeEntries = 0;
-
             CheckStartUpFolder();
             setProgress?.Invoke(0.3);
             CheckRegistry();
             setProgress?.Invoke(0.6);
             CheckScheduler();
             setProgress?.Invoke(0.9);
+
+            return SortItems();
+        }
+
+        /// <summary>
+        /// sorts the found entries by category and name, marks where a category begins, returns the count of active bad entries
+        /// </summary>
+        internal int SortItems()
+        {
+            int unsafeEntries = 0;
 
             foreach (StartUpEntry e in Items)
             {
@@ -50,7 +58,10 @@ namespace StartUpBooster
                 }
             }
 
-            Items = Items.OrderBy(m => m.DisplayName).OrderBy(m => m.Category).ToList();
+            // sorted in place: the details control shows this list
+            List<StartUpEntry> sorted = Items.OrderBy(m => m.DisplayName).OrderBy(m => m.Category).ToList();
+            Items.Clear();
+            Items.AddRange(sorted);
 
             if (Items.Count > 0)
             {
@@ -84,7 +95,7 @@ namespace StartUpBooster
                 progress++;
             }
 
-            return 0;
+            return Items.Count(e => e.Category == StartUpEntry.eStartUpCategory.Bad && e.IsActive);
         }
 
         public void Boost(bool active)
@@ -96,33 +107,27 @@ namespace StartUpBooster
                     Check(null, null);
                 }
 
-                foreach (StartUpEntry e in Items)
+                foreach (StartUpEntry e in BoostCandidates)
                 {
                     try
                     {
-                        if (e.IsActive)
+                        Process[] procs = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Path.GetFileName(e.TargetPath)));
+
+                        if (procs.Length > 0)
                         {
-                            if (e.Category != StartUpEntry.eStartUpCategory.Important && e.Category != StartUpEntry.eStartUpCategory.Hidden)
+                            foreach (Process p in procs)
                             {
-                                Process[] procs = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(Path.GetFileName(e.TargetPath)));
-
-                                if (procs.Length > 0)
+                                string path = p.MainModule.FileName;
+                                if (path.Equals(e.TargetPath, StringComparison.OrdinalIgnoreCase))
                                 {
-                                    foreach (Process p in procs)
+                                    if (!p.CloseMainWindow())
                                     {
-                                        string path = p.MainModule.FileName;
-                                        if (path.Equals(e.TargetPath, StringComparison.OrdinalIgnoreCase))
-                                        {
-                                            if (!p.CloseMainWindow())
-                                            {
-                                                p.Kill();
-                                            }
+                                        p.Kill();
+                                    }
 
-                                            if (!_boostedProcesses.Contains(e.CommandLine))
-                                            {
-                                                _boostedProcesses.Add(e.CommandLine);
-                                            }
-                                        }
+                                    if (!_boostedProcesses.Contains(e.CommandLine))
+                                    {
+                                        _boostedProcesses.Add(e.CommandLine);
                                     }
                                 }
                             }
@@ -142,12 +147,23 @@ namespace StartUpBooster
                         cmd.StartInfo.FileName = "cmd.exe";
                         cmd.StartInfo.CreateNoWindow = true;
                         cmd.StartInfo.UseShellExecute = false;
-                        cmd.StartInfo.Arguments = "/C " + comLine;
+                        cmd.StartInfo.Arguments = "/C \"" + comLine + "\"";
                         cmd.Start();
                     }
                 }
 
                 _boostedProcesses.Clear();
+            }
+        }
+
+        /// <summary>
+        /// the active entries whose programs a boost closes
+        /// </summary>
+        internal IEnumerable<StartUpEntry> BoostCandidates
+        {
+            get
+            {
+                return Items.Where(e => e.IsActive && e.Category != StartUpEntry.eStartUpCategory.Important && e.Category != StartUpEntry.eStartUpCategory.Hidden);
             }
         }
 

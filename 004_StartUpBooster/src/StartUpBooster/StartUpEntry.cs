@@ -73,13 +73,15 @@ namespace StartUpBooster
             }
         }
 
+        internal static string DatabaseFile { get; set; } = Globals.AbsoluteResourcesDirectory + "StartUpDb";
+
         private static Dictionary<string, eStartUpCategory> Database
         {
             get
             {
                 if (_internalDatabase == null)
                 {
-                    _internalDatabase = JsonConvert.DeserializeObject<Dictionary<string, eStartUpCategory>>(Crypt.LoadCryptFile(Globals.AbsoluteResourcesDirectory + "StartUpDb"));
+                    _internalDatabase = JsonConvert.DeserializeObject<Dictionary<string, eStartUpCategory>>(Crypt.LoadCryptFile(DatabaseFile));
                 }
 
                 return _internalDatabase;
@@ -97,7 +99,7 @@ namespace StartUpBooster
 
                 StartUpEntry entry = new StartUpEntry();
 
-                entry.CommandLine = path;
+                entry.CommandLine = "\"" + path + "\"";
                 entry.Origin = StartUpEntry.eStartUpOrigin.File;
                 entry.OriginPath = path;
 
@@ -141,8 +143,6 @@ namespace StartUpBooster
                     }
                 }
 
-                entry.Icon = Images.IcoFromFile(realpath);
-
                 entry.TargetPath = realpath;
 
                 if (Database != null)
@@ -165,6 +165,34 @@ namespace StartUpBooster
         {
             string value = (string)key.GetValue(valueName);
 
+            string path = ProgramPath(value);
+
+            if (path != null)
+            {
+                StartUpEntry entry = FromFile(path);
+
+                if (entry != null)
+                {
+                    entry.Origin = StartUpEntry.eStartUpOrigin.Registry;
+                    entry.OriginRegValue = value;
+                    entry.OriginRegName = key.Name;
+                    entry.OriginRegValueName = valueName;
+
+                    entry._IsActive = !key.Name.ToLower().Contains(BackUpRegKeyName.ToLower());
+                    entry.CommandLine = value;
+
+                    return entry;
+                }
+            }
+
+            return null;
+        }
+
+        /// <summary>
+        /// the existing program (exe or dll) that a Run value starts, or null
+        /// </summary>
+        public static string ProgramPath(string value)
+        {
             string path = value;
 
             if (!string.IsNullOrEmpty(path) && path.Contains("."))
@@ -201,22 +229,9 @@ namespace StartUpBooster
 
                 if (!string.IsNullOrEmpty(path) && File.Exists(path))
                 {
-                    if (path.Contains(".exe") || path.Contains(".dll"))
+                    if (path.ToLower().Contains(".exe") || path.ToLower().Contains(".dll"))
                     {
-                        StartUpEntry entry = FromFile(path);
-
-                        if (entry != null)
-                        {
-                            entry.Origin = StartUpEntry.eStartUpOrigin.Registry;
-                            entry.OriginRegValue = value;
-                            entry.OriginRegName = key.Name;
-                            entry.OriginRegValueName = valueName;
-
-                            entry._IsActive = !key.Name.ToLower().Contains(BackUpRegKeyName.ToLower());
-                            entry.CommandLine = value;
-
-                            return entry;
-                        }
+                        return path;
                     }
                 }
             }
@@ -239,9 +254,9 @@ namespace StartUpBooster
                                 StartUpEntry entry = StartUpEntry.FromFile((z as ExecAction).Path);
                                 if (entry != null)
                                 {
-                                    entry.CommandLine = (z as ExecAction).Path + " " + (z as ExecAction).Arguments;
+                                    entry.CommandLine = "\"" + (z as ExecAction).Path.Trim('"') + "\" " + (z as ExecAction).Arguments;
                                     entry.Origin = StartUpEntry.eStartUpOrigin.Task;
-                                    entry.OriginPath = task.Name;
+                                    entry.OriginPath = task.Path;
                                     entry._IsActive = task.Enabled;
 
                                     return entry;
@@ -267,7 +282,7 @@ namespace StartUpBooster
 
         public string Manufacturer { get; private set; }
 
-        public ImageSource Icon { get; private set; }
+        public ImageSource Icon { get { return Images.IcoFromFile(TargetPath); } }
 
         public string TargetPath { get; private set; }
 
@@ -281,7 +296,7 @@ namespace StartUpBooster
             }
             set
             {
-                if (_IsActive)
+                if (_IsActive && !value)
                 {
                     _IsActive = !Deactivate();
                     if (!_IsActive)
@@ -289,7 +304,7 @@ namespace StartUpBooster
                         Report?.AddLine("Deactivate: " + DisplayName);
                     }
                 }
-                else
+                else if (!_IsActive && value)
                 {
                     _IsActive = Activate();
                     Report?.AddLine("Activate: " + DisplayName);

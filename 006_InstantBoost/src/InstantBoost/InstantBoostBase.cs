@@ -33,9 +33,9 @@ namespace InstantBoost
         protected override ISmartMode.eSmartModeState CheckState()
         {
             if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName)).Length > 0)
-                State = ISmartMode.eSmartModeState.on;
+                State = ISmartMode.eSmartModeState.On;
             else
-                State = ISmartMode.eSmartModeState.off;
+                State = ISmartMode.eSmartModeState.Off;
             return State;
         }
 
@@ -44,20 +44,17 @@ namespace InstantBoost
         protected override ISmartMode.eSmartModeState Switch()
         {
             CheckState();
-            if (State == ISmartMode.eSmartModeState.off)
+            if (State == ISmartMode.eSmartModeState.Off)
             {
                 // activate
                 ProcessStartInfo startInfo = new ProcessStartInfo();
                 startInfo.FileName = Path.Combine(Globals.WorkingDirectory, HostExeName);
                 startInfo.WorkingDirectory = Globals.WorkingDirectory;
-                foreach (InstantBoostCategory cat in _Categories)
-                {
-                    if (cat.IsActive)
-                        startInfo.Arguments += cat.Type.ToString() + " ";
-                }
+                startInfo.Arguments = InstantBoostCategory.HostArguments(_Categories);
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                startInfo.UseShellExecute = true; // WindowStyle needs the shell
                 Process.Start(startInfo);
-                State = ISmartMode.eSmartModeState.on;
+                State = ISmartMode.eSmartModeState.On;
                 MessageBox.WorkingThreadShowInformation(Properties.Resources.InstantBoostRunning + "\n\n" + Properties.Resources.String1, "");
             }
             else
@@ -80,7 +77,7 @@ namespace InstantBoost
                     }
                     killEventHandle.Reset();
                 }
-                State = ISmartMode.eSmartModeState.off;
+                State = ISmartMode.eSmartModeState.Off;
             }
             return State;
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Text;
 
 using InstantBoost.Interfaces;
@@ -22,6 +23,20 @@ namespace InstantBoost
         {
             get { return bool.Parse(AppSettings.GetSetting("InstantBoost." + Type, bool.TrueString)); }
             set { AppSettings.SetSetting("InstantBoost." + Type, value.ToString()); }
+        }
+
+        /// <summary>
+        /// the enabled categories, as the host reads them
+        /// </summary>
+        internal static string HostArguments(IEnumerable<InstantBoostCategory> categories)
+        {
+            string arguments = "";
+            foreach (InstantBoostCategory cat in categories)
+            {
+                if (cat.IsActive)
+                    arguments += cat.Type.ToString() + " ";
+            }
+            return arguments;
         }
     }
 }

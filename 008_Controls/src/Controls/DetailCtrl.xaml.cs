@@ -33,6 +33,9 @@ namespace WindowsServicesOptimizer.Controls
 
         private void DetailCtrl_Loaded(object sender, RoutedEventArgs e)
         {
+            // the list is filled again by every check
+            ItemList.Items.Refresh();
+
             if (VisualTreeHelper.GetChild(ItemList, 0) is ScrollViewer)
             {
                 scrollViewer = (ScrollViewer)VisualTreeHelper.GetChild(ItemList, 0);

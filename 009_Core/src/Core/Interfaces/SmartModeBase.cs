@@ -118,7 +118,17 @@ namespace LorvoTia.Core.Interfaces
             EventArgs.State = State;
             StateChange.Invoke(this, EventArgs);
 
-            eSmartModeState NewState = Switch();
+            eSmartModeState NewState;
+            try
+            {
+                NewState = Switch();
+            }
+            catch (Exception Exc)
+            {
+                // e.g. the host program is missing: the state falls back to what really runs
+                Logger.Instance.Exception(Exc, "RunSwitch " + Id);
+                NewState = CheckState();
+            }
             EventArgs = new ISmartMode.SmartModeStateChangeEventArgs();
             EventArgs.OldState = State;
             State = NewState;

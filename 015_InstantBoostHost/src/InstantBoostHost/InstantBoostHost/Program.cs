@@ -1,6 +1,9 @@
 using PowerSaver;
 using StartUpBooster;
+using Microsoft.Win32;
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Runtime.InteropServices;
 using System.Threading;
 using WindowsServicesOptimizer;
@@ -10,12 +13,15 @@ namespace InstantBoostHost
     class Program
     {
         private static bool exitSystem = false;
-        private static readonly string HostExeKillEvent = "InstantBoostHost.exe_KILLMENOW";
+        // one program, two names: InstantBoostHost.exe and GameBoostHost.exe
+        private static readonly string HostExeKillEvent = Path.GetFileName(Environment.ProcessPath) + "_KILLMENOW";
 
         #region Services Init
-        private static bool services = false;
-        private static bool startup = false;
-        private static bool power = false;
+        internal static bool services = false;
+        internal static bool startup = false;
+        internal static bool power = false;
+        internal static bool gamemode = false;
+        internal static bool prioritize = false;
         #endregion
 
         #region Core objects
@@ -63,6 +69,31 @@ namespace InstantBoostHost
             SetConsoleCtrlHandler(_handler, true);
             #endregion 
 
+            ParseArguments(args);
+
+            Boost(true);
+            EventWaitHandle wtObject = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
+            while (!wtObject.WaitOne(500))
+            {
+                if (prioritize)
+                {
+                    Prioritize(true);
+                }
+            }
+
+            while (!exitSystem)
+            {
+                if (wtObject != null)
+                    if (wtObject.WaitOne(500))
+                    {
+                        wtObject = null;
+                        Handler(CtrlType.CTRL_CLOSE_EVENT);
+                    }
+            }
+        }
+
+        internal static void ParseArguments(string[] args)
+        {
             foreach (var item in args)
             {
                 if (item.Equals("services", StringComparison.OrdinalIgnoreCase))
@@ -77,20 +108,14 @@ namespace InstantBoostHost
                 {
                     power = true;
                 }
-            }
-
-            Boost(true);
-            EventWaitHandle wtObject = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
-            wtObject.WaitOne();
-
-            while (!exitSystem)
-            {
-                if (wtObject != null)
-                    if (wtObject.WaitOne(500))
-                    {
-                        wtObject = null;
-                        Handler(CtrlType.CTRL_CLOSE_EVENT);
-                    }
+                else if (item.Equals("gamemode", StringComparison.OrdinalIgnoreCase))
+                {
+                    gamemode = true;
+                }
+                else if (item.Equals("prioritize", StringComparison.OrdinalIgnoreCase))
+                {
+                    prioritize = true;
+                }
             }
         }
 
@@ -134,8 +159,100 @@ namespace InstantBoostHost
                 }
             }
             catch (Exception) { }
+
+            try
+            {
+                if (gamemode && !isShutDown)
+                {
+                    GameMode(active);
+                }
+            }
+            catch (Exception) { }
+
+            try
+            {
+                if (prioritize && !active && !isShutDown)
+                {
+                    Prioritize(false);
+                }
+            }
+            catch (Exception) { }
         }
 
-        
+        #region GameBoost categories
+        private static readonly string GameBarKey = @"HKEY_CURRENT_USER\Software\Microsoft\GameBar";
+        private static object gameModeBefore = null;
+
+        /// <summary>
+        /// Windows Game Mode on while boosting, as it was before afterwards
+        /// </summary>
+        private static void GameMode(bool active)
+        {
+            if (active)
+            {
+                gameModeBefore = Registry.GetValue(GameBarKey, "AutoGameModeEnabled", null) ?? -1;
+                Registry.SetValue(GameBarKey, "AutoGameModeEnabled", 1, RegistryValueKind.DWord);
+            }
+            else if (gameModeBefore != null)
+            {
+                if (gameModeBefore.Equals(-1))
+                {
+                    Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\GameBar", true)?.DeleteValue("AutoGameModeEnabled", false);
+                }
+                else
+                {
+                    Registry.SetValue(GameBarKey, "AutoGameModeEnabled", gameModeBefore, RegistryValueKind.DWord);
+                }
+                gameModeBefore = null;
+            }
+        }
+
+        [DllImport("user32.dll")]
+        private static extern IntPtr GetForegroundWindow();
+
+        [DllImport("user32.dll")]
+        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint processId);
+
+        private static Process prioritized = null;
+        private static ProcessPriorityClass priorityBefore;
+
+        /// <summary>
+        /// while boosting, the program in the foreground runs with high priority; the one before gets its priority back
+        /// </summary>
+        private static void Prioritize(bool active)
+        {
+            uint processId = 0;
+            if (active)
+            {
+                GetWindowThreadProcessId(GetForegroundWindow(), out processId);
+                if (processId == 0 || (prioritized != null && prioritized.Id == processId))
+                {
+                    return;
+                }
+            }
+
+            try
+            {
+                if (prioritized != null && !prioritized.HasExited)
+                {
+                    prioritized.PriorityClass = priorityBefore;
+                }
+            }
+            catch (Exception) { }
+            prioritized = null;
+
+            if (active)
+            {
+                try
+                {
+                    Process foreground = Process.GetProcessById((int)processId);
+                    priorityBefore = foreground.PriorityClass;
+                    foreground.PriorityClass = ProcessPriorityClass.High;
+                    prioritized = foreground;
+                }
+                catch (Exception) { }
+            }
+        }
+        #endregion
     }
 }

@@ -39,11 +39,11 @@ namespace GameBoost
         {
             if (Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName)).Length!=0)
             {
-                State=ISmartMode.eSmartModeState.Active;
+                State=ISmartMode.eSmartModeState.On;
             }
             else
             {
-                State=ISmartMode.eSmartModeState.Inactive;
+                State=ISmartMode.eSmartModeState.Off;
             }
             return State;
         }
@@ -56,21 +56,16 @@ namespace GameBoost
         override protected ISmartMode.eSmartModeState Switch()
         {
             CheckState();
-            if (State==ISmartMode.eSmartModeState.Inactive)
+            if (State==ISmartMode.eSmartModeState.Off)
             {
                 ProcessStartInfo prsStartInfo = new ProcessStartInfo();
                 prsStartInfo.FileName = System.IO.Path.Combine(Globals.WorkingDirectory, HostExeName);
                 prsStartInfo.WorkingDirectory=Globals.WorkingDirectory;
-                foreach (var category in _Categories)
-                {
-                    if (category.IsActive == true)
-                    {
-                        prsStartInfo.Arguments += category.Type.ToString() + " ";
-                    }
-                }
+                prsStartInfo.Arguments = GameBoostCategory.HostArguments(_Categories);
                 prsStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                prsStartInfo.UseShellExecute = true; // WindowStyle needs the shell
                 Process.Start(prsStartInfo);
-                State=ISmartMode.eSmartModeState.Active;
+                State=ISmartMode.eSmartModeState.On;
                 MessageBox.WorkingThreadShowInformation(Properties.Resources.GameBoostRunning + "\n\n" + Properties.Resources.String1, "");
             }
             else
@@ -93,7 +88,7 @@ namespace GameBoost
                     }
                     ev.Reset();
                 }
-                State=ISmartMode.eSmartModeState.Inactive;
+                State=ISmartMode.eSmartModeState.Off;
             }
             return State;
         }

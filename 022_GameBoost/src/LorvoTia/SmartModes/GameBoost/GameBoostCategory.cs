@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using LorvoTia.Core.Helpers;
 
 namespace GameBoost
@@ -20,6 +21,22 @@ namespace GameBoost
         {
             get => bool.Parse(AppSettings.GetSetting(SettingsPrefix + Type.ToString(), true.ToString()));
             set => AppSettings.SetSetting(SettingsPrefix + Type.ToString(), value.ToString());
+        }
+
+        /// <summary>
+        /// the enabled categories, as the host reads them
+        /// </summary>
+        internal static string HostArguments(IEnumerable<GameBoostCategory> categories)
+        {
+            string arguments = "";
+            foreach (var category in categories)
+            {
+                if (category.IsActive == true)
+                {
+                    arguments += category.Type.ToString() + " ";
+                }
+            }
+            return arguments;
         }
     }
 }
