@@ -31,6 +31,8 @@ namespace LorvoTia.Manager
 			#region smart checks
 			SmartChecks.Add(new BrowserCleaner.BrowserCleanerBase());
 			SmartChecks.Add(new SmartCleaner.SmartCleanerBase());
+			SmartChecks.Add(new RegistryCleaner.RegistryCleanerBase());
+			SmartChecks.Add(new PrivacyShield.PrivacyShieldBase());
 
 			#endregion
 

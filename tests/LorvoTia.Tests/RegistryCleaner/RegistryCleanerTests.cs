@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using LorvoTia.Core.Helpers;
@@ -18,9 +19,17 @@ namespace LorvoTia.Tests.RegistryCleaner
             File.WriteAllText(RegistryCleanerCore.BlacklistFile, "[\"HKEY_LOCAL_MACHINE/Software/Shipped\"]");
         }
 
+        // a dropped core saves its blacklist when it is finalized: let that happen before a test sets the user list
+        private static void FinalizeDroppedCores()
+        {
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+        }
+
         [Fact]
         public void Blacklist_NormalisesTheShippedListAddsTheUserListSkipsListedKeysAndSavesWithoutGrowing()
         {
+            FinalizeDroppedCores();
             File.WriteAllText(UserBlacklist, "[\"hkey_current_user\\\\software\\\\user\"]");
             RegistryCleanerCore core = new RegistryCleanerCore();
 
@@ -37,6 +46,7 @@ namespace LorvoTia.Tests.RegistryCleaner
         [Fact]
         public void Solve_SubtractsOnlyDeletedKeysFromLastCountAndBlacklistsFailures()
         {
+            FinalizeDroppedCores();
             File.Delete(UserBlacklist);
             RegistryCleanerCore core = new RegistryCleanerCore();
             RegistryCleanerCategory uninstalls = core.RegistryCleanerCategories.Single(c => c.Type == eRegistryCleanerCategories.InvalidUninstalls);
