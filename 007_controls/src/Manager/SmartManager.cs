@@ -31,12 +31,16 @@ namespace LorvoTia.Manager
 			#region smart checks
 			SmartChecks.Add(new BrowserCleaner.BrowserCleanerBase());
 			SmartChecks.Add(new SmartCleaner.SmartCleanerBase());
+			SmartChecks.Add(new StartUpBooster.StartUpBoosterBase());
+			SmartChecks.Add(new WindowsServicesOptimizer.WindowsServicesOptimizerBase());
 			SmartChecks.Add(new RegistryCleaner.RegistryCleanerBase());
 			SmartChecks.Add(new PrivacyShield.PrivacyShieldBase());
 
 			#endregion
 
 			#region smart modes
+			SmartModes.Add(new InstantBoost.InstantBoostBase());
+			SmartModes.Add(new GameBoost.GameBoostBase());
 
 			#endregion
 
