@@ -46,6 +46,7 @@ namespace LorvoTia.Manager
 
 			#region smart tools
 			SmartTools.Add(new SmartDiskView.SmartDiskViewBase());
+			SmartTools.Add(new ProcessViewer.ProcessViewerBase());
 			SmartTools.Add(new MediaFilesManager.MediaFilesManagerBase());
 			SmartTools.Add(new CloudManager.CloudManagerBase());
 			SmartTools.Add(new UninstallWizard.UninstallWizardBase());
