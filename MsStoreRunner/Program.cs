@@ -1,6 +1,6 @@
 // MsStoreRunner: the helper program SmartProtect's Protector.LaunchMsStoreRunner copies to the temp folder and starts
-// when the Store purchase needs another process; it buys the licence whose store id Protector wrote to MsStoreRunnerId.txt.
-using System.IO;
+// when the Store purchase needs another process; Protector.MsStore_UnlockFromExtern buys the licence whose store id
+// it wrote to MsStoreRunnerId.txt in the temp folder.
 using SmartProtect;
 
 namespace MsStoreRunner
@@ -9,10 +9,7 @@ namespace MsStoreRunner
     {
         static void Main()
         {
-            string idFile = Path.Combine(Path.GetTempPath(), "MsStoreRunnerId.txt");
-            string storeId = File.Exists(idFile) ? File.ReadAllText(idFile).Trim() : null;
-            File.Delete(idFile);
-            Protector.Instance.MsStore_UnlockFromExtern(storeId);
+            Protector.Instance.MsStore_UnlockFromExtern();
         }
     }
 }

@@ -117,7 +117,8 @@ namespace LorvoTia
 		{
 			if (Globals.CommandLineArgs.NoCheckForUpdate || !AppSettings.CheckForUpdate)
 				return;
-			if (await Updater.Instance.IsUpdateAvailableCheckAsync()
+			await Updater.Instance.IsUpdateAvailableCheckAsync();
+			if (Updater.Instance.IsUpdateAvailable
 				&& Core.MessageBox.WorkingThreadShowConfirmation(LorvoTia.Properties.Resources.AutoUpdateText, LorvoTia.Properties.Resources.AutoUpdateTitle) == MessageBoxResult.OK)
 			{
 				await Updater.Instance.StartDownload();

@@ -208,6 +208,8 @@ namespace LorvoTia
 
 		void UpdateDownloadComplete(object sender, AsyncCompletedEventArgs e)
 		{
+			if (e.Error != null || e.Cancelled)
+				return;
 			Updater.Instance.ExecuteUpdate();
 			Application.Current.Shutdown();
 		}

@@ -266,13 +266,6 @@ namespace LorvoTia.Controls
         {
             return new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, fileName)));
         }
-
-        private void SaleCloseBtn_Click(object sender, RoutedEventArgs e)
-        {
-            SaleGrid.Visibility = Visibility.Collapsed;
-        }
-
-        private static readonly HttpClient _httpClient = new HttpClient();
     }
 
     /// <summary>
@@ -425,6 +418,16 @@ namespace LorvoTia.Controls
         }
 
         #endregion
+    }
+
+    public partial class HeadlineCtrl
+    {
+        private void SaleCloseBtn_Click(object sender, RoutedEventArgs e)
+        {
+            SaleGrid.Visibility = Visibility.Collapsed;
+        }
+
+        private static readonly HttpClient _httpClient = new HttpClient();
     }
 
     #endregion

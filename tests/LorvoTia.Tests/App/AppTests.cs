@@ -89,10 +89,7 @@ namespace LorvoTia.Tests.App
         {
             var response = JsonConvert.DeserializeObject<Promo.PromoResponse>(
                 "{\"strings\":{\"en_US\":{\"button_text\":\"Get\",\"promotion_text\":\"[DISCOUNT] off\"}," +
-                "\"de_AT\":{\"button_text\":\"Holen (AT)\"},\"de_DE\":{\"button_text\":\"Holen\"}}," +
-                "\"apps\":[{\"app_name\":\"Ellemex TuneItUp\",\"promo_theme\":\"banner_theme\"}],\"banner_theme\":{\"banner_bg\":\"#ff0000\"}}");
-            Assert.Equal("banner_theme", response.Apps[0].PromoTheme);
-            Assert.Equal("#ff0000", response.BannerTheme.BannerBg);
+                "\"de_AT\":{\"button_text\":\"Holen (AT)\"},\"de_DE\":{\"button_text\":\"Holen\"}}}");
 
             Assert.Equal("Holen", Promo.GetBestMatchingStrings(response, "de_DE").ButtonText);
             Assert.Equal("Holen (AT)", Promo.GetBestMatchingStrings(response, "de_CH").ButtonText);

@@ -135,99 +135,104 @@ namespace LorvoTia.Core.Helpers
         /// </summary>
         public static CommandlineArgs ParseCommandLine(String[] args)
         {
-            CommandlineArgs commandlineArgs_ = new CommandlineArgs();
-            try // force language that was sellected in settings 
+            CommandlineArgs commandlineArgs_;
             {
-                var HkScLang = RegHelper.OpenRegistryKeyByFullName("HKEY_CURRENT_USER\\Software\\Ellemex\\Ellemex 2020\\Ellemex2020Suite\\Shared");
-                if (HkScLang != null)
                 {
-                    int Disable = (int)HkScLang.GetValue("DisableMUI", 0);
-                    if (Disable == 1)
+                    commandlineArgs_ = new CommandlineArgs();
+                    try // force language that was sellected in settings 
                     {
-                        string Language = (string)HkScLang.GetValue("FamilyLanguage", null);
-                        if (!String.IsNullOrEmpty(Language))
+                        var HkScLang = RegHelper.OpenRegistryKeyByFullName("HKEY_CURRENT_USER\\Software\\Ellemex\\Ellemex 2020\\Ellemex2020Suite\\Shared");
+                        if (HkScLang != null)
                         {
-                            commandlineArgs_.Language = Language;
+                            int Disable = (int)HkScLang.GetValue("DisableMUI", 0);
+                            if (Disable == 1)
+                            {
+                                string Language = (string)HkScLang.GetValue("FamilyLanguage", null);
+                                if (!String.IsNullOrEmpty(Language))
+                                {
+                                    commandlineArgs_.Language = Language;
+                                }
+                            }
+                        }
+                    }
+                    catch (Exception Exc) { }
+                    foreach (string arg in args)
+                    {
+                        if (arg.ToLower() == "/" + "NoCheckForUpdate".ToLower())
+                        {
+                            commandlineArgs_.NoCheckForUpdate = true;
+                        }
+                        if (arg.ToLower() == "/" + "ForceRes".ToLower())
+                        {
+                            commandlineArgs_.ForceRes = true;
+                        }
+                        if (arg.ToLower() == "/" + "ForceFree".ToLower())
+                        {
+                            commandlineArgs_.ForceFree = true;
+                        }
+                        if (arg.ToLower() == "/" + "ForceSale".ToLower())
+                        {
+                            commandlineArgs_.ForceSale = true;
+                            commandlineArgs_.ForceFree = true;
+                            commandlineArgs_.ForceUWP = true;
+                        }
+                        if (arg.ToLower() == "/" + "ForceUWP".ToLower())
+                        {
+                            commandlineArgs_.ForceUWP = true;
+                        }
+                        if (arg.ToLower() == "/" + "DebugLog".ToLower())
+                        {
+                            commandlineArgs_.DebugLog = true;
+                        }
+                        if (arg.ToLower() == "/" + "ResetWelcome".ToLower())
+                        {
+                            commandlineArgs_.ResetWelcome = true;
+                        }
+                        if (arg.ToLower() == "/" + "ResetNews".ToLower())
+                        {
+                            commandlineArgs_.ResetNews = true;
+                        }
+                        if (arg.ToLower().StartsWith("/" + "ResX".ToLower()))
+                        {
+                            int EqualSignIndex = arg.IndexOf("=")+1;
+                            try
+                            {
+                                commandlineArgs_.ResX = UInt32.Parse((arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex)));
+                            }
+                            catch (Exception Exc)
+                            {
+                                commandlineArgs_.ResX = 0;
+                            }
+                        }
+                        if (arg.ToLower().StartsWith("/" + "ResY".ToLower()))
+                        {
+                            int EqualSignIndex = arg.IndexOf("=") + 1;
+                            try
+                            {
+                                commandlineArgs_.ResY = UInt32.Parse((arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex)));
+                            }
+                            catch (Exception Exc)
+                            {
+                                commandlineArgs_.ResY = 0;
+                            }
+                        }
+                        if (arg.ToLower().StartsWith("/" + "Language".ToLower()))
+                        {
+                            int EqualSignIndex = arg.IndexOf("=") + 1;
+                            commandlineArgs_.Language = (arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex));
+                        }
+                        if (arg.ToLower().StartsWith("/" + "DPIScalingFactor".ToLower()))
+                        {
+                            int EqualSignIndex = arg.IndexOf("=") + 1;
+                            string ScalingFactorString = (arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex));
+                            double ScalingFactorValue = 0.0;
+                            Double.TryParse(ScalingFactorString, out ScalingFactorValue);
+                            commandlineArgs_.DPIScalingFactor = ScalingFactorValue;
                         }
                     }
                 }
+                return commandlineArgs_;
             }
-            catch (Exception Exc) { }
-            foreach (string arg in args)
-            {
-                if (arg.ToLower() == "/" + "NoCheckForUpdate".ToLower())
-                {
-                    commandlineArgs_.NoCheckForUpdate = true;
-                }
-                if (arg.ToLower() == "/" + "ForceRes".ToLower())
-                {
-                    commandlineArgs_.ForceRes = true;
-                }
-                if (arg.ToLower() == "/" + "ForceFree".ToLower())
-                {
-                    commandlineArgs_.ForceFree = true;
-                }
-                if (arg.ToLower() == "/" + "ForceSale".ToLower())
-                {
-                    commandlineArgs_.ForceSale = true;
-                    commandlineArgs_.ForceFree = true;
-                    commandlineArgs_.ForceUWP = true;
-                }
-                if (arg.ToLower() == "/" + "ForceUWP".ToLower())
-                {
-                    commandlineArgs_.ForceUWP = true;
-                }
-                if (arg.ToLower() == "/" + "DebugLog".ToLower())
-                {
-                    commandlineArgs_.DebugLog = true;
-                }
-                if (arg.ToLower() == "/" + "ResetWelcome".ToLower())
-                {
-                    commandlineArgs_.ResetWelcome = true;
-                }
-                if (arg.ToLower() == "/" + "ResetNews".ToLower())
-                {
-                    commandlineArgs_.ResetNews = true;
-                }
-                if (arg.ToLower().StartsWith("/" + "ResX".ToLower()))
-                {
-                    int EqualSignIndex = arg.IndexOf("=")+1;
-                    try
-                    {
-                        commandlineArgs_.ResX = UInt32.Parse((arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex)));
-                    }
-                    catch (Exception Exc)
-                    {
-                        commandlineArgs_.ResX = 0;
-                    }
-                }
-                if (arg.ToLower().StartsWith("/" + "ResY".ToLower()))
-                {
-                    int EqualSignIndex = arg.IndexOf("=") + 1;
-                    try
-                    {
-                        commandlineArgs_.ResY = UInt32.Parse((arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex)));
-                    }
-                    catch (Exception Exc)
-                    {
-                        commandlineArgs_.ResY = 0;
-                    }
-                }
-                if (arg.ToLower().StartsWith("/" + "Language".ToLower()))
-                {
-                    int EqualSignIndex = arg.IndexOf("=") + 1;
-                    commandlineArgs_.Language = (arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex));
-                }
-                if (arg.ToLower().StartsWith("/" + "DPIScalingFactor".ToLower()))
-                {
-                    int EqualSignIndex = arg.IndexOf("=") + 1;
-                    string ScalingFactorString = (arg.Substring(EqualSignIndex, arg.Length - EqualSignIndex));
-                    double ScalingFactorValue = 0.0;
-                    Double.TryParse(ScalingFactorString, out ScalingFactorValue);
-                    commandlineArgs_.DPIScalingFactor = ScalingFactorValue;
-                }
-            }
-            return commandlineArgs_;
         }
         
 
