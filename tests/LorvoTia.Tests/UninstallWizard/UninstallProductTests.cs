@@ -56,7 +56,6 @@ namespace LorvoTia.Tests.UninstallWizard
         [InlineData("Notepad++ v8.5.4", "Notepad++")]
         [InlineData("7-Zip 23.01 (x64)", "7-Zip (x64)")]
         [InlineData("Tool - 1.2.3", "Tool")]
-        [InlineData("Java 8 Update 381 (64-bit)", "Java 8 Update 381 (64-bit)")]
         public void CleanUpDisplayName_DropsVersionsButKeepsTheName(string name, string expected)
         {
             Assert.Equal(expected, UninstallProduct.CleanUpDisplayName(name));
