@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using System.Windows;
 using System.Windows.Controls;
 using BrowserCleaner.Browsers;
 using BrowserCleaner.Controls;
@@ -77,22 +76,7 @@ namespace BrowserCleaner
 
         protected override Control CreateNewDetailCtrl()
         {
-            DetailCtrl view = new DetailCtrl(InstalledBrowsers.ToList());
-            view.Unloaded += View_Unloaded;
-            return view;
-        }
-
-        /// <summary>
-        /// the switches may have changed what is to clean
-        /// </summary>
-        private void View_Unloaded(object sender, RoutedEventArgs e)
-        {
-            if (State == ISmartCheck.eSmartCheckState.Checked || State == ISmartCheck.eSmartCheckState.Solved)
-            {
-                ResultState = CountResult();
-                State = (ResultState == ISmartCheck.eResultState.Bad) ? ISmartCheck.eSmartCheckState.Checked : ISmartCheck.eSmartCheckState.Solved;
-                RefreshState();
-            }
+            return new DetailCtrl(InstalledBrowsers.ToList());
         }
         #endregion Methods
     }
