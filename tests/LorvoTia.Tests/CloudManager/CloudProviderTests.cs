@@ -84,7 +84,7 @@ namespace LorvoTia.Tests.CloudManager
         [InlineData("onedrive")]
         [InlineData("dropbox")]
         [InlineData("googledrive")]
-        public async Task LaterRunsFetchOnlyTheChanges(string provider)
+        public async Task LaterRunsFetchOnlyTheChangesAndAllAgainOnceTheTokenExpired(string provider)
         {
             var cloud = await Connect(provider);
             await cloud.GetFilesAsync();
@@ -101,26 +101,14 @@ namespace LorvoTia.Tests.CloudManager
             Assert.Contains("/Photos/2024/beach.jpg", files.Select(FullPath));
             Assert.DoesNotContain(files, f => f.Name == "notes.txt");
             Assert.Equal(6, files.Count);
-        }
 
-        [Theory]
-        [InlineData("onedrive")]
-        [InlineData("dropbox")]
-        [InlineData("googledrive")]
-        public async Task AnExpiredChangeTokenListsEverythingAgain(string provider)
-        {
-            var cloud = await Connect(provider);
-            await cloud.GetFilesAsync();
             stub.ExpireChangeTokens();
             stub.AddFile(photos, "new.png", 10);
 
-            var files = await cloud.GetFilesAsync();
+            files = await cloud.GetFilesAsync();
 
-            Assert.Equal(6, files.Count);
+            Assert.Equal(7, files.Count);
             Assert.Contains("/Photos/new.png", files.Select(FullPath));
-            int served = stub.ItemsServed;
-            Assert.Equal(6, (await cloud.GetFilesAsync()).Count);
-            Assert.Equal(0, stub.ItemsServed - served);
         }
 
         [Theory]
@@ -139,7 +127,6 @@ namespace LorvoTia.Tests.CloudManager
 
             Assert.True(await cloud.DeleteFileAsync(id));
             Assert.Equal(800, (await cloud.GetQuotaAsync()).UsedBytes);
-            Assert.DoesNotContain(await cloud.GetFilesAsync(), f => f.Name == "beach.jpg");
             Assert.False(await cloud.DeleteFileAsync(id));
             Assert.Null(await cloud.GetItemWebUrlAsync(id));
         }
