@@ -135,10 +135,6 @@ namespace CleanKeeper
             {
                 File.WriteAllLines(Path.Combine(SaveFolder, "history.sgd"), lines);
             }
-            else
-            {
-                File.Delete(Path.Combine(SaveFolder, "history.sgd"));
-            }
         }
 
         ~CleanHistory()
