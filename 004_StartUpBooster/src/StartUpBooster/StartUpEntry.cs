@@ -191,7 +191,7 @@ namespace StartUpBooster
         /// <summary>
         /// the existing program (exe or dll) that a Run value starts, or null
         /// </summary>
-        public static string ProgramPath(string value)
+        internal static string ProgramPath(string value)
         {
             string path = value;
 
