@@ -28,10 +28,10 @@ namespace BrowserCleaner.Browsers
         {
             get
             {
-                var folder = Path.Combine(LocalAppData, "Microsoft", "Silverlight", "is");
+                var folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Microsoft", "Silverlight", "is");
                 if (!Directory.Exists(folder))
                 {
-                    folder = Path.Combine(LocalAppData, @"..", "LocalLow", "Microsoft", "Silverlight", "is");
+                    folder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), @"..", "LocalLow", "Microsoft", "Silverlight", "is");
                 }
                 return folder;
             }
