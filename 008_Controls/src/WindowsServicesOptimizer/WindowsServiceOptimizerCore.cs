@@ -14,7 +14,7 @@ namespace WindowsServicesOptimizer
         /// <summary>
         /// service name and recommended start mode of the services the optimizer knows
         /// </summary>
-        internal static string DataFile { get; set; } = Globals.AbsoluteResourcesDirectory + "services.json";
+        internal static string DataFile { get; } = Globals.AbsoluteResourcesDirectory + "services.json";
 
         public List<WindowsService> Items { get; } = new List<WindowsService>();
 
