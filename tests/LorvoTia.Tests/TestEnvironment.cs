@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.IO;
 using System.Runtime.CompilerServices;
 
@@ -19,6 +20,8 @@ namespace LorvoTia.Tests
             Environment.SetEnvironmentVariable("HOME", Home);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Home, ".config"));
             Directory.CreateDirectory(Path.Combine(Home, ".config")); // else AppDataPath falls back to the shared /usr/share
+            // the settings are built here once; built by two tests at once, one test's values went into a lost copy
+            _ = ConfigurationManager.AppSettings;
         }
 
         /// <summary>

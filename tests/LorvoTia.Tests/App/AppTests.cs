@@ -17,6 +17,7 @@ using Xunit;
 
 namespace LorvoTia.Tests.App
 {
+    [Collection("AppSettings")] // both write ConfigurationManager.AppSettings, which is not safe for two writers
     public class AppTests
     {
         [Fact]

@@ -13,6 +13,7 @@ namespace LorvoTia.Tests.CloudManager
     /// <summary>
     /// Each provider against the stand-in cloud service, with a token the test hands in.
     /// </summary>
+    [Collection("AppSettings")] // both write ConfigurationManager.AppSettings, which is not safe for two writers
     public class CloudProviderTests : IDisposable
     {
         private const string Token = "test-token";
