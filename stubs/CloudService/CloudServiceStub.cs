@@ -19,7 +19,7 @@ namespace CloudService
 		private class Item
 		{
 			public string Id, Name, ParentId, Hash;
-			public bool IsFolder, Deleted;
+			public bool IsFolder, Deleted, Shared;
 			public long Size, Seq;
 			public DateTime Modified;
 		}
@@ -40,7 +40,7 @@ namespace CloudService
 		public long OtherBytes { get; set; }
 		/// <summary>Listed items (entries, changes) served so far.</summary>
 		public int ItemsServed { get; private set; }
-		public long UsedBytes { get { lock (_items) return _items.Where(i => !i.Deleted).Sum(i => i.Size); } }
+		public long UsedBytes { get { lock (_items) return _items.Where(i => !i.Deleted && !i.Shared).Sum(i => i.Size); } }
 
 		public CloudServiceStub(string token)
 		{
@@ -56,13 +56,14 @@ namespace CloudService
 		}
 
 		public string AddFolder(string parentId, string name) => Add(parentId, name, true, 0, null);
-		public string AddFile(string parentId, string name, long size, string hash = null) => Add(parentId, name, false, size, hash);
+		/// <param name="shared">owned by another user, shared with this one (Google Drive lists it unless asked for the owner's files)</param>
+		public string AddFile(string parentId, string name, long size, string hash = null, bool shared = false) => Add(parentId, name, false, size, hash, shared);
 
-		private string Add(string parentId, string name, bool isFolder, long size, string hash)
+		private string Add(string parentId, string name, bool isFolder, long size, string hash, bool shared = false)
 		{
 			lock (_items)
 			{
-				var item = new Item { Id = "f" + (_items.Count + 1), Name = name, ParentId = parentId, IsFolder = isFolder, Size = size, Hash = hash, Modified = DateTime.UtcNow, Seq = ++_seq };
+				var item = new Item { Id = "f" + (_items.Count + 1), Name = name, ParentId = parentId, IsFolder = isFolder, Size = size, Hash = hash, Shared = shared, Modified = DateTime.UtcNow, Seq = ++_seq };
 				_items.Add(item);
 				return item.Id;
 			}
@@ -145,7 +146,7 @@ namespace CloudService
 						{
 							"onedrive" => OneDrive(context.Request.HttpMethod, path, context.Request.QueryString["token"]),
 							"dropbox" => Dropbox(string.Join("/", path.Skip(1)), body.Length > 0 && body != "null" ? JObject.Parse(body) : new JObject()),
-							"googledrive" => GoogleDrive(context.Request.HttpMethod, path, context.Request.QueryString["pageToken"]),
+							"googledrive" => GoogleDrive(context.Request.HttpMethod, path, context.Request.QueryString["pageToken"], context.Request.QueryString["q"] ?? ""),
 							_ => (404, null)
 						};
 				}
@@ -239,13 +240,13 @@ namespace CloudService
 			var file = new JObject
 			{
 				["id"] = i.Id, ["name"] = i.Name, ["mimeType"] = i.IsFolder ? "application/vnd.google-apps.folder" : "application/octet-stream",
-				["parents"] = new JArray(i.ParentId), ["modifiedTime"] = i.Modified, ["webViewLink"] = Url + "web" + FullPath(i)
+				["parents"] = new JArray(i.ParentId), ["modifiedTime"] = i.Modified, ["ownedByMe"] = !i.Shared, ["webViewLink"] = Url + "web" + FullPath(i)
 			};
 			if (!i.IsFolder) { file["size"] = i.Size.ToString(); file["md5Checksum"] = i.Hash; }
 			return file;
 		}
 
-		private (int, JToken) GoogleDrive(string method, string[] path, string pageToken)
+		private (int, JToken) GoogleDrive(string method, string[] path, string pageToken, string query)
 		{
 			string route = string.Join("/", path.Skip(1));
 			switch (route)
@@ -260,7 +261,7 @@ namespace CloudService
 					return (200, new JObject { ["startPageToken"] = _seq + ":0:0" });
 				case "files":
 				{
-					var files = new JArray(Page(pageToken, out string next, out _).Select(GoogleFile));
+					var files = new JArray(Page(pageToken, out string next, out _).Where(i => !(i.Shared && query.Contains("'me' in owners"))).Select(GoogleFile));
 					var answer = new JObject { ["files"] = files };
 					if (next != null) answer["nextPageToken"] = next;
 					return (200, answer);

@@ -672,7 +672,7 @@ namespace UninstallWizard
 
         internal static string CleanUpDisplayName(string name)
         {
-            var regexp = "[\\d]+\\.{1}[\\d]+((\\.{1}[\\d]+)+)?";
+            var regexp = "((?<![^\\s-])v)?[\\d]+\\.{1}[\\d]+((\\.{1}[\\d]+)+)?";
             name = System.Text.RegularExpressions.Regex.Replace(name, regexp, "");
             name = name.Trim(' ');
             name = name.Replace("()", "");
@@ -680,7 +680,6 @@ namespace UninstallWizard
             while (name.Contains("  "))
                 name = name.Replace("  ", " ");
             name = name.Trim(' ');
-            name = System.Text.RegularExpressions.Regex.Replace(name, @"^[vV]\s|\s[vV]$", "");
             name = name.Trim('-');
             name = name.Trim(' ');
             name = name.Trim('-');

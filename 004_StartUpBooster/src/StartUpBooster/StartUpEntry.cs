@@ -282,7 +282,9 @@ namespace StartUpBooster
 
         public string Manufacturer { get; private set; }
 
-        public ImageSource Icon { get { return Images.IcoFromFile(TargetPath); } }
+        private ImageSource _icon;
+
+        public ImageSource Icon => _icon ??= Images.IcoFromFile(TargetPath);
 
         public string TargetPath { get; private set; }
 

@@ -58,9 +58,9 @@ namespace ProcessViewer
         {
             try
             {
-                Reported[fileName] = true;
                 var response = await Client.PostAsync(BaseAddress + "report?name=" + Uri.EscapeDataString(fileName), null);
                 Counts[fileName] = int.Parse(await response.EnsureSuccessStatusCode().Content.ReadAsStringAsync());
+                Reported[fileName] = true;
             }
             catch (Exception ex)
             {

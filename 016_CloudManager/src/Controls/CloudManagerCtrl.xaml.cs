@@ -118,6 +118,7 @@ namespace CloudManager.Controls
                 {
                     AppSettings.SetSetting("CloudManager_LastProvider", "-1");
                     AppSettings.SetSetting("CloudManager_LastProviderName", "");
+                    CloudManagerBase.Instance?.UpdateConnectionState("");
                     ShowNotLoggedIn();
                     return;
                 }
@@ -137,6 +138,7 @@ namespace CloudManager.Controls
                 {
                     AppSettings.SetSetting("CloudManager_LastProvider", "-1");
                     AppSettings.SetSetting("CloudManager_LastProviderName", "");
+                    CloudManagerBase.Instance?.UpdateConnectionState("");
                     ShowNotLoggedIn();
                 }
             }
@@ -532,8 +534,6 @@ namespace CloudManager.Controls
                 // Update category sizes
                 foreach (var cat in _categorySizes)
                 {
-                    if (cat.Size <= 0) continue;
-
                     var panel = CategoryPanel.Children
                         .OfType<Grid>()
                         .FirstOrDefault(g => g.Tag is eCloudCategory id && id == cat.Id);
@@ -542,7 +542,7 @@ namespace CloudManager.Controls
                     {
                         var tbSize = panel.Children[2] as TextBlock;
                         if (tbSize != null)
-                            tbSize.Text = Globals.SizeInBytesToString((ulong)cat.Size, true);
+                            tbSize.Text = cat.Size > 0 ? Globals.SizeInBytesToString((ulong)cat.Size, true) : "—";
                     }
                 }
 

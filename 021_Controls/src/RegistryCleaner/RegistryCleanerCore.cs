@@ -208,6 +208,7 @@ namespace RegistryCleaner
                 if (int.TryParse(category.LastCount, out int lastCount)) category.LastCount = (lastCount - deleted).ToString();
             }
             this.FoundKeys.RemoveAll(m => m.Deleted);
+            this.SaveBlacklist();
 
             return this.GetCurrentCount();
         }

@@ -132,6 +132,17 @@ namespace LorvoTia.Tests.CloudManager
             Assert.Null(await cloud.GetItemWebUrlAsync(id));
         }
 
+        [Fact]
+        public async Task GoogleDriveListsOnlyTheFilesTheUserOwns()
+        {
+            stub.AddFile(photos, "shared.jpg", 9000, "h5", shared: true);
+            var cloud = await Connect("googledrive");
+            Assert.DoesNotContain(await cloud.GetFilesAsync(), f => f.Name == "shared.jpg");
+
+            stub.AddFile(photos, "shared-later.jpg", 9000, "h6", shared: true);
+            Assert.DoesNotContain(await cloud.GetFilesAsync(), f => f.Name == "shared-later.jpg");
+        }
+
         private sealed class SyncProgress : IProgress<long>
         {
             private readonly List<long> values;

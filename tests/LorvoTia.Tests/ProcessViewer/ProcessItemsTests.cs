@@ -167,7 +167,7 @@ namespace LorvoTia.Tests.ProcessViewer
         }
 
         [Fact]
-        public async Task ProcessReporter_ReportsAndFetchesCountsThroughTheService()
+        public async Task ProcessReporter_ReportsAndFetchesCountsThroughTheService_AndMarksOnlyWhatArrived()
         {
             var portFinder = new TcpListener(IPAddress.Loopback, 0);
             portFinder.Start();
@@ -200,6 +200,10 @@ namespace LorvoTia.Tests.ProcessViewer
             {
                 service.Stop();
             }
+
+            // the service is gone: a report that did not arrive is not marked
+            await ProcessReporter.ReportProcessAsync("lost.exe");
+            Assert.False(ProcessReporter.IsReported("lost.exe"));
         }
     }
 }

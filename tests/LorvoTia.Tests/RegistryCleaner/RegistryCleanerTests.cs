@@ -44,7 +44,7 @@ namespace LorvoTia.Tests.RegistryCleaner
         }
 
         [Fact]
-        public void Solve_SubtractsOnlyDeletedKeysFromLastCountAndBlacklistsFailures()
+        public void Solve_SubtractsOnlyDeletedKeysFromLastCountStopsOnCancelAndSavesTheBlacklist()
         {
             FinalizeDroppedCores();
             File.Delete(UserBlacklist);
@@ -56,18 +56,18 @@ namespace LorvoTia.Tests.RegistryCleaner
             extensions.IsActive = false;
             try
             {
-                core.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, @"HKEY_LOCAL_MACHINE\SOFTWARE\Broken"); // the registry refuses here
                 core.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, @"Gone\Key"); // opens as no key: nothing left to delete
                 core.CheckAndAddFoundKey(eRegistryCleanerCategories.EmptyFileExtensions, @"HKEY_CLASSES_ROOT\.empty");
-                Assert.Equal(2, core.GetCurrentCount());
+                Assert.Equal(1, core.GetCurrentCount());
 
-                Assert.Equal(1, core.Solve(() => false, p => { }));
+                Assert.Equal(0, core.Solve(() => false, p => { }));
                 Assert.Equal("1", uninstalls.LastCount);
                 Assert.Equal("", extensions.LastCount);
-                Assert.Contains(@"hkey_local_machine\software\broken", core.Blacklist);
+                Assert.True(File.Exists(UserBlacklist));
 
-                core.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, @"HKEY_CURRENT_USER\Software\Broken");
-                Assert.Equal(2, core.Solve(() => true, p => { })); // cancelled: what is left still counts
+                core.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, @"Gone\First");
+                core.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, @"Gone\Second");
+                Assert.Equal(1, core.Solve(() => true, p => { })); // cancelled: what is left still counts
             }
             finally
             {

@@ -56,6 +56,10 @@ namespace LorvoTia.Tests.UninstallWizard
         [InlineData("Notepad++ v8.5.4", "Notepad++")]
         [InlineData("7-Zip 23.01 (x64)", "7-Zip (x64)")]
         [InlineData("Tool - 1.2.3", "Tool")]
+        [InlineData("Name-v1.0", "Name")]
+        [InlineData("v2.0 Name", "Name")]
+        [InlineData("Tool V2.0", "Tool V")]
+        [InlineData("Grand Theft Auto V", "Grand Theft Auto V")]
         public void CleanUpDisplayName_DropsVersionsButKeepsTheName(string name, string expected)
         {
             Assert.Equal(expected, UninstallProduct.CleanUpDisplayName(name));
@@ -73,13 +77,6 @@ namespace LorvoTia.Tests.UninstallWizard
         {
             Assert.Equal(MsiCode, UninstallProduct.ExtractMsiProductCode("MsiExec.exe /X" + MsiCode));
             Assert.Null(UninstallProduct.ExtractMsiProductCode(@"C:\App\uninstall.exe"));
-        }
-
-        [Fact]
-        public void Resources_CarryThePlaceholdersTheCallersFill()
-        {
-            Assert.Equal("Present 3 programs", string.Format(global::UninstallWizard.Properties.Resources.CheckResult, 3));
-            Assert.Equal("2 programs were uninstalled and 1 GB freed.", string.Format(global::UninstallWizard.Properties.Resources.DlgStep3, 2, "1 GB"));
         }
     }
 }

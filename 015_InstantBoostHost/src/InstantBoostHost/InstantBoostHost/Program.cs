@@ -162,7 +162,7 @@ namespace InstantBoostHost
 
             try
             {
-                if (gamemode && !isShutDown)
+                if (gamemode)
                 {
                     GameMode(active);
                 }

@@ -22,7 +22,7 @@ namespace CloudManager.Providers
         private const string TokenUrl = "https://oauth2.googleapis.com/token";
         private const string Scope = "https://www.googleapis.com/auth/drive";
         private const string FolderMimeType = "application/vnd.google-apps.folder";
-        private const string FileFields = "id,name,size,mimeType,parents,md5Checksum,modifiedTime,trashed,webViewLink";
+        private const string FileFields = "id,name,size,mimeType,parents,md5Checksum,modifiedTime,trashed,webViewLink,ownedByMe";
         private readonly string ApiBaseUrl = ConfigurationManager.AppSettings["CloudManager_GoogleDriveApiUrl"] ?? "https://www.googleapis.com/drive/v3";
 
         private readonly OAuthSession _session = new OAuthSession("googledrive", AuthorizeUrl, TokenUrl, ClientId, ClientSecret,
@@ -122,7 +122,7 @@ namespace CloudManager.Providers
             string changeToken = cache?.DeltaToken
                 ?? (await _session.SendAsync(HttpMethod.Get, ApiBaseUrl + "/changes/startPageToken", null, cancellationToken))["startPageToken"].ToString();
             string pageUrl = cache == null
-                ? ApiBaseUrl + "/files?q=trashed%3Dfalse&pageSize=1000&fields=nextPageToken,files(" + FileFields + ")&pageToken="
+                ? ApiBaseUrl + "/files?q=trashed%3Dfalse%20and%20%27me%27%20in%20owners&pageSize=1000&fields=nextPageToken,files(" + FileFields + ")&pageToken="
                 : ApiBaseUrl + "/changes?pageSize=1000&fields=nextPageToken,newStartPageToken,changes(fileId,removed,file(" + FileFields + "))&pageToken=";
             string pageToken = cache == null ? "" : changeToken;
 
@@ -135,7 +135,7 @@ namespace CloudManager.Providers
                 {
                     var file = cache == null ? item : item["file"];
                     var id = cache == null ? item["id"].ToString() : item["fileId"].ToString();
-                    if (item["removed"]?.Value<bool>() == true || file?["trashed"]?.Value<bool>() == true)
+                    if (item["removed"]?.Value<bool>() == true || file?["trashed"]?.Value<bool>() == true || file?["ownedByMe"]?.Value<bool>() == false)
                     {
                         fileMap.Remove(id);
                         continue;
