@@ -18,10 +18,7 @@ namespace InstantBoost
     {
         private static readonly string HostExeName       = "InstantBoostHost.exe";
         private static readonly string HostExeKillEvent  = HostExeName + "_KILLMENOW";
-        private readonly List<InstantBoostCategory> _Categories = new List<InstantBoostCategory>()
-            { new InstantBoostCategory(IDetailCtrlItem.eDetailType.services),
-              new InstantBoostCategory(IDetailCtrlItem.eDetailType.startup),
-              new InstantBoostCategory(IDetailCtrlItem.eDetailType.power)};
+        private readonly List<InstantBoostCategory> _Categories = InstantBoostCategory.Offered();
 
         public InstantBoostBase()
         {
@@ -52,7 +49,6 @@ namespace InstantBoost
                 startInfo.WorkingDirectory = Globals.WorkingDirectory;
                 startInfo.Arguments = InstantBoostCategory.HostArguments(_Categories);
                 startInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                startInfo.UseShellExecute = true; // WindowStyle needs the shell
                 Process.Start(startInfo);
                 State = ISmartMode.eSmartModeState.On;
                 MessageBox.WorkingThreadShowInformation(Properties.Resources.InstantBoostRunning + "\n\n" + Properties.Resources.String1, "");

@@ -15,6 +15,14 @@ namespace InstantBoost
             Type = type;
         }
 
+        /// <summary>
+        /// the categories InstantBoostBase offers
+        /// </summary>
+        internal static List<InstantBoostCategory> Offered() => new List<InstantBoostCategory>()
+            { new InstantBoostCategory(IDetailCtrlItem.eDetailType.services),
+              new InstantBoostCategory(IDetailCtrlItem.eDetailType.startup),
+              new InstantBoostCategory(IDetailCtrlItem.eDetailType.power)};
+
         public string DisplayName { get => Properties.Resources.ResourceManager.GetString(Type.ToString()); }
         public string Description { get => Properties.Resources.ResourceManager.GetString(Type + ".Description"); }
         public IDetailCtrlItem.eDetailType Type { get; private set; }

@@ -119,7 +119,7 @@ namespace DuplicateFinder
                                 // Ensure Result > 0
                                 if (DuplicateFinderAlgorithms.Duplicates.Count == 0)
                                 {
-                                    if (DirectoryChecker.IsDirectoryAllowed(Folder)) cleanSuccesText = Resources.ResultEmpty;
+                                    if (CleanKeeper.Helpers.DirectoryChecker.IsDirectoryAllowed(Folder)) cleanSuccesText = Resources.ResultEmpty;
                                     else cleanSuccesText = Resources.ResultForbidden;
                                     cleanSuccess = true;
                                     Dispatched_Back();

@@ -116,19 +116,11 @@ namespace LorvoTia.Tests.CleanKeeper
         [Fact]
         public void DirectoryChecker_RefusesSystemAppDataAndOtherUsersFolders()
         {
-            AssertRefusesSystemAppDataAndOtherUsersFolders(DirectoryChecker.IsDirectoryAllowed, source);
-        }
-
-        /// <summary>
-        /// DirectoryChecker is held by CleanKeeper and DuplicateFinder alike: both refuse the same folders
-        /// </summary>
-        internal static void AssertRefusesSystemAppDataAndOtherUsersFolders(Func<string, bool> isDirectoryAllowed, string allowedFolder)
-        {
             string home = Environment.GetFolderPath(Environment.SpecialFolder.UserProfile);
-            Assert.True(isDirectoryAllowed(allowedFolder));
-            Assert.False(isDirectoryAllowed(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)));
-            Assert.False(isDirectoryAllowed(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Vendor")));
-            Assert.False(isDirectoryAllowed(Path.Combine(Path.GetDirectoryName(home), "SomeoneElse")));
+            Assert.True(DirectoryChecker.IsDirectoryAllowed(source));
+            Assert.False(DirectoryChecker.IsDirectoryAllowed(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)));
+            Assert.False(DirectoryChecker.IsDirectoryAllowed(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Vendor")));
+            Assert.False(DirectoryChecker.IsDirectoryAllowed(Path.Combine(Path.GetDirectoryName(home), "SomeoneElse")));
         }
     }
 }

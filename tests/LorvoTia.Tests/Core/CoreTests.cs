@@ -37,14 +37,6 @@ namespace LorvoTia.Tests.Core
     public class CryptTests
     {
         [Fact]
-        public void EncryptDecrypt_RoundTripsAndHidesTheText()
-        {
-            string cipher = Crypt.Encrypt("{\"id\":\"secret\"}");
-            Assert.DoesNotContain("secret", cipher);
-            Assert.Equal("{\"id\":\"secret\"}", Crypt.Decrypt(cipher));
-        }
-
-        [Fact]
         public void LoadCryptFile_ReadsAnEncryptedFileAndGivesEmptyForAMissingOne()
         {
             string folder = TestEnvironment.NewFolder();

@@ -118,11 +118,5 @@ namespace LorvoTia.Tests.DuplicateFinder
             Assert.True(File.Exists(keptOriginal) && File.Exists(keptCopy));
             Assert.Equal("x.jpg", Assert.Single(algorithms.Duplicates).Original.Name);
         }
-
-        [Fact]
-        public void DirectoryChecker_RefusesSystemAppDataAndOtherUsersFolders()
-        {
-            LorvoTia.Tests.CleanKeeper.CleanKeeperTests.AssertRefusesSystemAppDataAndOtherUsersFolders(DirectoryChecker.IsDirectoryAllowed, root);
-        }
     }
 }

@@ -1,7 +1,5 @@
-using System;
-using System.Linq;
+using System.Collections.Generic;
 using GameBoost;
-using GameBoost.Interfaces;
 using LorvoTia.Tests.InstantBoost;
 using Xunit;
 
@@ -13,8 +11,8 @@ namespace LorvoTia.Tests.GameBoost
         [Fact]
         public void HostArguments_AreTheEnabledCategoriesTheHostReads()
         {
-            // the categories GameBoostBase offers: every type
-            GameBoostCategory[] categories = Enum.GetValues<IDetailCtrlItem.eDetailType>().Select(t => new GameBoostCategory(t)).ToArray();
+            // the categories GameBoostBase offers
+            List<GameBoostCategory> categories = GameBoostCategory.Offered();
             categories[3].IsActive = false;
             try
             {

@@ -1,7 +1,6 @@
 using System;
-using System.Linq;
+using System.Collections.Generic;
 using InstantBoost;
-using InstantBoost.Interfaces;
 using LorvoTia.Core.Helpers;
 using Xunit;
 
@@ -21,8 +20,8 @@ namespace LorvoTia.Tests.InstantBoost
         [Fact]
         public void HostArguments_AreTheEnabledCategoriesTheHostReads()
         {
-            // the categories InstantBoostBase offers: every type
-            InstantBoostCategory[] categories = Enum.GetValues<IDetailCtrlItem.eDetailType>().Select(t => new InstantBoostCategory(t)).ToArray();
+            // the categories InstantBoostBase offers
+            List<InstantBoostCategory> categories = InstantBoostCategory.Offered();
             categories[1].IsActive = false;
             try
             {

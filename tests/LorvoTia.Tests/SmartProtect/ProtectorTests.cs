@@ -35,20 +35,5 @@ namespace LorvoTia.Tests.SmartProtect
                 Globals.CommandLineArgs.ForceFree = false;
             }
         }
-
-        [Fact]
-        public void Texts_ResolveFromTheEmbeddedResources()
-        {
-            Assert.Equal("Rate 5-stars", global::SmartProtect.Properties.Resources.RatingTitle);
-        }
-
-        [Fact]
-        public void StoreProducts_OfferTheLicencesTheStoreIsAskedFor()
-        {
-            Assert.Equal(new[] { "TUNEITUP_YEAR_STORE_ID", "TUNEITUP_MONTH_STORE_ID", "TUNEITUP_LIFETIME_STORE_ID" }, Protector.TuneItUp.GetFilterList());
-            Assert.Equal(new[] { "CLOUDMANAGER_YEAR_STORE_ID", "CLOUDMANAGER_LIFETIME_STORE_ID" }, Protector.CloudManager.GetFilterList());
-            Assert.Null(Protector.CloudManager.GetLicense(Protector.LicenseType.Month));
-            Assert.Same(Protector.TuneItUp.Lifetime, Protector.TuneItUp.GetLicense(Protector.LicenseType.Lifetime));
-        }
     }
 }

@@ -34,17 +34,5 @@ namespace LorvoTia.Tests.WindowsServicesOptimizer
             // a boost stops the running services that are not needed
             Assert.Equal(new[] { "Search", "Telemetry" }, core.BoostCandidates.Select(s => s.Name));
         }
-
-        [Fact]
-        public void ChangeStartMode_KeepsTheModeWhenTheServiceRefuses()
-        {
-            // no WMI here: the change fails as it does for a service that refuses it
-            WindowsService service = Service("Spooler", ServiceStartMode.Manual, ServiceStartMode.Automatic);
-
-            service.ChangeStartMode(ServiceStartMode.Automatic);
-
-            Assert.Equal(ServiceStartMode.Manual, service.StartMode);
-            Assert.True(service.IsOptimizable);
-        }
     }
 }

@@ -5,7 +5,7 @@ using System.Windows.Media;
 namespace LorvoTia.Core.Controls
 {
   /// <summary>
-  /// Button that shows an image (ImgSrc); slightly transparent while not hovered
+  /// Button that shows an image (ImgSrc)
   /// </summary>
   public partial class EasyImgButton
   {
@@ -13,9 +13,6 @@ namespace LorvoTia.Core.Controls
     {
       InitializeComponent();
       Cursor = Cursors.Hand;
-      Opacity = 0.85;
-      MouseEnter += (s, e) => Opacity = 1.0;
-      MouseLeave += (s, e) => Opacity = 0.85;
     }
 
     public static RoutedEvent ClickEvent = EventManager.RegisterRoutedEvent(nameof(Click),

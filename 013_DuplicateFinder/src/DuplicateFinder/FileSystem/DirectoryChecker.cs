@@ -22,7 +22,7 @@ namespace DuplicateFinder.FileSystem
             (Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) + _separatorChar).ToLower(),
             (Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData) + _separatorChar).ToLower(),
             (Environment.GetFolderPath(Environment.SpecialFolder.CommonProgramFiles) + _separatorChar).ToLower()
-        }.Where(directory => directory.Length > 1).ToList()); //A special folder this system lacks would forbid the whole drive
+        });
 
         private static ReadOnlyCollection<string> _forbiddenUserDirectories = null;
         public static ReadOnlyCollection<string> ForbiddenUserDirectories

@@ -121,7 +121,7 @@ namespace DuplicateFinder.FileSystem
             string path = folder.GetPath();
             string progressText = string.Format(Properties.Resources.ProgressFile, path);
 
-            if (!DirectoryChecker.IsDirectoryAllowed(path))
+            if (!CleanKeeper.Helpers.DirectoryChecker.IsDirectoryAllowed(path))
             {
 
                 AddProgress(progressPart, progressText);

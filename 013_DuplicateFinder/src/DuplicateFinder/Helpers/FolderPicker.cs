@@ -44,7 +44,7 @@ namespace DuplicateFinder.Helpers
             if (legacyFbd.ShowDialog() == System.Windows.Forms.DialogResult.OK && !string.IsNullOrWhiteSpace(legacyFbd.SelectedPath))
             {
                 _folderPath = legacyFbd.SelectedPath;
-                if (DirectoryChecker.IsDirectoryAllowed(_folderPath) == false)
+                if (CleanKeeper.Helpers.DirectoryChecker.IsDirectoryAllowed(_folderPath) == false)
                 {
                     return FolderPickerResult.NotAllowed;
                 }
@@ -68,7 +68,7 @@ namespace DuplicateFinder.Helpers
                     if (_dialog.ShowDialog() == CommonFileDialogResult.Ok)
                     {
                         _folderPath = _dialog.FileName;
-                        if (DirectoryChecker.IsDirectoryAllowed(_folderPath) == false)
+                        if (CleanKeeper.Helpers.DirectoryChecker.IsDirectoryAllowed(_folderPath) == false)
                         {
                             return FolderPickerResult.NotAllowed;
                         }

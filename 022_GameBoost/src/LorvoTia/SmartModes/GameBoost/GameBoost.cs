@@ -15,18 +15,7 @@ namespace GameBoost
         private static readonly string HostExeName = "GameBoostHost.exe";
         private static readonly string HostExeKillEvent = "GameBoostHost.exe_KILLMENOW";
 
-        private readonly List<GameBoostCategory> _Categories =
-            new List<GameBoostCategory>(
-            new[]
-            {
-                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.services),
-                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.startup),
-                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.power),
-                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.gamemode),
-                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.prioritize),
-
-            }
-        );
+        private readonly List<GameBoostCategory> _Categories = GameBoostCategory.Offered();
 
         public GameBoostBase():base()
         {
@@ -63,7 +52,6 @@ namespace GameBoost
                 prsStartInfo.WorkingDirectory=Globals.WorkingDirectory;
                 prsStartInfo.Arguments = GameBoostCategory.HostArguments(_Categories);
                 prsStartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-                prsStartInfo.UseShellExecute = true; // WindowStyle needs the shell
                 Process.Start(prsStartInfo);
                 State=ISmartMode.eSmartModeState.On;
                 MessageBox.WorkingThreadShowInformation(Properties.Resources.GameBoostRunning + "\n\n" + Properties.Resources.String1, "");

@@ -11,6 +11,22 @@ namespace GameBoost
             Type = type;
         }
 
+        /// <summary>
+        /// the categories GameBoostBase offers
+        /// </summary>
+        internal static List<GameBoostCategory> Offered() =>
+            new List<GameBoostCategory>(
+            new[]
+            {
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.services),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.startup),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.power),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.gamemode),
+                new GameBoostCategory(Interfaces.IDetailCtrlItem.eDetailType.prioritize),
+
+            }
+        );
+
         public string DisplayName => Properties.Resources.ResourceManager.GetString(Type.ToString());
 
         public string Description => Properties.Resources.ResourceManager.GetString(Type.ToString() + ".Description");

@@ -16,9 +16,9 @@ namespace LorvoTia.Core.Helpers
 
         private static readonly Dictionary<EllemexProduct, string> ProductUrls = new Dictionary<EllemexProduct, string>
         {
-            { EllemexProduct.BackItUp, "https://www.ellemex.com/backitup" },
-            { EllemexProduct.EllemexTuneItUp, "https://www.ellemex.com/tuneitup" },
-            { EllemexProduct.SmartTool, "https://www.ellemex.com/smarttool" }
+            { EllemexProduct.BackItUp, "https://shop.example/backitup" },
+            { EllemexProduct.EllemexTuneItUp, "https://shop.example/tuneitup" },
+            { EllemexProduct.SmartTool, "https://shop.example/smarttool" }
         };
         private static readonly Dictionary<EllemexProduct, string> ExeNames = new Dictionary<EllemexProduct, string>
         {
@@ -33,7 +33,7 @@ namespace LorvoTia.Core.Helpers
             {
                 return ProductUrls[ellemexProduct];
             }
-            return @"https://www.ellemex.com";
+            return @"https://shop.example/";
         }
 
         /// <summary>
