@@ -672,7 +672,7 @@ namespace UninstallWizard
 
         internal static string CleanUpDisplayName(string name)
         {
-            var regexp = "((?<![^\\s-])v)?[\\d]+\\.{1}[\\d]+((\\.{1}[\\d]+)+)?";
+            var regexp = "((?<![^\\s-])v\\s*)?[\\d]+\\.{1}[\\d]+((\\.{1}[\\d]+)+)?";
             name = System.Text.RegularExpressions.Regex.Replace(name, regexp, "");
             name = name.Trim(' ');
             name = name.Replace("()", "");

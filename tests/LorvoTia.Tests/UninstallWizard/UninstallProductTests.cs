@@ -60,6 +60,7 @@ namespace LorvoTia.Tests.UninstallWizard
         [InlineData("v2.0 Name", "Name")]
         [InlineData("Tool V2.0", "Tool V")]
         [InlineData("Grand Theft Auto V", "Grand Theft Auto V")]
+        [InlineData("Foxit PDF Reader v 12.1", "Foxit PDF Reader")]
         public void CleanUpDisplayName_DropsVersionsButKeepsTheName(string name, string expected)
         {
             Assert.Equal(expected, UninstallProduct.CleanUpDisplayName(name));
