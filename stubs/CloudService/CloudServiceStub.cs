@@ -84,6 +84,17 @@ namespace CloudService
 			}
 		}
 
+		/// <summary>Renames an item; the changes list the item alone, not its contents (as Microsoft Graph and Google Drive do).</summary>
+		public void Rename(string id, string name)
+		{
+			lock (_items)
+			{
+				Item item = Find(id);
+				item.Name = name;
+				item.Seq = ++_seq;
+			}
+		}
+
 		/// <summary>Change tokens handed out so far stop working (as the services do after a while): 410.</summary>
 		public void ExpireChangeTokens()
 		{

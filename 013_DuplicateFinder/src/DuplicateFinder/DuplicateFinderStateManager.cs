@@ -10,6 +10,7 @@ using System.Windows;
 using System.Linq;
 using DuplicateFinder.FileSystem;
 using System;
+using System.Threading;
 
 namespace DuplicateFinder
 {
@@ -108,13 +109,15 @@ namespace DuplicateFinder
                         BasicOuterView.ResetControl();
                         BasicOuterView.AddControl(progressCtrl);
                         progressCtrl.SetProgressDispatched(0, "");
+                        // this check's own token: Canceled is reset by the next check while this task may still run
+                        CancellationToken token = (_checkCancelation = new CancellationTokenSource()).Token;
 
                         Task.Factory.StartNew(() =>
                         {
                             // Get File List
-                            DuplicateFinderAlgorithms.GetGroupedByHashes(default, FileListCreator.GetFileList(Folder, default).ToArray());
+                            DuplicateFinderAlgorithms.GetGroupedByHashes(token, FileListCreator.GetFileList(Folder, token).ToArray());
                             
-                            if (!Canceled)
+                            if (!token.IsCancellationRequested)
                             {
                                 // Ensure Result > 0
                                 if (DuplicateFinderAlgorithms.Duplicates.Count == 0)
@@ -227,6 +230,7 @@ namespace DuplicateFinder
         private FileListCreatorNotMft _fileListCreator;
         private DuplicateFinderAlgorithms _duplicateFinderAlgorithm;
         private ResultView _resultView;
+        private CancellationTokenSource _checkCancelation;
 
         private BasicOuterView BasicOuterView
         {
@@ -277,6 +281,7 @@ namespace DuplicateFinder
         public void Cancel()
         {
             Canceled = true;
+            _checkCancelation?.Cancel();
             switch (State)
             {
                 case DuplicateFinderState.Init:

@@ -22,6 +22,7 @@ namespace CloudManager.Providers
 		public string Id { get; set; }
 		public string Name { get; set; }
 		public string Path { get; set; }
+		public string ParentId { get; set; }   // id of the parent folder (OneDrive, Google Drive): a renamed folder comes alone in the changes
 		public long Size { get; set; }
 		public bool IsFolder { get; set; }
 		public string Hash { get; set; }

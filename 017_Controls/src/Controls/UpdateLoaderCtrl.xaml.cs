@@ -25,6 +25,12 @@ namespace SoftwareUpdate.Controls
       this.InitializeComponent();
       this.CurrentStep.Text = Properties.Resources.LoaderText;
       Loaded += new RoutedEventHandler(this.UpdateLoaderCtrl_Loaded);
+      if (UpdateLoaderCtrl._productsLoaded)
+      {
+        // a later control shows the products the first one loaded
+        this._countOfUpdates = UpdateMachine.Instance.Check();
+        this.OnLoaded();
+      }
       if (UpdateLoaderCtrl._productsLoaded || this._loadTask != null)
         return;
       _loadTask = Task.Factory.StartNew((Action) (() => UpdateLoaderCtrl.LoadProducts(this)));

@@ -111,6 +111,13 @@ namespace LorvoTia.Tests.CleanKeeper
             Assert.True(File.Exists(file));
             Assert.False(File.Exists(moved));
             Assert.DoesNotContain(file + "<|>" + destination, SavedLines("history.sgd"));
+
+            // re-read or flushed, each entry stays once, and what is added after a flush keeps the earlier ones
+            CleanHistory.Instance.Reload();
+            Assert.Single(CleanHistory.Instance.Entries, e => e.Source == moved);
+            CleanHistory.Instance.Flush();
+            CleanHistory.Instance.Add(Path.Combine(source, "other.abc"), Path.Combine(destination, "other.abc"));
+            Assert.Single(SavedLines("history.sgd"), line => line == moved + "<|>" + source);
         }
 
         [Fact]

@@ -18,13 +18,13 @@ namespace LorvoTia.Tests.CloudManager
     {
         private const string Token = "test-token";
         private readonly CloudServiceStub stub = new CloudServiceStub(Token);
-        private readonly string photos, pic, notes, song;
+        private readonly string photos, year2024, pic, notes, song;
 
         public CloudProviderTests()
         {
             photos = stub.AddFolder(CloudServiceStub.RootId, "Photos");
-            string year = stub.AddFolder(photos, "2024");
-            pic = stub.AddFile(year, "beach.jpg", 4000, "h1");
+            year2024 = stub.AddFolder(photos, "2024");
+            pic = stub.AddFile(year2024, "beach.jpg", 4000, "h1");
             notes = stub.AddFile(CloudServiceStub.RootId, "notes.txt", 500, "h2");
             song = stub.AddFile(photos, "song.mp3", 300, "h3");
             stub.PageSize = 2;
@@ -110,6 +110,22 @@ namespace LorvoTia.Tests.CloudManager
 
             Assert.Equal(7, files.Count);
             Assert.Contains("/Photos/new.png", files.Select(FullPath));
+        }
+
+        [Theory]
+        [InlineData("onedrive")]
+        [InlineData("googledrive")]
+        public async Task ARenamedFolderTakesItsUnchangedContentsAlong(string provider)
+        {
+            var cloud = await Connect(provider);
+            await cloud.GetFilesAsync();
+
+            stub.Rename(photos, "Pictures");
+            stub.AddFile(year2024, "new.png", 10); // in a folder of the renamed one, listed before
+            var files = await cloud.GetFilesAsync();
+
+            Assert.Equal(new[] { "/Pictures", "/Pictures/2024", "/Pictures/2024/beach.jpg", "/Pictures/2024/new.png", "/Pictures/song.mp3", "/notes.txt" },
+                files.Select(FullPath).OrderBy(p => p, StringComparer.Ordinal));
         }
 
         [Theory]

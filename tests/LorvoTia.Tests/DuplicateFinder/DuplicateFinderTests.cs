@@ -84,6 +84,8 @@ namespace LorvoTia.Tests.DuplicateFinder
             CreateFile("copy_new.mp4", copy, DateTime.Now.AddDays(-1));
             CreateFile(Path.Combine("sub", "copy_old.mp4"), copy, DateTime.Now.AddDays(-30));
             CreateFile("copy_newest.mp4", copy);
+            var idle = new DuplicateFinderAlgorithms();
+            Assert.False(idle.IsRunning || idle.IsCanceled); // no search started yet
 
             var duplicate = Assert.Single(Group().Duplicates);
 

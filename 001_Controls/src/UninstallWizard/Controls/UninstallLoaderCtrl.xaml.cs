@@ -24,6 +24,7 @@ namespace UninstallWizard.Controls
         public UninstallLoaderCtrl()
         {
             InitializeComponent();
+            if (ProductsLoaded) OnLoaded(); // a later control shows the products already loaded
             if (ProductsLoaded || loadTask != null) return;
             loadTask = Task.Factory.StartNew(() => LoadProducts(this));
         }

@@ -44,13 +44,13 @@ namespace CleanKeeper
         }
 
         /// <summary>
-        /// Re-reads all data from file and add the entries that where added in this run. (All to entries)
+        /// Re-reads all data from file and add the entries that where added in this run and are not in it (Add saves them). (All to entries)
         /// </summary>
         public void Reload()
         {
             var added = Entries;
             Load();
-            Entries.AddRange(added);
+            Entries.AddRange(added.Where(a => !Entries.Any(e => e.Source == a.Source && e.Dest == a.Dest)).ToList());
         }
 
         /// <summary>
@@ -104,10 +104,10 @@ namespace CleanKeeper
         {
             var added = Entries;
             Load();
-            Entries.AddRange(added);
+            Entries.AddRange(added.Where(a => !Entries.Any(e => e.Source == a.Source && e.Dest == a.Dest)).ToList());
             Save();
 
-            Entries = new List<CleanHistoryEntry>();
+            Load(); // what was saved, so the next Add saves it again
         }
 
         /// <summary>

@@ -28,10 +28,10 @@ namespace CleanKeeper
         const uint SHGSI_LARGEICON = 0x000000000;
         const uint SHGSI_SMALLICON = 0x000000001;
 
-        const uint SIID_AUDIOFILES = 0x71;
-        const uint SIID_IMAGEFILES = 0x72;
-        const uint SIID_VIDEOFILES = 0x73;
-        const uint SIID_MIXEDFILES = 0x74;
+        const uint SIID_AUDIOFILES = 71;
+        const uint SIID_IMAGEFILES = 73;
+        const uint SIID_VIDEOFILES = 72;
+        const uint SIID_MIXEDFILES = 74;
 
         //Because this function is not include in the standard .Net Framework,
         //external access is needed.

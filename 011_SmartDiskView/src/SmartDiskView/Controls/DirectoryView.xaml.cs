@@ -342,7 +342,7 @@ namespace SmartDiskView.Controls
                 return;
             }
 
-            if (Item.Parent == RootView.Item)
+            if (Item != null && Item.Parent == RootView.Item)
             {
                 if (Item.SubItems == null)
                 {

@@ -75,7 +75,7 @@ namespace DuplicateFinder.Model
                     flag = new bool?(!_task.IsCompleted);
                 }
                 bool? flag2 = flag;
-                return flag2.Value;
+                return flag2 ?? false;
             }
         }
         public bool IsCanceled
@@ -92,7 +92,7 @@ namespace DuplicateFinder.Model
                     flag = new bool?(_task.IsCanceled);
                 }
                 bool? flag2 = flag;
-                return flag2.Value;
+                return flag2 ?? false;
             }
         }
         public Task GetGroupedByHashesAsync(FileInfo[] files)

@@ -112,11 +112,12 @@ namespace CloudManager.Providers
         {
             var fileMap = new Dictionary<string, CloudFile>();
             var folderPaths = new Dictionary<string, string>();
-            var parents = new Dictionary<string, string>();   // parent id of the items of this sync
+            var parents = new Dictionary<string, string>();   // parent id of every item: the paths are built anew below
             foreach (var f in cache?.Files ?? new List<CloudFile>())
             {
                 fileMap[f.Id] = f;
-                if (f.IsFolder) folderPaths[f.Id] = f.Path.TrimEnd('/') + "/" + f.Name;
+                if (f.ParentId != null) parents[f.Id] = f.ParentId;
+                else if (f.IsFolder) folderPaths[f.Id] = f.Path.TrimEnd('/') + "/" + f.Name;
             }
 
             string changeToken = cache?.DeltaToken
@@ -149,7 +150,8 @@ namespace CloudManager.Providers
                         IsFolder = file["mimeType"]?.ToString() == FolderMimeType,
                         Hash = file["md5Checksum"]?.ToString(),
                         ModifiedAt = file["modifiedTime"]?.Value<DateTime>() ?? DateTime.MinValue,
-                        WebUrl = file["webViewLink"]?.ToString()
+                        WebUrl = file["webViewLink"]?.ToString(),
+                        ParentId = file["parents"]?.First?.ToString()
                     };
                     parents[id] = file["parents"]?.First?.ToString();
                     folderPaths.Remove(id);

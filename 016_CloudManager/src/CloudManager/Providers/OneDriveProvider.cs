@@ -322,6 +322,7 @@ namespace CloudManager.Providers
                             Id = item["id"]?.ToString(),
                             Name = item["name"]?.ToString(),
                             Path = parentPath,
+                            ParentId = item["parentReference"]?["id"]?.ToString(),
                             Size = size,
                             IsFolder = isFolder,
                             Hash = item["file"]?["hashes"]?["sha1Hash"]?.ToString(),
@@ -454,6 +455,7 @@ namespace CloudManager.Providers
                             Id = id,
                             Name = item["name"]?.ToString(),
                             Path = parentPath,
+                            ParentId = item["parentReference"]?["id"]?.ToString(),
                             Size = size,
                             IsFolder = isFolder,
                             Hash = item["file"]?["hashes"]?["sha1Hash"]?.ToString(),
@@ -484,6 +486,12 @@ namespace CloudManager.Providers
                     break;
                 }
             }
+
+            // A renamed or moved folder comes alone: its unchanged contents are placed again below it by their parent ids
+            string FolderPath(string folderId) => folderId != null && fileMap.TryGetValue(folderId, out var folder)
+                ? FolderPath(folder.ParentId).TrimEnd('/') + "/" + folder.Name : "/";
+            foreach (var f in fileMap.Values.Where(f => f.ParentId != null))
+                f.Path = FolderPath(f.ParentId);
 
             var result = fileMap.Values.ToList();
 

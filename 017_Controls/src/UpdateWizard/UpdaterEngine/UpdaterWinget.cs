@@ -284,6 +284,7 @@ while ($true) {
         }
 
         private volatile bool _currentUpdateProcessTerminated;
+        private const int UpdateNotApplicable = unchecked((int)0x8A15002B); // winget's exit code: no applicable upgrade found
         public override void TerminateCurrentUpdateProcess()
         {
             try
@@ -363,7 +364,7 @@ while ($true) {
                         return false;
                     }
 
-                    if (!progressStarted)
+                    if (!progressStarted && (p.ExitCode == 0 || p.ExitCode == UpdateNotApplicable))
                     {
                         // Already uptodate, so we don't need to search again. It must be done.
                         UpdateMachine.Instance.SetOnBlacklist(product);

@@ -138,7 +138,7 @@ namespace LorvoTia.Core.Helpers
         {
             foreach (Task task in _runningTasks)
             {
-                while (task.Status == TaskStatus.Running)
+                while (!task.IsCompleted)
                 {
                     Thread.Sleep(10);
                 }
@@ -146,7 +146,7 @@ namespace LorvoTia.Core.Helpers
 
             Task oTask = EndSession();
             Thread.Sleep(10);
-            while (oTask.Status == TaskStatus.Running)
+            while (!oTask.IsCompleted)
             {
                 Thread.Sleep(10);
             }
@@ -154,8 +154,8 @@ namespace LorvoTia.Core.Helpers
 
         private async Task Track_Start()
         {
-            await TrackEventOnce("PROGRAM", "FirstStart", AppSettings.PatchID, "");
-            await TrackEvent("PROGRAM", "Started", AppSettings.PatchID, "");
+            await TrackEventOnce("PROGRAM", "FirstStart", AppSettings.PatchID, "").ConfigureAwait(false);
+            await TrackEvent("PROGRAM", "Started", AppSettings.PatchID, "").ConfigureAwait(false);
         }
 
         private async Task SendPayload(string payload)
@@ -163,7 +163,7 @@ namespace LorvoTia.Core.Helpers
             if (_errorCount < 5)
             {
                 var TheContent = new ByteArrayContent(Encoding.Default.GetBytes(payload));
-                await httpClient.PostAsync(GetCurrentUrl(), TheContent);
+                await httpClient.PostAsync(GetCurrentUrl(), TheContent).ConfigureAwait(false); // Close waits for it on the UI thread
             }
         }
 
@@ -190,7 +190,7 @@ namespace LorvoTia.Core.Helpers
                 sPayload += @"t=pageview&";
                 sPayload += @"dl=" + Uri.EscapeDataString(AppSettings.PatchID);
 
-                await SendPayload(sPayload);
+                await SendPayload(sPayload).ConfigureAwait(false);
 
                 _sessionStarted = false;
             }
@@ -207,7 +207,7 @@ namespace LorvoTia.Core.Helpers
             sPayload += @"t=pageview&";
             sPayload += @"dl=" + Uri.EscapeDataString(AppSettings.PatchID);
 
-            await SendPayload(sPayload);
+            await SendPayload(sPayload).ConfigureAwait(false);
         }
 
         private void StartEventTimer(string category, string action, string label)
@@ -271,7 +271,7 @@ namespace LorvoTia.Core.Helpers
                     }
                 }
 
-                await SendPayload(sPayload);
+                await SendPayload(sPayload).ConfigureAwait(false);
             }
         }
 
@@ -284,7 +284,7 @@ namespace LorvoTia.Core.Helpers
             var sString = AppSettings.GetSetting(@"tracking." + hash, "");
             if (string.IsNullOrEmpty(sString))
             {
-                await TrackEvent(category, action, label, value);
+                await TrackEvent(category, action, label, value).ConfigureAwait(false);
                 AppSettings.SetSetting(@"tracking." + hash, "1");
             }
         }
