@@ -36,7 +36,7 @@ namespace LorvoTia.Core.Controls
     {
       if (_template == null)
       {
-        _template = (ControlTemplate)new ResourceDictionary { Source = new Uri("/Core;component/src/Core/Controls/EasyColorBtn.xaml", UriKind.Relative) }["EasyColorBtnTemplate"];
+        _template = (ControlTemplate)new ResourceDictionary { Source = new Uri("/Core;component/Controls/EasyColorBtn.xaml", UriKind.Relative) }["EasyColorBtnTemplate"];
       }
       Template = _template;
       ApplyTemplate();
