@@ -53,12 +53,12 @@ namespace LorvoTia.Core.Controls
             DispatcherTimer timer = new DispatcherTimer() { 
                 Interval = TimeSpan.FromMilliseconds(50) 
             };
-            timer.Tick += T_Tick;
+            timer.Tick += Timer_Tick;
             timer.Start();
             stopwatch.Start();
         }
 
-        private void T_Tick(object sender, EventArgs e)
+        private void Timer_Tick(object sender, EventArgs e)
         {
             double x = random.Next(0, (int)Playfield.ActualWidth);
             for (uint i = 0; i < 10; i++)
@@ -77,15 +77,14 @@ namespace LorvoTia.Core.Controls
 
         private void Fire(double xStart)
         {
-            double xEnd = xStart;
             double yStart = Playfield.ActualHeight;
 
-            double startX = random.Next(0, (int)Playfield.ActualWidth);
+            double xEnd = random.Next(0, (int)Playfield.ActualWidth);
             double endY = random.Next(0, (int)(Playfield.ActualHeight/2));
 
             var translation = new TranslateTransform()
             {
-                X = xEnd,
+                X = xStart,
                 Y = yStart
             };
 
@@ -107,8 +106,8 @@ namespace LorvoTia.Core.Controls
 
             DoubleAnimation animX = new DoubleAnimation()
             {
-                From = xEnd,
-                To = startX,
+                From = xStart,
+                To = xEnd,
                 Duration = durationX,
             };
             Storyboard.SetTarget(animX, fireStar);

@@ -30,7 +30,7 @@ namespace LorvoTia.Core.Controls
             InitializeComponent();
             this.innerRing.Visibility = Visibility.Hidden;
             this.outerRing.Visibility = Visibility.Hidden;
-            Loaded += RadialProgress_Loaded;
+            Loaded += RadialProgressBig_Loaded;
             Unloaded += RadialProgressBig_Unloaded;
         }
 
@@ -204,7 +204,7 @@ namespace LorvoTia.Core.Controls
 
         #region private methods
 
-        private void RadialProgress_Loaded(object sender, RoutedEventArgs e)
+        private void RadialProgressBig_Loaded(object sender, RoutedEventArgs e)
         {
             if (!this.AlreadyLoaded)
             {

@@ -399,12 +399,12 @@ namespace LorvoTia.Core.Controls
 
         private void UserControl_MouseMove(object sender, MouseEventArgs e)
         {
-            double clickX = e.GetPosition(MainGrid).X;
+            double mouseX = e.GetPosition(MainGrid).X;
             double currentWidth = MainGrid.ActualWidth;
             double stepWidth = currentWidth / _stepCount;
 
             // Determine which step is hovered
-            int newStep = (int)(clickX / stepWidth);
+            int newStep = (int)(mouseX / stepWidth);
             newStep = Math.Max(0, Math.Min(_stepCount - 1, newStep));
 
             CurrentHoverStep = newStep;
