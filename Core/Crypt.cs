@@ -17,8 +17,7 @@ namespace LorvoTia.Core
         {
             if (File.Exists(path))
             {
-                string content = Crypt.Decrypt(File.ReadAllText(path));
-                return content;
+                return Crypt.Decrypt(File.ReadAllText(path));
             }
             else
                 return "";

@@ -239,7 +239,7 @@ namespace LorvoTia.Core.Helpers
 
 
 
-        private static long MaxSize = (long)1024 * (long)1024 * (long)1024 * (long)1024 * (long)100; // 100 TiB
+        private static long MaxSize = (long)1024 * 1024 * 1024 * 1024 * 100; // 100 TiB
         public static bool IsDriveInfoValid(DriveInfo driveInfo)
         {
             try
