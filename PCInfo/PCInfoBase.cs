@@ -106,10 +106,10 @@ namespace PCInfo
             {
                 if (_mainBoard == null)
                 {
-                    using (var mngDIsk = GetMngObj("Win32_BaseBoard"))
+                    using (var mngBoard = GetMngObj("Win32_BaseBoard"))
                     {
-                        _mainBoard = mngDIsk.GetPropertyValue("Product") as string;
-                        _mainBoard += " (" + mngDIsk.GetPropertyValue("Manufacturer")?.ToString() + ")";
+                        _mainBoard = mngBoard.GetPropertyValue("Product") as string;
+                        _mainBoard += " (" + mngBoard.GetPropertyValue("Manufacturer")?.ToString() + ")";
                     }
                 }
                 
@@ -128,8 +128,8 @@ namespace PCInfo
                         _cpu = mngCpu.GetPropertyValue("Name") as string;
                         uint numberOfCores = (uint)mngCpu.GetPropertyValue("NumberOfCores");
                         _cpu += " (" + numberOfCores.ToString() + " cores, " + mngCpu.GetPropertyValue("NumberOfLogicalProcessors") + " threads)";
-                        var mhz = (uint)mngCpu.GetPropertyValue("CurrentClockSpeed") / 1000.0;
-                        _cpu += " ~" + mhz.ToString() + " GHz";
+                        var ghz = (uint)mngCpu.GetPropertyValue("CurrentClockSpeed") / 1000.0;
+                        _cpu += " ~" + ghz.ToString() + " GHz";
                     }
                 }
 
@@ -158,7 +158,7 @@ namespace PCInfo
                                 for (ushort i = 0; i < userFriendlyNameLength; i++)
                                 {
                                     var part = Convert.ToChar(userFriendlyNameData[i]);
-                                    if (part != '\0') name += (char)part;
+                                    if (part != '\0') name += part;
                                 }
                             }
                             catch (Exception)
@@ -172,7 +172,7 @@ namespace PCInfo
                                 {
                                     var part = Convert.ToChar(manufacturerData[i]);
                                     if (part == '\0') break;
-                                    manufacturer += (char)part;
+                                    manufacturer += part;
                                 }
                             }
                             catch (Exception)
