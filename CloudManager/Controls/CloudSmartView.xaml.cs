@@ -127,7 +127,7 @@ namespace CloudManager.Controls
 			var items = _currentFolder.Children.OrderByDescending(c => c.Size).Take(20).ToList();
 			if (items.Count == 0) return;
 
-			long totalSize = items.Sum(c => (long)c.Size);
+			long totalSize = items.Sum(c => c.Size);
 			if (totalSize <= 0)
 				totalSize = 1;
 
@@ -147,7 +147,7 @@ namespace CloudManager.Controls
 				if (topRowSize < halfSize && topRow.Count < items.Count - 1)
 				{
 					topRow.Add(item);
-					topRowSize += (long)item.Size;
+					topRowSize += item.Size;
 				}
 				else
 				{
@@ -167,8 +167,8 @@ namespace CloudManager.Controls
 				topRow.RemoveAt(topRow.Count - 1);
 			}
 
-			long topSize = topRow.Sum(c => (long)c.Size);
-			long bottomSize = bottomRow.Sum(c => (long)c.Size);
+			long topSize = topRow.Sum(c => c.Size);
+			long bottomSize = bottomRow.Sum(c => c.Size);
 			long totalRowSize = topSize + bottomSize;
 			if (totalRowSize <= 0) totalRowSize = 1;
 
@@ -218,7 +218,7 @@ namespace CloudManager.Controls
 		{
 			var grid = new Grid();
 
-			long totalSize = items.Sum(c => (long)c.Size);
+			long totalSize = items.Sum(c => c.Size);
 			if (totalSize <= 0) totalSize = 1;
 
 			for (int i = 0; i < items.Count; i++)
@@ -337,7 +337,6 @@ namespace CloudManager.Controls
 		{
 			if (_navigationStack.Count > 0)
 			{
-				var parent = _navigationStack.Peek();
 				_currentFolder = _navigationStack.Pop();
 				RenderTreemap();
 			}
@@ -364,7 +363,7 @@ namespace CloudManager.Controls
 			}
 			catch (Exception ex)
 			{
-				Logger.Instance.Error("[FolderView] OpenItemOnline ERROR: " + ex.Message, "OpenItemOnline", @"C:\Projects\Fenredor\LorvoTia\CloudManager\Controls\CloudSmartView.xaml.cs", 370);
+				Logger.Instance.Error("[FolderView] OpenItemOnline ERROR: " + ex.Message);
 			}
 		}
 
