@@ -20,13 +20,13 @@ namespace MediaFilesManager
             long SizeTotal = 0;
             long UsedSpaceTotal = 0;
 
-            foreach (var DriveInfoItem in MFMC.Partitions)
+            foreach (var PartitionItem in MFMC.Partitions)
             {
-                SizeTotal += DriveInfoItem.Size;
-                UsedSpaceTotal += DriveInfoItem.UsedSpace;
+                SizeTotal += PartitionItem.Size;
+                UsedSpaceTotal += PartitionItem.UsedSpace;
             }
 
-            return String.Format(Properties.Resources.SmartToolResult, (double)((double)UsedSpaceTotal / (double)SizeTotal) * 100);
+            return String.Format(Properties.Resources.SmartToolResult, (double)UsedSpaceTotal / (double)SizeTotal * 100);
         }
 
         protected override System.Windows.Controls.Control CreateNewCtrl()
