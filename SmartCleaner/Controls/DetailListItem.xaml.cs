@@ -31,11 +31,11 @@ namespace SmartCleaner.Controls
 
     public TrashFileCategory DataSource
     {
-      get { return (TrashFileCategory)GetValue(TrashFileCategoryProperty); }
-      set { SetValue(TrashFileCategoryProperty, value); }
+      get { return (TrashFileCategory)GetValue(DataSourceProperty); }
+      set { SetValue(DataSourceProperty, value); }
     }
 
-    public static readonly DependencyProperty TrashFileCategoryProperty =
+    public static readonly DependencyProperty DataSourceProperty =
       DependencyProperty.Register(nameof(DataSource), typeof(TrashFileCategory), typeof(DetailListItem));
 
     private BitmapImage btnOpen;

@@ -16,11 +16,11 @@ namespace SmartCleaner.Controls
 
     public Trash DataSource
     {
-      get { return (Trash) GetValue(TrashFileProperty); }
-      set { SetValue(TrashFileProperty, value); }
+      get { return (Trash) GetValue(DataSourceProperty); }
+      set { SetValue(DataSourceProperty, value); }
     }
 
-    public static readonly DependencyProperty TrashFileProperty =
+    public static readonly DependencyProperty DataSourceProperty =
       DependencyProperty.Register(nameof(DataSource), typeof(Trash), typeof(FileListItem));
 
     private void UserControl_Loaded(object sender, RoutedEventArgs e)
