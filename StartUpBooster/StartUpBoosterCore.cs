@@ -91,7 +91,7 @@ namespace StartUpBooster
                     }
                 }
 
-                setProgress.Invoke((double)progress / (double)Items.Count);
+                setProgress.Invoke((double)progress / Items.Count);
                 progress++;
             }
 
@@ -206,7 +206,7 @@ namespace StartUpBooster
                     }
                 }
 
-                internalSetProgress?.Invoke(((double)i / (double)StartPaths.Count) * 0.3);
+                internalSetProgress?.Invoke(((double)i / StartPaths.Count) * 0.3);
                 i++;
             }
 

@@ -133,11 +133,11 @@ namespace StartUpBooster
 
                 if (string.IsNullOrEmpty(entry.ProductName))
                 {
-                    foreach (string path2 in InstalledSoftware.Keys)
+                    foreach (string installLocation in InstalledSoftware.Keys)
                     {
-                        if (path2.Contains(Path.GetDirectoryName(realpath)))
+                        if (installLocation.Contains(Path.GetDirectoryName(realpath)))
                         {
-                            entry.ProductName = InstalledSoftware[path2];
+                            entry.ProductName = InstalledSoftware[installLocation];
                             break;
                         }
                     }
@@ -247,14 +247,14 @@ namespace StartUpBooster
                 {
                     if (t.TriggerType == TaskTriggerType.Logon)
                     {
-                        foreach (Microsoft.Win32.TaskScheduler.Action z in task.Definition.Actions)
+                        foreach (Microsoft.Win32.TaskScheduler.Action action in task.Definition.Actions)
                         {
-                            if (z.ActionType == TaskActionType.Execute)
+                            if (action.ActionType == TaskActionType.Execute)
                             {
-                                StartUpEntry entry = StartUpEntry.FromFile((z as ExecAction).Path);
+                                StartUpEntry entry = StartUpEntry.FromFile((action as ExecAction).Path);
                                 if (entry != null)
                                 {
-                                    entry.CommandLine = "\"" + (z as ExecAction).Path.Trim('"') + "\" " + (z as ExecAction).Arguments;
+                                    entry.CommandLine = "\"" + (action as ExecAction).Path.Trim('"') + "\" " + (action as ExecAction).Arguments;
                                     entry.Origin = StartUpEntry.eStartUpOrigin.Task;
                                     entry.OriginPath = task.Path;
                                     entry._IsActive = task.Enabled;
