@@ -65,11 +65,11 @@ namespace WindowsServicesOptimizer.Controls
             {
                 ComboStartModeAlreadyLoaded = true;
 
-                ComboStartMode.SelectedIndex = (int)DataSource.StartMode - 2;
+                ComboStartMode.SelectedIndex = (int)DataSource.StartMode - (int)ServiceStartMode.Automatic;
 
                 if (DataSource.OptStartMode.HasValue)
                 {
-                    ComboBoxItem cBI = (ComboBoxItem)ComboStartMode.Items[(int)DataSource.OptStartMode.Value - 2];
+                    ComboBoxItem cBI = (ComboBoxItem)ComboStartMode.Items[(int)DataSource.OptStartMode.Value - (int)ServiceStartMode.Automatic];
                     cBI.Content = cBI.Content?.ToString() + " " + WindowsServicesOptimizer.Properties.Resources.Recommended;
                 }
 
