@@ -58,19 +58,19 @@ namespace GameBoost
             }
             else
             {
-                Process[] GameBoostExitingProcess =Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName));
-                if (GameBoostExitingProcess.Length != 0)
+                Process[] hostProcesses =Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName));
+                if (hostProcesses.Length != 0)
                 {
                     EventWaitHandle ev = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
                     ev.Set();
                     int i = 0;
-                    while (!GameBoostExitingProcess[0].HasExited)
+                    while (!hostProcesses[0].HasExited)
                     {
                         Thread.Sleep(500);
                         i++;
                         if (i>10)
                         {
-                            GameBoostExitingProcess[0].Kill();
+                            hostProcesses[0].Kill();
                             break;
                         }
                     }
