@@ -1,6 +1,6 @@
 #pragma warning disable 1591
 
-namespace InstantBoost.Properties {
+namespace GameBoost.Properties {
     
     
     [global::System.CodeDom.Compiler.GeneratedCodeAttribute("Microsoft.VisualStudio.Editors.SettingsDesigner.SettingsSingleFileGenerator", "16.4.0.0")]
