@@ -105,8 +105,8 @@ namespace SoftwareUpdate.Controls
           return;
         this.ImgLock.Visibility = Visibility.Collapsed;
       }
-      Dialogs.ShowModal((Control) new UpdateDlg((List<UpdateProduct>) this._products), Prop.Resources.DisplayName, 0.5, 0.6, false);
-      this._products.RemoveAll((Predicate<UpdateProduct>) (m => m.IsUpdated));
+      Dialogs.ShowModal(new UpdateDlg(this._products), Prop.Resources.DisplayName, 0.5, 0.6, false);
+      this._products.RemoveAll(m => m.IsUpdated);
       this.BasicInnerView_OnChanged();
       if (SoftwareUpdateBase.Instance != null)
         SoftwareUpdateBase.Instance.Refresh();

@@ -22,7 +22,7 @@ namespace SoftwareUpdate.Controls
     public UpdateProduct DataSource
     {
       get => (UpdateProduct) GetValue(DetailListItem.DataSourceProperty);
-      set => SetValue(DetailListItem.DataSourceProperty, (object) value);
+      set => SetValue(DetailListItem.DataSourceProperty, value);
     }
 
     public DetailListItem() => this.InitializeComponent();

@@ -68,7 +68,7 @@ namespace SoftwareUpdate.Controls
 
     private async void StartUpdate(UpdateProduct product)
     {
-      Grid.SetColumnSpan((UIElement) CurrentStepContent, 1);
+      Grid.SetColumnSpan(CurrentStepContent, 1);
       CurrentStepProgress.CurrentText = "";
       CurrentStepProgress.Value = 1.0;
       CurrentStepProgress.Visibility = Visibility.Visible;
@@ -76,14 +76,14 @@ namespace SoftwareUpdate.Controls
     }
 
     private void Updater_Progress(object sender, IUpdater.IUpdaterProgressEventArgs e) =>
-      Dispatcher.BeginInvoke((Delegate) new Delegate_Progress(this.OnProgress), (object) e);
+      Dispatcher.BeginInvoke(new Delegate_Progress(this.OnProgress), e);
 
     private void OnProgress(IUpdater.IUpdaterProgressEventArgs e)
     {
       if (e.Step == IUpdater.ProgressStep.Install)
       {
         CurrentStepProgress.Visibility = Visibility.Collapsed;
-        Grid.SetColumnSpan((UIElement) CurrentStepContent, 2);
+        Grid.SetColumnSpan(CurrentStepContent, 2);
         CurrentStepContent.Text = Prop.Resources.DlgStep2Install;
       }
       else
@@ -92,7 +92,7 @@ namespace SoftwareUpdate.Controls
           return;
         if (e.TotalBytes > 0L)
           CurrentStepProgress.CurrentText = Tools.SizeInBytesToString((ulong) e.DownloadedBytes, true) + " / " + Tools.SizeInBytesToString((ulong) e.TotalBytes, true);
-        CurrentStepProgress.Value = (double) e.Progress;
+        CurrentStepProgress.Value = e.Progress;
       }
     }
 
@@ -161,7 +161,7 @@ namespace SoftwareUpdate.Controls
       {
         if (this._step != eStep.Result)
           return;
-        this._currentUpdater = (IUpdater) null;
+        this._currentUpdater = null;
         this.Visibility = Visibility.Collapsed;
         if (!_isSuccess)
           return;

@@ -33,7 +33,7 @@ namespace SoftwareUpdate.Controls
       }
       if (UpdateLoaderCtrl._productsLoaded || this._loadTask != null)
         return;
-      _loadTask = Task.Factory.StartNew((Action) (() => UpdateLoaderCtrl.LoadProducts(this)));
+      _loadTask = Task.Factory.StartNew(() => UpdateLoaderCtrl.LoadProducts(this));
     }
 
     private void UpdateLoaderCtrl_Loaded(object sender, RoutedEventArgs e) =>
@@ -48,14 +48,14 @@ namespace SoftwareUpdate.Controls
         Thread.Sleep(500);
       self._countOfUpdates = UpdateMachine.Instance.Check();
       UpdateLoaderCtrl._productsLoaded = true;
-      self.Dispatcher.BeginInvoke((Delegate) new UpdateLoaderCtrl.Delegate_OnLoaded(self.OnLoaded));
+      self.Dispatcher.BeginInvoke(new UpdateLoaderCtrl.Delegate_OnLoaded(self.OnLoaded));
     }
 
     private void OnLoaded()
     {
       if (this._countOfUpdates > 0)
       {
-        this.ContentHost.Content = (object) new BasicOuterView((Control) new UpdateView(UpdateMachine.Instance.UpdateProducts), UpdateMachine.Instance.UpdateProducts);
+        this.ContentHost.Content = new BasicOuterView(new UpdateView(UpdateMachine.Instance.UpdateProducts), UpdateMachine.Instance.UpdateProducts);
         this.PbProgress.Visibility = Visibility.Collapsed;
         this.CurrentStep.Visibility = Visibility.Collapsed;
         this.ContentHost.Visibility = Visibility.Visible;
