@@ -54,13 +54,13 @@ namespace SoftwareUpdate.Controls
 
     private void BasicInnerView_OnChanged()
     {
-      int num = 0;
+      int selectedCount = 0;
       foreach (UpdateProduct product in this._products)
       {
         if (product.IsSelected)
-          ++num;
+          ++selectedCount;
       }
-      if (num != this._products.Count)
+      if (selectedCount != this._products.Count)
       {
         this.BtnAll.Opacity = 1.0;
         this.BtnAllText.Text = Prop.Resources.UIBtnCaptionAll;
@@ -70,7 +70,7 @@ namespace SoftwareUpdate.Controls
         this.BtnAll.Opacity = 0.5;
         this.BtnAllText.Text = Prop.Resources.UIBtnCaptionNone;
       }
-      if (num == 0)
+      if (selectedCount == 0)
       {
         this.BtnBack.IsEnabled = false;
         this.BtnBack.Opacity = 0.5;
@@ -82,10 +82,10 @@ namespace SoftwareUpdate.Controls
       else
       {
         this.BtnSubline.Visibility = Visibility.Visible;
-        if (num == 1)
+        if (selectedCount == 1)
           this.BtnSubline.Text = Prop.Resources.UIBtnCaptionSubline1;
         else
-          this.BtnSubline.Text = string.Format(Prop.Resources.UIBtnCaptionSubline, arg0: num);
+          this.BtnSubline.Text = string.Format(Prop.Resources.UIBtnCaptionSubline, selectedCount);
         this.BtnBack.IsEnabled = true;
         this.BtnBack.Opacity = 1.0;
         this.BtnSubline.Opacity = 1.0;
@@ -116,10 +116,10 @@ namespace SoftwareUpdate.Controls
 
     private void Btn_All(object sender, RoutedEventArgs e)
     {
-      bool flag = true;
+      bool allSelected = true;
       foreach (UpdateProduct product in this._products)
-        flag = flag && product.IsSelected;
-      if (!flag)
+        allSelected = allSelected && product.IsSelected;
+      if (!allSelected)
       {
         foreach (UpdateProduct product in this._products)
           product.IsSelected = true;

@@ -104,8 +104,8 @@ namespace SoftwareUpdate.UpdaterEngine
             {
                 if (!_doMonitorActive)
                 {
-                    double hmm = line.LastIndexOf("█") - 1;
-                    ProgressChange(hmm / 30 * 100, progressStep);
+                    double barLength = line.LastIndexOf("█") - 1;
+                    ProgressChange(barLength / 30 * 100, progressStep);
                 }
                 return true;
             }
