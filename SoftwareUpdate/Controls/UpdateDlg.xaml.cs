@@ -14,7 +14,7 @@ namespace SoftwareUpdate.Controls
 
   #region UpdateDlg
   /// <summary>
-  /// Interaktionslogik für PageUpdateDlg.xaml
+  /// Interaktionslogik für UpdateDlg.xaml
   /// </summary>
   public partial class UpdateDlg : UserControl
   {

@@ -18,7 +18,7 @@ namespace SoftwareUpdate.Controls
 
   #region UpdateView
   /// <summary>
-  /// Interaktionslogik für SelectView.xaml
+  /// Interaktionslogik für UpdateView.xaml
   /// </summary>
   public partial class UpdateView : UserControl
   {
