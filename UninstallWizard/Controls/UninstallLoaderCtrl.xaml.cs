@@ -39,7 +39,7 @@ namespace UninstallWizard.Controls
         {
             if (ProductsLoaded) return;
 
-            Products = UninstallProduct.AllProducts(self.SmartCheck_ProgressChange).ToList();
+            Products = UninstallProduct.AllProducts(self.LoadProducts_ProgressChange).ToList();
             // Now try to load Store Apps as well, which might fail in certain conditions.
             // Just continue in that case (but log it). Store applications just won't show up then.
             try
@@ -58,7 +58,7 @@ namespace UninstallWizard.Controls
         }
 
         private void Update_ProgressChange(double Progress) { PbProgress.SetProgressDispatched(Progress * 100.0, Properties.Resources.Progress); }
-        private void SmartCheck_ProgressChange(double Progress) { Dispatcher.BeginInvoke(new Update_ProgressChangeDelegate(Update_ProgressChange), Progress); }
+        private void LoadProducts_ProgressChange(double Progress) { Dispatcher.BeginInvoke(new Update_ProgressChangeDelegate(Update_ProgressChange), Progress); }
         private void OnLoaded()
         {
             Content.Content = new BasicOuterView(new UninstallView(Products), Products);

@@ -28,7 +28,7 @@ namespace UninstallWizard.Controls
             this.InitializeComponent();
             _allProducts = products;
             this.ApplyFilterAndSort();
-            this.Loaded += this.DetailCtrl_Loaded;
+            this.Loaded += this.UninstallView_Loaded;
         }
 
         private void ApplyFilterAndSort()
@@ -174,7 +174,7 @@ namespace UninstallWizard.Controls
             this.ApplyFilterAndSort();
         }
 
-        private void DetailCtrl_Loaded(object sender, RoutedEventArgs e)
+        private void UninstallView_Loaded(object sender, RoutedEventArgs e)
         {
             this.LoadFilterIcons();
             this.UpdateSortArrows();
