@@ -292,11 +292,11 @@ namespace UninstallWizard
             }
             else
             {
-                var dpc = uninstallProduct.DisplayName.ToLower();
+                var name = uninstallProduct.DisplayName.ToLower();
                 var cmd = uninstallProduct.UninstallCommandline.ToLower();
 
-                if (dpc.Contains("adobe"))
-                    if (dpc.Contains("flash") || dpc.Contains("shockwave"))
+                if (name.Contains("adobe"))
+                    if (name.Contains("flash") || name.Contains("shockwave"))
                     {
                         uninstallProduct.QuietUninstallCommandline = uninstallProduct.UninstallCommandline + " -uninstall";
                         return uninstallProduct.QuietUninstallCommandline;
@@ -852,7 +852,7 @@ namespace UninstallWizard
                         cmd.StartInfo.Arguments = "/C " + commandline;
                         cmd.Start();
 
-                        int ji = 0;
+                        int pollCount = 0;
                         while (inProgress)
                         {
                             System.Threading.Thread.Sleep(500);
@@ -862,7 +862,7 @@ namespace UninstallWizard
                                 retryUnquoted = false;
                                 break;
                             }
-                            if (ji == 0 && !retryUnquoted && cmd.HasExited && cmd.ExitCode != 0)
+                            if (pollCount == 0 && !retryUnquoted && cmd.HasExited && cmd.ExitCode != 0)
                             {
                                 Logger.Instance.Error("Error uninstalling: " + commandline);
                                 commandline = commandline.Insert(0, "\"");
@@ -870,7 +870,7 @@ namespace UninstallWizard
                                 retryUnquoted = true;
                                 break;
                             }
-                            ji++;
+                            pollCount++;
                         }
                     }
                 } while (retryUnquoted && inProgress);

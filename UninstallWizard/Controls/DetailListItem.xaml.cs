@@ -92,11 +92,11 @@ namespace UninstallWizard.Controls
             {
                 parentObject = VisualTreeHelper.GetParent(parentObject);
 
-                var parentOfParent = parentObject as UninstallView;
+                var uninstallView = parentObject as UninstallView;
 
-                if(parentOfParent != null)
+                if(uninstallView != null)
                 {
-                    parentOfParent.OnProductDoubleClick(DataSource);
+                    uninstallView.OnProductDoubleClick(DataSource);
                     e.Handled = true;
                     return;
                 }

@@ -122,12 +122,12 @@ namespace UninstallWizard.Controls
             BtnNext1.Visibility = Visibility.Visible;
             BtnText.Visibility = Visibility.Visible;
             BtnText.Text = Properties.Resources.DlgBtnClose;
-            int modified = Products.Count;
+            int selectedCount = Products.Count;
             Products.RemoveAll(m => !m.IsInstalled);
             long removedSize = Math.Max(minSize, GetTotalAvailableSpace() - oldSize);
-            if (modified == Products.Count) CurrentStepContent.Text = Properties.Resources.DlgStep30;
-            else if (modified - Products.Count == 1) CurrentStepContent.Text = string.Format(Properties.Resources.DlgStep31, Globals.SizeInBytesToString((ulong)removedSize, true));
-            else CurrentStepContent.Text = string.Format(Properties.Resources.DlgStep3, modified - Products.Count, Globals.SizeInBytesToString((ulong)removedSize, true));
+            if (selectedCount == Products.Count) CurrentStepContent.Text = Properties.Resources.DlgStep30;
+            else if (selectedCount - Products.Count == 1) CurrentStepContent.Text = string.Format(Properties.Resources.DlgStep31, Globals.SizeInBytesToString((ulong)removedSize, true));
+            else CurrentStepContent.Text = string.Format(Properties.Resources.DlgStep3, selectedCount - Products.Count, Globals.SizeInBytesToString((ulong)removedSize, true));
         }
 
         private long GetTotalAvailableSpace()
