@@ -61,9 +61,9 @@ namespace UninstallWizard.Controls
         private void LoadProducts_ProgressChange(double Progress) { Dispatcher.BeginInvoke(new Update_ProgressChangeDelegate(Update_ProgressChange), Progress); }
         private void OnLoaded()
         {
-            Content.Content = new BasicOuterView(new UninstallView(Products), Products);
+            ContentHost.Content = new BasicOuterView(new UninstallView(Products), Products);
             PbProgress.Visibility = Visibility.Collapsed;
-            Content.Visibility = Visibility.Visible;
+            ContentHost.Visibility = Visibility.Visible;
         }
     }
 }
