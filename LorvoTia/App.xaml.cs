@@ -23,7 +23,7 @@ namespace LorvoTia
 		private static readonly Mutex mutex = new Mutex(true, "{63F7206B-76D5-4709-A5DE-BF935299250D}");
 		#endregion
 
-		#region consts
+		#region DllImports
 		[DllImport("user32.dll")]
 		private static extern bool SetForegroundWindow(IntPtr hWnd);
 		#endregion

@@ -149,9 +149,9 @@ namespace LorvoTia
 			{
 				if (Protector.Instance.State == Protector.eProtectState.Locked)
 				{
-                    string wdlt = AppSettings.GetSetting("welcomeDlgLastTime", "0");
+                    string welcomeDlgLastTime = AppSettings.GetSetting("welcomeDlgLastTime", "0");
 					DateTime time;
-					if (!DateTime.TryParse(wdlt, out time) || ((DateTime.Now - time).Days > 3))
+					if (!DateTime.TryParse(welcomeDlgLastTime, out time) || ((DateTime.Now - time).Days > 3))
 					{
 						AppSettings.SetSetting("welcomeDlgLastTime", DateTime.Now.ToString());
 

@@ -41,11 +41,11 @@ namespace LorvoTia.Controls
 
         public Color BackgroundColor
         {
-            get { return (Color)GetValue(ColorProperty); }
-            set { SetValue(ColorProperty, value); }
+            get { return (Color)GetValue(BackgroundColorProperty); }
+            set { SetValue(BackgroundColorProperty, value); }
         }
 
-        public static readonly DependencyProperty ColorProperty =
+        public static readonly DependencyProperty BackgroundColorProperty =
             DependencyProperty.Register("BackgroundColor", typeof(Color), typeof(HeadlineCtrl));
 
         public SmartToolsMenu SmartToolsMenu { get => SmartToolsMenuCtrl; }
@@ -130,7 +130,7 @@ namespace LorvoTia.Controls
             }
         }
 
-        private void ImgEasyButton_Click(object sender, RoutedEventArgs e)
+        private void BtnClose_Click(object sender, RoutedEventArgs e)
         {
             Application.Current.MainWindow.Close();
         }
