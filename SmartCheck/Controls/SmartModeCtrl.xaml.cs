@@ -53,9 +53,9 @@ namespace SmartCheck.Controls
 
         StepSwitch _customStepSwitch;
 
-        public SmartModeCtrl(ISmartMode smartCheck)
+        public SmartModeCtrl(ISmartMode smartMode)
         {
-            this.SmartMode = smartCheck;
+            this.SmartMode = smartMode;
             this.DataContext = this;
 
             if (SmartMode.Id == "InstantBoostBase")
