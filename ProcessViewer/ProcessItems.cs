@@ -569,12 +569,12 @@ namespace ProcessViewer
             SelectChanged?.Invoke();
         }
 
-        public void OnHover(ProcessItem? selectedItem)
+        public void OnHover(ProcessItem? hoveredItem)
         {
             var changed = false;
             foreach (var processItem in this)
             {
-                if (processItem.Hover && processItem != selectedItem)
+                if (processItem.Hover && processItem != hoveredItem)
                 {
                     processItem.Hover = false;
                     changed = true;

@@ -85,21 +85,21 @@ namespace ProcessViewer.Controls
 
             }
 
-            bool splitedPath = false;
+            bool productFound = false;
             if (!string.IsNullOrEmpty(ProcessItem.Path))
             {
                 try
                 {
-                    string path = InstalledProducts.GetProductForPath(System.IO.Path.GetDirectoryName(ProcessItem.Path));
-                    if (!string.IsNullOrEmpty(path))
+                    string product = InstalledProducts.GetProductForPath(System.IO.Path.GetDirectoryName(ProcessItem.Path));
+                    if (!string.IsNullOrEmpty(product))
                     {
-                        splitedPath = true;
-                        LblProduct.Text = path;
+                        productFound = true;
+                        LblProduct.Text = product;
 
                         try
                         {
-                            string path2 = Path.Combine(Globals.AbsoluteResourcesDirectory, "uninstall.png");
-                            var bmp = new BitmapImage(new Uri(path2));
+                            string path = Path.Combine(Globals.AbsoluteResourcesDirectory, "uninstall.png");
+                            var bmp = new BitmapImage(new Uri(path));
                             bmp.Freeze();
                             ImgUninstall.Source = bmp;
                             BtnUninstallSmall.ToolTip = ProcessViewer.Properties.Resources.BtnUninstall;
@@ -116,7 +116,7 @@ namespace ProcessViewer.Controls
                 }
             }
 
-            if (!splitedPath)
+            if (!productFound)
             {
                 LblProductLabel.Visibility = Visibility.Collapsed;
                 ProductValuePanel.Visibility = Visibility.Collapsed;
@@ -229,7 +229,7 @@ namespace ProcessViewer.Controls
             Visibility = Visibility.Collapsed;
 
             InstalledProducts.QueueUninstall(System.IO.Path.GetDirectoryName(ProcessItem.Path));
-            var result = WindowManager.ShowWindow("UninstallWizardBase");
+            WindowManager.ShowWindow("UninstallWizardBase");
         }
 
         private async void BtnThumbsDown_Click(object sender, RoutedEventArgs e)
