@@ -132,7 +132,7 @@ namespace SmartDiskView.Controls
           }
 
 
-        private void SmartToolListView_RootChanged(object sender, RoutedEventArgs e)
+        private void DirectoryView_RootChanged(object sender, RoutedEventArgs e)
           {
             DiskViewItem item = ((DirectoryView)e.OriginalSource).Item;
             this.Headline.Text = (item.Path + "\\").Replace("\\\\","\\");

@@ -78,7 +78,7 @@ namespace SmartDiskView.FileSystem
                 }
             }
 
-            double parentSize = Size;
+            double subDirsSize = Size;
 
             foreach (FileInfo subFile in dirInfo.GetFiles())
             {
@@ -92,7 +92,7 @@ namespace SmartDiskView.FileSystem
                 }
             }
 
-            AddAnalyzedSize?.Invoke((Size - parentSize), dirInfo.FullName);
+            AddAnalyzedSize?.Invoke((Size - subDirsSize), dirInfo.FullName);
 
             SubItems = new List<DiskViewItem>();
 
