@@ -13,10 +13,10 @@ namespace DuplicateFinder.FileSystem
         private readonly List<string> picture = new List<string>() { "jpg", "jpeg", "tiff", "tif", "bmp", "png", "gif", "3fr", "arw", "bay", "crw", "eip", "iiq", "mef", "mos", "mrw", "nef", "nrw", "obm", "orf", "pxn", "raf", "raw", "rwl", "rw2", "sr2", "srf", "srw", "x3f", "ico", "ps", "psd", "svg", "cr2" };
         private readonly List<string> audio = new List<string> { "mp3", "mpa", "wma", "wav", "aif", "aiff", "aifc", "m4a", "m4p", "ra", "m4b", "f4a", "mka", "m4r" };
         private readonly List<string> video = new List<string> { "mpg", "mpeg", "mov", "3gp", "3g2", "h264", "asf", "wmv", "avi", "divx", "dvr-ms", "flv", "f4v", "f4p", "f4b", "mkv", "k3d", "mp4", "qt", "m2p", "ogv", "rm", "m4v", "swf", "vob" };
-        protected virtual FileInfo.FileType getFileType(string fileName)
+        protected virtual FileInfo.FileType getFileType(string extension)
         {
             FileInfo.FileType _fileType = FileInfo.FileType.Other;
-            if (picture.Contains(fileName.TrimStart('.'), StringComparer.OrdinalIgnoreCase)) { _fileType = FileInfo.FileType.Picture; } else if (audio.Contains(fileName.TrimStart('.'), StringComparer.OrdinalIgnoreCase)) { _fileType = FileInfo.FileType.Audio; } else if (video.Contains(fileName.TrimStart('.'), StringComparer.OrdinalIgnoreCase)) { _fileType = FileInfo.FileType.Video; }
+            if (picture.Contains(extension.TrimStart('.'), StringComparer.OrdinalIgnoreCase)) { _fileType = FileInfo.FileType.Picture; } else if (audio.Contains(extension.TrimStart('.'), StringComparer.OrdinalIgnoreCase)) { _fileType = FileInfo.FileType.Audio; } else if (video.Contains(extension.TrimStart('.'), StringComparer.OrdinalIgnoreCase)) { _fileType = FileInfo.FileType.Video; }
             return _fileType;
         }
         protected virtual System.IO.FileInfo GetFileInfoIfAllowed(string filePath, ref FileSystem.FileInfo.FileType fileType)
@@ -24,10 +24,10 @@ namespace DuplicateFinder.FileSystem
             fileType = getFileType(Path.GetExtension(filePath));
             if (fileType != FileInfo.FileType.Other)
             {
-                System.IO.FileInfo _wfi = new System.IO.FileInfo(filePath);
-                if (_wfi.Length > 200 * 1024) // 200KB
+                System.IO.FileInfo systemFileInfo = new System.IO.FileInfo(filePath);
+                if (systemFileInfo.Length > 200 * 1024) // 200KB
                 {
-                    return _wfi;
+                    return systemFileInfo;
                 }
             }
 

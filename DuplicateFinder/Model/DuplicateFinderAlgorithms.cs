@@ -43,9 +43,8 @@ namespace DuplicateFinder.Model
                     FileInfo fileInfo = current.Original;
                     if (!System.IO.File.Exists(fileInfo.GetPath()))
                     {
-                        fileInfo = (from item in (from item in list
-                                                  orderby item.LastWriteDate
-                                                  select item).ToList<FileInfo>()
+                        fileInfo = (from item in list
+                                    orderby item.LastWriteDate
                                     select item).ToList<FileInfo>()[0];
                         list.Remove(fileInfo);
                     }
@@ -65,34 +64,32 @@ namespace DuplicateFinder.Model
         {
             get
             {
-                bool? flag;
+                bool? running;
                 if (_task == null)
                 {
-                    flag = null;
+                    running = null;
                 }
                 else
                 {
-                    flag = new bool?(!_task.IsCompleted);
+                    running = !_task.IsCompleted;
                 }
-                bool? flag2 = flag;
-                return flag2 ?? false;
+                return running ?? false;
             }
         }
         public bool IsCanceled
         {
             get
             {
-                bool? flag;
+                bool? canceled;
                 if (_task == null)
                 {
-                    flag = null;
+                    canceled = null;
                 }
                 else
                 {
-                    flag = new bool?(_task.IsCanceled);
+                    canceled = _task.IsCanceled;
                 }
-                bool? flag2 = flag;
-                return flag2 ?? false;
+                return canceled ?? false;
             }
         }
         public Task GetGroupedByHashesAsync(FileInfo[] files)
@@ -113,12 +110,12 @@ namespace DuplicateFinder.Model
             try
             {
                 ConcurrentDictionary<ulong, FileInfo[]> sizeGroupedDictionary = this.GetGroupedBySize(files);
-                ConcurrentDictionary<string, FileInfo[]> filesByFirstKBOfHash = GetGroupedByHashesByBit(sizeGroupedDictionary, cancellationToken, 200ul, "", 0, 0.6);
-                ConcurrentDictionary<string, FileInfo[]> tempDic = new ConcurrentDictionary<string, FileInfo[]>(filesByFirstKBOfHash);
-                filesByFirstKBOfHash.Clear();
-                ConcurrentDictionary<string, FileInfo[]> filesByMD5Of5MBOfHash = GetGroupedByHashesByBit(tempDic, cancellationToken, 5120, "", 0.6, 0.2);
-                tempDic = new ConcurrentDictionary<string, FileInfo[]>(filesByMD5Of5MBOfHash);
-                filesByMD5Of5MBOfHash.Clear();
+                ConcurrentDictionary<string, FileInfo[]> filesByHashOfFirst200Bytes = GetGroupedByHashesByBit(sizeGroupedDictionary, cancellationToken, 200ul, "", 0, 0.6);
+                ConcurrentDictionary<string, FileInfo[]> tempDic = new ConcurrentDictionary<string, FileInfo[]>(filesByHashOfFirst200Bytes);
+                filesByHashOfFirst200Bytes.Clear();
+                ConcurrentDictionary<string, FileInfo[]> filesByHashOfFirst5KB = GetGroupedByHashesByBit(tempDic, cancellationToken, 5120, "", 0.6, 0.2);
+                tempDic = new ConcurrentDictionary<string, FileInfo[]>(filesByHashOfFirst5KB);
+                filesByHashOfFirst5KB.Clear();
                 ConcurrentDictionary<string, FileInfo[]> filesByHashesOnFullLenght = GetGroupedByHashesByBit(tempDic, cancellationToken, 0, "", 0.8, 0.199);
                 foreach (KeyValuePair<string, FileInfo[]> item in filesByHashesOnFullLenght)
                 {
@@ -176,7 +173,7 @@ namespace DuplicateFinder.Model
                     break;
                 else
                 {
-                    if (!this.setProgress(((double)++index / (double)totalCount * progressFactor + progressOffset), string.Format(Properties.Resources.ProgressAlgo, index * 100 / totalCount)))
+                    if (!this.setProgress(((double)++index / totalCount * progressFactor + progressOffset), string.Format(Properties.Resources.ProgressAlgo, index * 100 / totalCount)))
                         return new ConcurrentDictionary<string, FileInfo[]>();
                     try
                     {
@@ -188,10 +185,10 @@ namespace DuplicateFinder.Model
                     catch (Exception) { }
                 }
             }
-            foreach (var pair2 in filesByHash)
+            foreach (var hashGroup in filesByHash)
             {
-                if (pair2.Value.Count > 1)
-                    retVal.TryAdd(pair2.Key, pair2.Value.ToArray());
+                if (hashGroup.Value.Count > 1)
+                    retVal.TryAdd(hashGroup.Key, hashGroup.Value.ToArray());
             }
             return retVal;
         }
