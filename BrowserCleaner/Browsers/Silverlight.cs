@@ -57,8 +57,7 @@ namespace BrowserCleaner.Browsers
         {
             if (Directory.Exists(CookieFolder))
             {
-                var files = Directory.EnumerateFiles(CookieFolder, "*.*", SearchOption.AllDirectories).Count();
-                return files;
+                return Directory.EnumerateFiles(CookieFolder, "*.*", SearchOption.AllDirectories).Count();
             }
             else
             {
