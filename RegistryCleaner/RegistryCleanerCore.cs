@@ -176,8 +176,8 @@ namespace RegistryCleaner
                 step++;
                 try
                 {
-                    RegistryKey kk = RegHelper.OpenRegistryKeyByFullName(key.KeyName);
-                    if (kk != null)
+                    RegistryKey regKey = RegHelper.OpenRegistryKeyByFullName(key.KeyName);
+                    if (regKey != null)
                     {
                         if (String.IsNullOrEmpty(key.ValueName))
                         {
@@ -186,7 +186,7 @@ namespace RegistryCleaner
                         }
                         else
                         {
-                            kk.DeleteValue(key.ValueName);
+                            regKey.DeleteValue(key.ValueName);
                             report.AddLine(Properties.Resources.SmartCheckBtnSolve + ": " + key.KeyName + "\\" + key.ValueName);
                         }
                     }
@@ -410,29 +410,29 @@ namespace RegistryCleaner
         {
             int count = this.FoundKeys.Count;
 
-            RegistryKey classesRoot = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts");
+            RegistryKey fileExts = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts");
 
-            foreach (string subKeyName in classesRoot.GetSubKeyNames())
+            foreach (string subKeyName in fileExts.GetSubKeyNames())
             {
                 if (subKeyName.StartsWith(".") && subKeyName.Length > 1)
                 {
-                    RegistryKey ext = classesRoot.OpenSubKey(subKeyName);
-                    string[] exts = ext.GetSubKeyNames();
+                    RegistryKey ext = fileExts.OpenSubKey(subKeyName);
+                    string[] childNames = ext.GetSubKeyNames();
                     bool found = false;
-                    foreach (var f in exts)
+                    foreach (var childName in childNames)
                     {
-                        RegistryKey f1 = ext.OpenSubKey(f);
-                        if (f.Equals("OpenWithList"))
+                        RegistryKey child = ext.OpenSubKey(childName);
+                        if (childName.Equals("OpenWithList"))
                         {
-                            found = f1.GetValueNames().Length > 1 && !String.IsNullOrEmpty((string)f1.GetValue("MRUList"));
+                            found = child.GetValueNames().Length > 1 && !String.IsNullOrEmpty((string)child.GetValue("MRUList"));
                         }
-                        else if (f.Equals("UserChoice"))
+                        else if (childName.Equals("UserChoice"))
                         {
-                            found = f1.GetValueNames().Length != 0 && !String.IsNullOrEmpty((string)f1.GetValue("ProgId"));
+                            found = child.GetValueNames().Length != 0 && !String.IsNullOrEmpty((string)child.GetValue("ProgId"));
                         }
-                        else if (f.Equals("OpenWithProgids") && f1.GetValueNames().Length != 0)
+                        else if (childName.Equals("OpenWithProgids") && child.GetValueNames().Length != 0)
                         {
-                            foreach (string objType in f1.GetValueNames())
+                            foreach (string objType in child.GetValueNames())
                             {
                                 found = Registry.ClassesRoot.OpenSubKey(objType) != null;
                                 if (found)
@@ -464,11 +464,11 @@ namespace RegistryCleaner
         {
             int count = this.FoundKeys.Count;
 
-            RegistryKey classesRoot = Registry.ClassesRoot.OpenSubKey(@"CLSID");
+            RegistryKey clsidRoot = Registry.ClassesRoot.OpenSubKey(@"CLSID");
 
-            foreach (string subKeyName in classesRoot.GetSubKeyNames())
+            foreach (string subKeyName in clsidRoot.GetSubKeyNames())
             {
-                RegistryKey clsid = classesRoot.OpenSubKey(subKeyName);
+                RegistryKey clsid = clsidRoot.OpenSubKey(subKeyName);
                 if (clsid != null)
                 {
                     RegistryKey inproc = clsid.OpenSubKey(@"InprocServer32");
