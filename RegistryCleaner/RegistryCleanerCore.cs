@@ -130,7 +130,7 @@ namespace RegistryCleaner
                     Logger.Instance.Error("Error RegistryCleaner CHECK Category " + category.Type.ToString());
                     Logger.Instance.Exception(ex, "RegistryCleaner Check");
                 }
-                setProgress((double)step / (double)(RegistryCleanerCategories.Count));
+                setProgress((double)step / RegistryCleanerCategories.Count);
             }
 
             return GetCurrentCount();
@@ -197,7 +197,7 @@ namespace RegistryCleaner
                     Logger.Instance.Exception(ex, "RegKey delete error");
                     this.Blacklist.Add(key.KeyName.ToLower());
                 }
-                setProgress((double)step / (double)(this.FoundKeys.Count));
+                setProgress((double)step / this.FoundKeys.Count);
 
                 if (isCancel()) break;
             }
