@@ -61,7 +61,7 @@ namespace GameBoost
                 Process[] hostProcesses =Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName));
                 if (hostProcesses.Length != 0)
                 {
-                    EventWaitHandle ev = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
+                    using EventWaitHandle ev = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
                     ev.Set();
                     int i = 0;
                     while (!hostProcesses[0].HasExited)

@@ -59,7 +59,7 @@ namespace InstantBoost
                 Process[] hostProcesses = Process.GetProcessesByName(Path.GetFileNameWithoutExtension(HostExeName));
                 if (hostProcesses.Length > 0)
                 {
-                    EventWaitHandle killEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
+                    using EventWaitHandle killEventHandle = new EventWaitHandle(false, EventResetMode.ManualReset, HostExeKillEvent);
                     killEventHandle.Set();
                     int timeout = 0;
                     while (!hostProcesses[0].HasExited)

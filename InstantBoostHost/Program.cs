@@ -54,10 +54,13 @@ namespace InstantBoostHost
 
         private static Boolean Handler(CtrlType sig)
         {
-            Boost(false, sig == CtrlType.CTRL_SHUTDOWN_EVENT);
-            exitSystem = true;
-            Environment.Exit(-1);
-            return true;
+            lock (prioritizeLock) // held until the exit, so the main loop prioritizes nothing after the priority is given back
+            {
+                Boost(false, sig == CtrlType.CTRL_SHUTDOWN_EVENT);
+                exitSystem = true;
+                Environment.Exit(-1);
+                return true;
+            }
         }
         #endregion 
 
@@ -77,7 +80,7 @@ namespace InstantBoostHost
             {
                 if (prioritize)
                 {
-                    Prioritize(true);
+                    lock (prioritizeLock) Prioritize(true);
                 }
             }
 
@@ -215,6 +218,7 @@ namespace InstantBoostHost
 
         private static Process prioritized = null;
         private static ProcessPriorityClass priorityBefore;
+        private static readonly object prioritizeLock = new object(); // the console handler runs on a thread of its own
 
         /// <summary>
         /// while boosting, the program in the foreground runs with high priority; the one before gets its priority back

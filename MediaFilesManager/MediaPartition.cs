@@ -48,7 +48,8 @@ namespace MediaFilesManager
         {
             get
             {
-                if (checkTask != null && IsChecked == false && checkTask.Status == TaskStatus.Running)
+                Task task = checkTask; // the scan sets the field to null when it ends
+                if (task != null && IsChecked == false && task.Status == TaskStatus.Running)
                 {
                     return true;
                 }
@@ -60,7 +61,7 @@ namespace MediaFilesManager
 
         public void StartCheck(CheckDone checkDone, IsCancelDelegate isCancel, SetProgressDelegate setProgress)
         {
-            if (checkTask == null)
+            if (checkTask == null || checkTask.IsCompleted) // a quick scan ends before its task is stored
             {
                 progress = 0;
                 setProgress(1, "");

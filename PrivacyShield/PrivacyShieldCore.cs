@@ -19,6 +19,7 @@ namespace PrivacyShield{
             double max = PrivacyShieldSetting.SettingCount(), cur=0;
 
             foreach (PrivacyShieldSetting setting in PrivacyShieldSetting.Settings()){
+                if (isCancel()) break;
                 cur++;
                 setProgress(cur / max);
 				Thread.Sleep(sleep);

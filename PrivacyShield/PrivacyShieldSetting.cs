@@ -175,7 +175,9 @@ namespace PrivacyShield
                         Registry.LocalMachine.OpenSubKey(_DbEntry.regkeyname),
                         Registry.CurrentUser.OpenSubKey(_DbEntry.regkeyname)
                     };
-                return IsGoodValue(keys.Select(key => key?.GetValue(_DbEntry.valuename)).ToArray());
+                object[] values = keys.Select(key => key?.GetValue(_DbEntry.valuename)).ToArray();
+                foreach (RegistryKey key in keys) key?.Dispose();
+                return IsGoodValue(values);
             }
             set
             {
@@ -194,6 +196,7 @@ namespace PrivacyShield
                     };
                     if (_DbEntry.rootkey == "HKCU")
                     {
+                        foreach (RegistryKey key in keys) key?.Dispose(); // replaced below
                         keys = new RegistryKey[]
                         {
                             Registry.CurrentUser.CreateSubKey(_DbEntry.regkeyname, writable:true),  // CreateSubKey erzeugt auch die Struktur falls sie noch nicht existiert
@@ -202,6 +205,7 @@ namespace PrivacyShield
                     }
                     else if (_DbEntry.rootkey == "HKLM")
                     {
+                        foreach (RegistryKey key in keys) key?.Dispose(); // replaced below
                         keys = new RegistryKey[]
                         {
                             Registry.CurrentUser.OpenSubKey(_DbEntry.regkeyname, true),
@@ -225,6 +229,7 @@ namespace PrivacyShield
                                 }
                             }
                             catch (Exception) { }
+                            key.Dispose();
                         }
                     }
                 }
@@ -258,6 +263,7 @@ namespace PrivacyShield
                                 }
                             }
                             catch (Exception) { }
+                            key.Dispose();
                         }
                     }
                 }

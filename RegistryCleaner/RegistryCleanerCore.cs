@@ -152,7 +152,7 @@ namespace RegistryCleaner
 
         internal void SaveBlacklist()
         {
-            if (this.Blacklist != null)
+            if (this._Blacklist != null) // the field: a blacklist never loaded is not read now (the finalizer saves too)
             {
                 File.WriteAllText(AppSettings.AppDataPath + "reg_blacklist.json", JsonConvert.SerializeObject(this.Blacklist));
             }
@@ -176,7 +176,7 @@ namespace RegistryCleaner
                 step++;
                 try
                 {
-                    RegistryKey regKey = RegHelper.OpenRegistryKeyByFullName(key.KeyName);
+                    using RegistryKey regKey = RegHelper.OpenRegistryKeyByFullName(key.KeyName);
                     if (regKey != null)
                     {
                         if (String.IsNullOrEmpty(key.ValueName))
@@ -290,27 +290,30 @@ namespace RegistryCleaner
 
             foreach (var regKey in key)
             {
-                foreach (string subKey in regKey.GetSubKeyNames())
+                using (regKey)
                 {
-                    RegistryKey uninstallKey = regKey.OpenSubKey(subKey);
-                    string uninstallString = (string)uninstallKey.GetValue("UninstallString");
-                    if (uninstallString == null)
+                    foreach (string subKey in regKey.GetSubKeyNames())
                     {
-                        this.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, uninstallKey.Name);
-                    }
-                    else if (!uninstallString.ToLower().Contains("msiexec") && !uninstallString.Contains(","))
-                    {
-                        string fileName = UninstallFileName(uninstallString);
-
-                        if (!String.IsNullOrEmpty(fileName) && !File.Exists(fileName))
+                        using RegistryKey uninstallKey = regKey.OpenSubKey(subKey);
+                        string uninstallString = (string)uninstallKey.GetValue("UninstallString");
+                        if (uninstallString == null)
                         {
-                            Logger.Instance.Debug(fileName);
                             this.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, uninstallKey.Name);
                         }
-                    }
-                    if (isCancel())
-                    {
-                        return 0;
+                        else if (!uninstallString.ToLower().Contains("msiexec") && !uninstallString.Contains(","))
+                        {
+                            string fileName = UninstallFileName(uninstallString);
+
+                            if (!String.IsNullOrEmpty(fileName) && !File.Exists(fileName))
+                            {
+                                Logger.Instance.Debug(fileName);
+                                this.CheckAndAddFoundKey(eRegistryCleanerCategories.InvalidUninstalls, uninstallKey.Name);
+                            }
+                        }
+                        if (isCancel())
+                        {
+                            return 0;
+                        }
                     }
                 }
             }
@@ -358,15 +361,18 @@ namespace RegistryCleaner
 
             foreach (var regKey in key)
             {
-                foreach (string valueName in regKey.GetValueNames())
+                using (regKey)
                 {
-                    if (!File.Exists(valueName))
+                    foreach (string valueName in regKey.GetValueNames())
                     {
-                        this.CheckAndAddFoundKey(eRegistryCleanerCategories.MissingSharedDll, regKey.Name, valueName);
-                    }
-                    if (isCancel())
-                    {
-                        return 0;
+                        if (!File.Exists(valueName))
+                        {
+                            this.CheckAndAddFoundKey(eRegistryCleanerCategories.MissingSharedDll, regKey.Name, valueName);
+                        }
+                        if (isCancel())
+                        {
+                            return 0;
+                        }
                     }
                 }
             }
@@ -384,7 +390,7 @@ namespace RegistryCleaner
             {
                 if (subKeyName.StartsWith("."))
                 {
-                    RegistryKey ext = classesRoot.OpenSubKey(subKeyName);
+                    using RegistryKey ext = classesRoot.OpenSubKey(subKeyName);
                     if (String.IsNullOrEmpty((string)ext.GetValue("")) && ext.GetSubKeyNames().Length == 0)
                     {
                         string[] valueNames = ext.GetValueNames();
@@ -410,18 +416,18 @@ namespace RegistryCleaner
         {
             int count = this.FoundKeys.Count;
 
-            RegistryKey fileExts = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts");
+            using RegistryKey fileExts = Registry.CurrentUser.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Explorer\FileExts");
 
             foreach (string subKeyName in fileExts.GetSubKeyNames())
             {
                 if (subKeyName.StartsWith(".") && subKeyName.Length > 1)
                 {
-                    RegistryKey ext = fileExts.OpenSubKey(subKeyName);
+                    using RegistryKey ext = fileExts.OpenSubKey(subKeyName);
                     string[] childNames = ext.GetSubKeyNames();
                     bool found = false;
                     foreach (var childName in childNames)
                     {
-                        RegistryKey child = ext.OpenSubKey(childName);
+                        using RegistryKey child = ext.OpenSubKey(childName);
                         if (childName.Equals("OpenWithList"))
                         {
                             found = child.GetValueNames().Length > 1 && !String.IsNullOrEmpty((string)child.GetValue("MRUList"));
@@ -434,7 +440,10 @@ namespace RegistryCleaner
                         {
                             foreach (string objType in child.GetValueNames())
                             {
-                                found = Registry.ClassesRoot.OpenSubKey(objType) != null;
+                                using (RegistryKey objKey = Registry.ClassesRoot.OpenSubKey(objType))
+                                {
+                                    found = objKey != null;
+                                }
                                 if (found)
                                 {
                                     break;
@@ -464,14 +473,14 @@ namespace RegistryCleaner
         {
             int count = this.FoundKeys.Count;
 
-            RegistryKey clsidRoot = Registry.ClassesRoot.OpenSubKey(@"CLSID");
+            using RegistryKey clsidRoot = Registry.ClassesRoot.OpenSubKey(@"CLSID");
 
             foreach (string subKeyName in clsidRoot.GetSubKeyNames())
             {
-                RegistryKey clsid = clsidRoot.OpenSubKey(subKeyName);
+                using RegistryKey clsid = clsidRoot.OpenSubKey(subKeyName);
                 if (clsid != null)
                 {
-                    RegistryKey inproc = clsid.OpenSubKey(@"InprocServer32");
+                    using RegistryKey inproc = clsid.OpenSubKey(@"InprocServer32");
                     if (inproc != null)
                     {
                         string dll = (string)inproc.GetValue("");

@@ -21,8 +21,8 @@ namespace UninstallWizard
         {
             var ProductCount = 0;
             RegistryKey installKey = Registry.LocalMachine;
-            RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_32 = installKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
-            RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_64 = installKey.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall");
+            using RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_32 = installKey.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall");
+            using RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_64 = installKey.OpenSubKey(@"SOFTWARE\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall");
             var keyArr = new[] { HKEY_LOCAL_MACHINE_UNINSTALL_32, HKEY_LOCAL_MACHINE_UNINSTALL_64 };
             if (!Environment.Is64BitOperatingSystem)
             {
@@ -42,7 +42,7 @@ namespace UninstallWizard
                             continue;
                         }
                     }
-                    RegistryKey subKey = key.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = key.OpenSubKey(subKeyName);
                     if (subKey != null)
                     {
                         var isSystem = (subKey.GetValue("SystemComponent") != null) ? (Int32)subKey.GetValue("SystemComponent") : 0;
@@ -76,8 +76,8 @@ namespace UninstallWizard
         public static IEnumerable<UninstallProduct> AllProducts(Update_ProgressChangeDelegate setProgress)
         {
             RegistryKey installKey = Registry.LocalMachine;
-            RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_32 = installKey.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
-            RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_64 = installKey.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
+            using RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_32 = installKey.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
+            using RegistryKey HKEY_LOCAL_MACHINE_UNINSTALL_64 = installKey.OpenSubKey("SOFTWARE\\WOW6432Node\\Microsoft\\Windows\\CurrentVersion\\Uninstall");
             var keyArr = new[] { HKEY_LOCAL_MACHINE_UNINSTALL_32, HKEY_LOCAL_MACHINE_UNINSTALL_64 };
             if (!Environment.Is64BitOperatingSystem)
             {
@@ -113,7 +113,7 @@ namespace UninstallWizard
                         continue;
                     }
 
-                    RegistryKey subKey = key.OpenSubKey(subKeyName);
+                    using RegistryKey subKey = key.OpenSubKey(subKeyName);
                     if (subKey != null)
                     {
                         var prod = TryFromRegKey(subKey);
@@ -658,7 +658,8 @@ namespace UninstallWizard
                         return false;
                     }
                 }
-                return TryFromRegKey(RegHelper.OpenRegistryKeyByFullName(RegKey), true) != null;
+                using RegistryKey key = RegHelper.OpenRegistryKeyByFullName(RegKey);
+                return TryFromRegKey(key, true) != null;
             }
         }
 

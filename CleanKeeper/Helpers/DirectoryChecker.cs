@@ -83,7 +83,7 @@ namespace CleanKeeper.Helpers
             if (formattedDirectoryPath.StartsWith(root) && !formattedDirectoryPath.StartsWith(publicDir)) //We are in C:\Users\ and not in Users\Public
             {
                 //We are allle within the OwnerName user folder and deeper
-                if (formattedDirectoryPath.StartsWith(userDir) || formattedDirectoryPath == root)
+                if (formattedDirectoryPath.StartsWith(userDir))
                 {
                     //Check for special forbidden folders
                     foreach (string forbiddenDirectory in ForbiddenUserDirectories)

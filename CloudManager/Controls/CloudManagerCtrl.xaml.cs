@@ -395,7 +395,7 @@ namespace CloudManager.Controls
 
                 // Start precomputation in background (non-blocking)
                 // Data is ready — each tab populates itself on first open
-                var files = _allFiles;
+                var files = _allFiles.ToList(); // a copy: a delete on the UI thread changes _allFiles meanwhile
                 _duplicateTask = Task.Run(() =>
                 {
                     var s = Stopwatch.StartNew();
@@ -430,6 +430,7 @@ namespace CloudManager.Controls
                 Logger.Instance.Error($"[CloudManager] StackTrace: {ex.StackTrace}");
                 PbLoading.Visibility = Visibility.Collapsed;
                 SetTabsEnabled(true);
+                throw; // the caller goes back to the sign-in screen
             }
         }
 
@@ -1034,6 +1035,10 @@ namespace CloudManager.Controls
                     groups.RemoveAll(g => g.Copies.Count < 2);
                     _duplicateTask = Task.FromResult(groups);
                 }
+                else
+                {
+                    _duplicateTask = null; // still computing with the deleted files: the tab computes anew
+                }
 
                 if (_tabPopulated[2])
                 {
@@ -1044,6 +1049,10 @@ namespace CloudManager.Controls
                     // Tab not rendered yet but computed data is available —
                     // update folder sizes in the completed task result.
                     CloudFolderItem.RemoveFiles(_folderTreeTask.Result, deletedFiles);
+                }
+                else
+                {
+                    _folderTreeTask = null; // still building with the deleted files: the tab builds anew
                 }
             }
             categorySw.Stop();

@@ -36,7 +36,7 @@ namespace CloudManager.Providers
         public bool IsAuthenticated => _authResult != null && _authResult.ExpiresOn > DateTimeOffset.UtcNow;
         public string WebUrl
         {
-            get { _sessionPreWarmed = true; return "https://onedrive.live.com"; }
+            get { return "https://onedrive.live.com"; }
         }
         private string CacheId => _authResult?.UniqueId;
 

@@ -74,7 +74,7 @@ namespace DuplicateFinder.FileSystem
 
             if (realPath.StartsWith(userDirectory) && !realPath.StartsWith(publicUserDirectory))
             {
-                if (!realPath.StartsWith(currentUserDirectory) && realPath != userDirectory)
+                if (!realPath.StartsWith(currentUserDirectory))
                 {
                     return false;
                 }

@@ -163,6 +163,7 @@ namespace LorvoTia.Controls
             {
                 ImgLogo.Source = new BitmapImage(new Uri(System.IO.Path.Combine(Globals.AbsoluteResourcesDirectory, "LogoPro.png")));
                 BtnPro.Visibility = Visibility.Hidden;
+                SaleGrid.Visibility = Visibility.Collapsed; // no discount on what is bought
             }
             else if(SmartProtect.Protector.Instance.IsOnSale)
             {

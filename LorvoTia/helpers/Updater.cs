@@ -162,6 +162,10 @@ namespace LorvoTia.helpers
             {
                 InitWebClient();
             }
+            else
+            {
+                return Task.CompletedTask; // the running download goes on and reports through DownloadComplete
+            }
 
             return _downloadClient?.DownloadFileTaskAsync(new Uri(CurrentUpdate.Uri), DownloadPath);
         }

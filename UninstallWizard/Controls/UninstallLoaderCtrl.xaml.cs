@@ -14,7 +14,7 @@ namespace UninstallWizard.Controls
         private static volatile bool ProductsLoaded;
         private static List<UninstallProduct> Products;
 
-        private Task loadTask;
+        private static Task loadTask;
         private volatile bool _kill = false;
         private Task sizeTask;
 
@@ -25,6 +25,7 @@ namespace UninstallWizard.Controls
         {
             InitializeComponent();
             if (ProductsLoaded) OnLoaded(); // a later control shows the products already loaded
+            else if (loadTask != null) loadTask.ContinueWith(t => Dispatcher.BeginInvoke(new Delegate_OnLoaded(OnLoaded))); // or those the first one loads
             if (ProductsLoaded || loadTask != null) return;
             loadTask = Task.Factory.StartNew(() => LoadProducts(this));
         }
@@ -54,7 +55,7 @@ namespace UninstallWizard.Controls
             ProductsLoaded = true;
             self.Dispatcher.BeginInvoke(new Delegate_OnLoaded(self.OnLoaded));
             // start the file size checking task
-            self.sizeTask = Task.Factory.StartNew(() => { foreach (UninstallProduct product in Products) if (product.SizeTask != null) product.SizeTask.RunSynchronously(); }, TaskCreationOptions.LongRunning);
+            self.sizeTask = Task.Factory.StartNew(() => { foreach (UninstallProduct product in Products) { if (self._kill) break; if (product.SizeTask != null) product.SizeTask.RunSynchronously(); } }, TaskCreationOptions.LongRunning);
         }
 
         private void Update_ProgressChange(double Progress) { PbProgress.SetProgressDispatched(Progress * 100.0, Properties.Resources.Progress); }

@@ -128,6 +128,7 @@ namespace LorvoTia.Tests.CleanKeeper
             Assert.False(DirectoryChecker.IsDirectoryAllowed(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)));
             Assert.False(DirectoryChecker.IsDirectoryAllowed(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Vendor")));
             Assert.False(DirectoryChecker.IsDirectoryAllowed(Path.Combine(Path.GetDirectoryName(home), "SomeoneElse")));
+            Assert.False(DirectoryChecker.IsDirectoryAllowed(Path.GetDirectoryName(home))); // the users folder itself holds the other users too
         }
     }
 }

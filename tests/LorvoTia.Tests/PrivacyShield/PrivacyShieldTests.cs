@@ -31,6 +31,10 @@ namespace LorvoTia.Tests.PrivacyShield
             Assert.Equal(new[] { true, true, false, false, false }, settings.Select(s => s.IsAutomaticlySolvable));
             Assert.Equal(settings.Count, PrivacyShieldSetting.SettingCount()); // the progress runs to 1, product item included
 
+            List<double> progress = new List<double>();
+            Assert.Equal(0, new PrivacyShieldCore().Check(() => true, p => progress.Add(p), 0)); // canceled: no further setting is read
+            Assert.Empty(progress);
+
             Assert.Empty(Load(null)); // no data file: no settings, no crash
         }
 

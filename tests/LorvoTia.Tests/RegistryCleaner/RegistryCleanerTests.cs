@@ -41,6 +41,18 @@ namespace LorvoTia.Tests.RegistryCleaner
 
             core.SaveBlacklist();
             Assert.Equal(core.Blacklist, new RegistryCleanerCore().Blacklist);
+
+            // a core that never read its blacklist saves nothing, not even when the shipped list cannot be read (its finalizer saves)
+            string shipped = RegistryCleanerCore.BlacklistFile;
+            RegistryCleanerCore.BlacklistFile = shipped + ".missing";
+            try
+            {
+                new RegistryCleanerCore().SaveBlacklist();
+            }
+            finally
+            {
+                RegistryCleanerCore.BlacklistFile = shipped;
+            }
         }
 
         [Fact]
