@@ -30,7 +30,7 @@ namespace LorvoTia.Core
                         {
                             foreach (string skName in rk.GetSubKeyNames())
                             {
-                                RegistryKey sk = rk.OpenSubKey(skName);
+                                using RegistryKey sk = rk.OpenSubKey(skName);
 
                                 string location = (string)sk.GetValue("InstallLocation");
                                 if (string.IsNullOrEmpty(location))
@@ -47,6 +47,7 @@ namespace LorvoTia.Core
                                         _internalInstalledSoftware.Add(loc, name);
                                 }
                             }
+                            rk.Dispose();
                         }
                 }
                 

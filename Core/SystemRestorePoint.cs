@@ -56,7 +56,7 @@ namespace LorvoTia.Core
                     sc.Close();
                 }
                 Logger.Instance.Info("open regkey");
-                RegistryKey rkSRSettings = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\SystemRestore", true);
+                using RegistryKey rkSRSettings = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\SystemRestore", true);
                 if (rkSRSettings != null)
                 {
                     Logger.Instance.Info("in regkey");
@@ -92,7 +92,7 @@ namespace LorvoTia.Core
         {
             try
             {
-                RegistryKey rkSRSettings = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\SystemRestore", true);
+                using RegistryKey rkSRSettings = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows NT\CurrentVersion\SystemRestore", true);
                 if (rkSRSettings != null)
                 {
                     if (origValueSystemRestorePointCreationFrequency.HasValue)

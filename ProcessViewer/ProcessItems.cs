@@ -383,6 +383,10 @@ namespace ProcessViewer
                     swApply.Stop();
                 }
             }
+            else
+            {
+                foreach (var snap in snapshots) snap.Proc?.Dispose(); // the first cycle only takes the time
+            }
             _lastTime = timeNow;
         }
 

@@ -15,7 +15,7 @@ namespace LorvoTia.Core.Controls
     private Button Btn;
     private Border Overlay;
 
-    private SolidColorBrush DefaultBrush;
+    private Brush DefaultBrush;
     private SolidColorBrush DownBrush;
     private SolidColorBrush HoverBrush;
 
@@ -60,7 +60,7 @@ namespace LorvoTia.Core.Controls
       }
       if (DependencyPropertyHelper.GetValueSource(this, ColHideProperty).BaseValueSource != BaseValueSource.Default)
       {
-        DefaultBrush = ColHide as SolidColorBrush ?? new SolidColorBrush(System.Windows.Media.Colors.Transparent);
+        DefaultBrush = ColHide ?? new SolidColorBrush(System.Windows.Media.Colors.Transparent);
       }
       Overlay.Background = DefaultBrush;
       if (DependencyPropertyHelper.GetValueSource(this, MarginHoverProperty).BaseValueSource != BaseValueSource.Default)

@@ -10,8 +10,8 @@ namespace LorvoTia.Core.Controls
     /// </summary>
     public partial class FireWorkStar : UserControl
     {
-        // seed the Random class with the current time (otherwise it returns the same value all the time)
-        Random random = new Random((int)DateTime.Now.Ticks);
+        // unseeded: each star gets a seed of its own (the stars of one burst are made within the same clock tick)
+        Random random = new Random();
         public FireWorkStar()
         {
             InitializeComponent();

@@ -69,11 +69,8 @@ namespace LorvoTia.Core.Controls
 
         public void Init(int widthPixels, int heightPixels)
         {
-            if (Owner != null)
-            {
-                Width = widthPixels;
-                Height = heightPixels;
-            }
+            Width = widthPixels; // pixels need no owner to scale with
+            Height = heightPixels;
             Ctrl.IsVisibleChanged += Ctrl_IsVisibleChanged;
         }
 

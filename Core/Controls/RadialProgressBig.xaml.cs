@@ -63,7 +63,12 @@ namespace LorvoTia.Core.Controls
         public static readonly DependencyProperty ValueProperty = DependencyProperty.Register(
             "Value",
             typeof(double),
-            typeof(RadialProgressBig), new PropertyMetadata(0.0));
+            typeof(RadialProgressBig), new PropertyMetadata(0.0, (d, e) =>
+            {
+                // as the setter does, for a value that a binding, style or animation sets past it
+                ((RadialProgressBig)d).ProgressPercentBlock.Text = "%";
+                ((RadialProgressBig)d).UpdateProgressBar();
+            }), value => (double)value >= 0 && (double)value <= 100);
 
         public double Value
         {
@@ -413,9 +418,13 @@ namespace LorvoTia.Core.Controls
 
         private void RootControl_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (AlreadyLoaded && this.Visibility != Visibility.Visible)
+            if (AlreadyLoaded && !this.IsVisible) // also hidden with a parent
             {
                 StopMarqueeAnimation();
+            }
+            else if (AlreadyLoaded && Value > 0 && Value < 100)
+            {
+                StartMarqueeAnimation(); // shown again while in progress
             }
         }
         #endregion

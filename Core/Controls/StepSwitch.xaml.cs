@@ -133,9 +133,8 @@ namespace LorvoTia.Core.Controls
             _stepCount = icons.Length;
             _stepIcons = icons;
             _stepTooltips = tooltips;
-            _bgIcons = new Image[_stepCount];
 
-            CreateBackgroundIcons();
+            CreateBackgroundIcons(); // removes the icons of an earlier Setup, then makes the arrays anew
             UpdateKnobPosition();
             UpdateBackgroundIcons();
         }
@@ -235,7 +234,7 @@ namespace LorvoTia.Core.Controls
 
                     RenderOptions.SetBitmapScalingMode(img, BitmapScalingMode.HighQuality);
 
-                    double leftMargin = i * stepWidth + (stepWidth - 24) / 2;
+                    double leftMargin = i * stepWidth + (stepWidth - img.Width) / 2;
                     img.Margin = new Thickness(leftMargin, 0, 0, 0);
 
                     // Insert icon before knob

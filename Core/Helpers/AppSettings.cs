@@ -189,7 +189,7 @@ namespace LorvoTia.Core.Helpers
                         Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\Explorer");
                         if (key != null)
                         {
-                            _directDelete = ((int)key.GetValue("NoRecycleFiles") == 1);
+                            _directDelete = ((int)key.GetValue("NoRecycleFiles", 0) == 1);
                             key.Close();
                         }
                     }

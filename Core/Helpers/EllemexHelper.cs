@@ -41,7 +41,7 @@ namespace LorvoTia.Core.Helpers
         /// </summary>
         private static string GetInstalledExe(EllemexProduct ellemexProduct)
         {
-            var oRegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + ExeNames[ellemexProduct]);
+            using var oRegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + ExeNames[ellemexProduct]);
             string sExe = (string)oRegKey?.GetValue("");
             if (!string.IsNullOrEmpty(sExe) && File.Exists(sExe))
             {

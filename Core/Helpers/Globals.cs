@@ -141,7 +141,7 @@ namespace LorvoTia.Core.Helpers
                     commandlineArgs_ = new CommandlineArgs();
                     try // force language that was sellected in settings 
                     {
-                        var HkScLang = RegHelper.OpenRegistryKeyByFullName("HKEY_CURRENT_USER\\Software\\Ellemex\\Ellemex 2020\\Ellemex2020Suite\\Shared");
+                        using var HkScLang = RegHelper.OpenRegistryKeyByFullName("HKEY_CURRENT_USER\\Software\\Ellemex\\Ellemex 2020\\Ellemex2020Suite\\Shared");
                         if (HkScLang != null)
                         {
                             int Disable = (int)HkScLang.GetValue("DisableMUI", 0);
@@ -315,6 +315,7 @@ namespace LorvoTia.Core.Helpers
                         if (keyExe != null)
                         {
                             string exe = (string)keyExe.GetValue("");
+                            keyExe.Dispose();
                             if (!String.IsNullOrEmpty(exe))
                             {
                                 ProcessStartInfo info = new ProcessStartInfo(exe);
@@ -348,6 +349,7 @@ namespace LorvoTia.Core.Helpers
                     while ((proc.MainWindowHandle == IntPtr.Zero) && (i<20))
                     {
                         Thread.Sleep(100);
+                        proc.Refresh(); // else MainWindowHandle keeps the value read first
                         i++;
                     }
                     if (proc.MainWindowHandle != IntPtr.Zero)

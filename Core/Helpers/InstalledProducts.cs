@@ -45,7 +45,10 @@ namespace LorvoTia.Core.Helpers
         public static void QueueUninstall(string dir)
         {
             Product product = Find(dir);
-            _queuedRegKey = product?.RegKey;
+            lock (_lockObject)
+            {
+                _queuedRegKey = product?.RegKey;
+            }
         }
 
         /// <summary>

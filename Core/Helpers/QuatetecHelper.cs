@@ -80,7 +80,7 @@ namespace LorvoTia.Core.Helpers
 
         public static bool IsInstalled(QuatetecProduct quatetecProduct)
         {
-            var oRegKey = Registry.LocalMachine.OpenSubKey(GetProductKey(quatetecProduct));
+            using var oRegKey = Registry.LocalMachine.OpenSubKey(GetProductKey(quatetecProduct));
             if (oRegKey != null)
             {
                 string sInstallLocation = (string)oRegKey.GetValue("InstallLocation");
@@ -95,7 +95,7 @@ namespace LorvoTia.Core.Helpers
 
         public static bool IsOnlineShieldActice()
         {
-            var oRegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Quatetec\SOS");
+            using var oRegKey = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Quatetec\SOS");
             if (oRegKey != null)
             {
                 try
@@ -154,6 +154,8 @@ namespace LorvoTia.Core.Helpers
             if (_onlineShieldWatcher != null)
             {
                 _onlineShieldWatcher.Stop();
+                _onlineShieldWatcher.Dispose();
+                _onlineShieldWatcher = null; // a later WatchForOnlineShield starts a new one
             }
         }
 
@@ -164,7 +166,7 @@ namespace LorvoTia.Core.Helpers
                 string sExeName = GetExeName(quatetecProduct);
                 if (!string.IsNullOrEmpty(sExeName))
                 {
-                    var oRegKey = Registry.LocalMachine.OpenSubKey(GetProductKey(quatetecProduct));
+                    using var oRegKey = Registry.LocalMachine.OpenSubKey(GetProductKey(quatetecProduct));
                     if (oRegKey != null)
                     {
                         string sInstallLocation = (string)oRegKey.GetValue("InstallLocation");

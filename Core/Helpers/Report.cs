@@ -33,21 +33,33 @@ namespace LorvoTia.Core.Helpers
         }
 
         private static object getReportLock = new object();
+
+        static Report()
+        {
+            // the open reports stay reachable here, so their finalizers never write them: they are written when the program ends
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) =>
+            {
+                foreach (Report report in OpenReports.Values.ToList())
+                {
+                    try { report.Flush(); } catch (Exception) { } // one that cannot be written does not stop the exit
+                }
+            };
+        }
+
         public static Report GetReport(string Identifier, string Description = "")
         {
             lock (getReportLock)
             {
-            }
-
-            if (OpenReports.ContainsKey(Identifier))
-            {
-                if (!string.IsNullOrEmpty(Description))
+                if (OpenReports.ContainsKey(Identifier))
                 {
-                    OpenReports[Identifier].Description = Description;
+                    if (!string.IsNullOrEmpty(Description))
+                    {
+                        OpenReports[Identifier].Description = Description;
+                    }
+                    return OpenReports[Identifier];
                 }
-                return OpenReports[Identifier];
+                return new Report(Identifier, Description);
             }
-            return new Report(Identifier, Description);
         }
 
         public static void OpenReportFolder()

@@ -44,7 +44,7 @@ namespace LorvoTia.Core.Helpers
             {
                 try
                 {
-                    var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Ellemex\Ellemex 10\Shared");
+                    using var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\WOW6432Node\Ellemex\Ellemex 10\Shared");
                     if (key != null)
                     {
                         if ((int)key.GetValue("SendUsageStatistics", 0) == 1)
@@ -62,7 +62,7 @@ namespace LorvoTia.Core.Helpers
             }
             set
             {
-                var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WOW6432Node\Ellemex\Ellemex 10\Shared", true);
+                using var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\WOW6432Node\Ellemex\Ellemex 10\Shared", true);
                 if (key != null)
                 {
                     key.SetValue(@"SendUsageStatistics", value ? 1 : 0);
@@ -163,7 +163,14 @@ namespace LorvoTia.Core.Helpers
             if (_errorCount < 5)
             {
                 var TheContent = new ByteArrayContent(Encoding.Default.GetBytes(payload));
-                await httpClient.PostAsync(GetCurrentUrl(), TheContent).ConfigureAwait(false); // Close waits for it on the UI thread
+                try
+                {
+                    (await httpClient.PostAsync(GetCurrentUrl(), TheContent).ConfigureAwait(false)).EnsureSuccessStatusCode(); // Close waits for it on the UI thread
+                }
+                catch (Exception)
+                {
+                    _errorCount++; // after five failures nothing more is sent
+                }
             }
         }
 

@@ -72,7 +72,9 @@ namespace LorvoTia.Core.Interfaces
         public event SmartCheckStateChangeEventHandler StateChange;
 
         public event SmartCheckProgressChangeEventHandler ProgressChange;
-        public eSmartCheckState State { get; protected set; } = eSmartCheckState.Unkown;
+        public eSmartCheckState State { get { return _state; } protected set { lock (stateLock) _state = value; } }
+        private eSmartCheckState _state = eSmartCheckState.Unkown;
+        private readonly object stateLock = new object(); // the action sets its final state while Cancel may set Canceling
         #endregion
         #region Props
         public bool ActionAvailable { get { return  (this.State != eSmartCheckState.Canceling); } }
@@ -108,9 +110,13 @@ namespace LorvoTia.Core.Interfaces
         private void Cancel()
         {
             SmartCheckStateChangeEventArgs EventArgs = new SmartCheckStateChangeEventArgs();
-            EventArgs.OldState = State;
-            EventArgs.ResultState = ResultState;
-            State = eSmartCheckState.Canceling;
+            lock (stateLock)
+            {
+                if (State != eSmartCheckState.Checking && State != eSmartCheckState.Solving) return; // the action has ended meanwhile
+                EventArgs.OldState = State;
+                EventArgs.ResultState = ResultState;
+                State = eSmartCheckState.Canceling;
+            }
             EventArgs.State = State;
             StateChange.Invoke(this, EventArgs);
             if (actionTask != null)

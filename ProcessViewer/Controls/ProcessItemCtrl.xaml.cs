@@ -221,7 +221,7 @@ namespace ProcessViewer.Controls
 
         private void BtnSearch_Click(object sender, RoutedEventArgs e)
         {
-            Globals.OpenUrl("http://www.google.com/search?q=" + Path.GetFileName(ProcessItem.Path));
+            Globals.OpenUrl("http://www.google.com/search?q=" + Uri.EscapeDataString(Path.GetFileName(ProcessItem.Path)));
         }
 
         private void BtnUninstallSmall_Click(object sender, RoutedEventArgs e)

@@ -36,6 +36,12 @@ namespace LorvoTia.Tests.ProcessViewer
         [Fact]
         public void ApplySnapshots_GroupsByPath_NotifiesAndRemovesStaleItems()
         {
+            var first = new ProcessItems();
+            Process own = Process.GetCurrentProcess();
+            first.ApplySnapshots(new List<ProcessItems.ProcessSnapshot> { Snap(own.Id, "/apps/own.exe", proc: own) });
+            Assert.Empty(first);
+            Assert.Throws<InvalidOperationException>(() => own.Id); // the first cycle lets go of the processes it got
+
             var items = Started();
             var snapshots = new List<ProcessItems.ProcessSnapshot> { Snap(1, "/apps/a.exe"), Snap(2, "/APPS/A.EXE"), Snap(3, "/apps/b.exe") };
             items.ApplySnapshots(snapshots);
