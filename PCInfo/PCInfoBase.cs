@@ -82,11 +82,14 @@ namespace PCInfo
                 if (_videoDevices == null)
                 {
                     _videoDevices = new List<string>();
-                    var mngObjs = GetMngObjCollection("SELECT * FROM Win32_VideoController WHERE Status = 'OK'");
+                    using var mngObjs = GetMngObjCollection("SELECT * FROM Win32_VideoController WHERE Status = 'OK'");
                     foreach (var mngObj in mngObjs)
                     {
-                        var name = mngObj.GetPropertyValue("Description") as string;
-                        _videoDevices.Add(name);
+                        using (mngObj)
+                        {
+                            var name = mngObj.GetPropertyValue("Description") as string;
+                            _videoDevices.Add(name);
+                        }
                     }
                 }
                 string result = "";
@@ -146,8 +149,9 @@ namespace PCInfo
                     _monitors = new List<string>();
                     try
                     {
-                        ManagementObjectSearcher mos = new ManagementObjectSearcher(@"root\wmi", "SELECT * FROM WmiMonitorID");
-                        foreach (ManagementObject mo in mos.Get())
+                        using ManagementObjectSearcher mos = new ManagementObjectSearcher(@"root\wmi", "SELECT * FROM WmiMonitorID");
+                        using ManagementObjectCollection monitors = mos.Get();
+                        foreach (ManagementObject mo in monitors)
                         {
 
                             string name = "";
@@ -207,13 +211,16 @@ namespace PCInfo
                     _ramDevices = "";
                     ulong sizeInBytes = 0;
                     Dictionary<ulong, int> ramConfigInBytes = new Dictionary<ulong, int>();
-                    var mngObjs = GetMngObjCollection("SELECT * FROM Win32_PhysicalMemory");
+                    using var mngObjs = GetMngObjCollection("SELECT * FROM Win32_PhysicalMemory");
                     foreach (var mngObj in mngObjs)
                     {
-                        ulong sizeOfDevice = (ulong)mngObj.GetPropertyValue("Capacity");
-                        sizeInBytes += sizeOfDevice;
-                        if (ramConfigInBytes.Keys.Contains(sizeOfDevice)) ramConfigInBytes[sizeOfDevice]++;
-                        else ramConfigInBytes.Add(sizeOfDevice, 1);
+                        using (mngObj)
+                        {
+                            ulong sizeOfDevice = (ulong)mngObj.GetPropertyValue("Capacity");
+                            sizeInBytes += sizeOfDevice;
+                            if (ramConfigInBytes.Keys.Contains(sizeOfDevice)) ramConfigInBytes[sizeOfDevice]++;
+                            else ramConfigInBytes.Add(sizeOfDevice, 1);
+                        }
                     }
                     
                     _ramDevices = Globals.SizeInBytesToString(sizeInBytes, true);
@@ -238,12 +245,15 @@ namespace PCInfo
                 if (_disks == null)
                 {
                     _disks = new List<string>();
-                    var mngObjs = GetMngObjCollection("SELECT * FROM Win32_DiskDrive WHERE Status = 'OK'");
+                    using var mngObjs = GetMngObjCollection("SELECT * FROM Win32_DiskDrive WHERE Status = 'OK'");
                     foreach (var mngObj in mngObjs)
                     {
-                        var name = mngObj.GetPropertyValue("Caption") as string;
-                        string size = Globals.SizeInBytesToString(Convert.ToUInt64(mngObj.GetPropertyValue("Size")), true);
-                        _disks.Add(name + " (" + size + ") ");
+                        using (mngObj)
+                        {
+                            var name = mngObj.GetPropertyValue("Caption") as string;
+                            string size = Globals.SizeInBytesToString(Convert.ToUInt64(mngObj.GetPropertyValue("Size")), true);
+                            _disks.Add(name + " (" + size + ") ");
+                        }
                     }
                 }
                 
@@ -274,8 +284,8 @@ namespace PCInfo
 
         static private ManagementObject GetMngObj(string className)
         {
-            ManagementClass mngClass = new ManagementClass(className);
-            var mngCollection = mngClass.GetInstances();
+            using ManagementClass mngClass = new ManagementClass(className);
+            using var mngCollection = mngClass.GetInstances(); // the object handed back stays usable
             foreach (ManagementObject mngObject in mngCollection)
             {
                 if (mngObject != null) return mngObject;

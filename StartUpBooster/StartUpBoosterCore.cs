@@ -31,9 +31,9 @@ namespace StartUpBooster
 
             CheckStartUpFolder();
             setProgress?.Invoke(0.3);
-            CheckRegistry();
+            if (isCancel?.Invoke() != true) CheckRegistry();
             setProgress?.Invoke(0.6);
-            CheckScheduler();
+            if (isCancel?.Invoke() != true) CheckScheduler();
             setProgress?.Invoke(0.9);
 
             return SortItems();
@@ -83,6 +83,7 @@ namespace StartUpBooster
 
             foreach (StartUpEntry e in Items)
             {
+                if (isCancel()) break; // what is left still counts
                 if (e.Category == StartUpEntry.eStartUpCategory.Bad)
                 {
                     if (e.IsActive)
@@ -117,17 +118,20 @@ namespace StartUpBooster
                         {
                             foreach (Process p in procs)
                             {
-                                string path = p.MainModule.FileName;
-                                if (path.Equals(e.TargetPath, StringComparison.OrdinalIgnoreCase))
+                                using (p) // the handle is released whether or not it was closed
                                 {
-                                    if (!p.CloseMainWindow())
+                                    string path = p.MainModule.FileName;
+                                    if (path.Equals(e.TargetPath, StringComparison.OrdinalIgnoreCase))
                                     {
-                                        p.Kill();
-                                    }
+                                        if (!p.CloseMainWindow())
+                                        {
+                                            p.Kill();
+                                        }
 
-                                    if (!_boostedProcesses.Contains(e.CommandLine))
-                                    {
-                                        _boostedProcesses.Add(e.CommandLine);
+                                        if (!_boostedProcesses.Contains(e.CommandLine))
+                                        {
+                                            _boostedProcesses.Add(e.CommandLine);
+                                        }
                                     }
                                 }
                             }
@@ -256,6 +260,7 @@ namespace StartUpBooster
                             internalSetProgress?.Invoke((((double)i / key.GetValueNames().Length) / keys.Count / roots.Count) * 0.3 + 0.3);
                             i++;
                         }
+                        key.Dispose();
                     }
                 }
             }

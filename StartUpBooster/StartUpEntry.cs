@@ -251,7 +251,7 @@ namespace StartUpBooster
                         {
                             if (action.ActionType == TaskActionType.Execute)
                             {
-                                StartUpEntry entry = StartUpEntry.FromFile((action as ExecAction).Path);
+                                StartUpEntry entry = StartUpEntry.FromFile(Environment.ExpandEnvironmentVariables((action as ExecAction).Path.Trim('"')));
                                 if (entry != null)
                                 {
                                     entry.CommandLine = "\"" + (action as ExecAction).Path.Trim('"') + "\" " + (action as ExecAction).Arguments;
@@ -309,7 +309,10 @@ namespace StartUpBooster
                 else if (!_IsActive && value)
                 {
                     _IsActive = Activate();
-                    Report?.AddLine("Activate: " + DisplayName);
+                    if (_IsActive)
+                    {
+                        Report?.AddLine("Activate: " + DisplayName);
+                    }
                 }
             }
         }
@@ -337,13 +340,13 @@ namespace StartUpBooster
 
                     if (k != null)
                     {
-                        RegistryKey startupKey = k.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                        using RegistryKey startupKey = k.CreateSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
 
                         if (startupKey != null)
                         {
                             startupKey.SetValue(OriginRegValueName, OriginRegValue);
 
-                            RegistryKey rkey = RegHelper.OpenRegistryKeyByFullName(OriginRegName);
+                            using RegistryKey rkey = RegHelper.OpenRegistryKeyByFullName(OriginRegName);
 
                             if (rkey != null)
                             {
@@ -406,13 +409,13 @@ namespace StartUpBooster
 
                     if (k != null)
                     {
-                        RegistryKey startupKey = k.CreateSubKey(BackUpRegistry, true);
+                        using RegistryKey startupKey = k.CreateSubKey(BackUpRegistry, true);
 
                         if (startupKey != null)
                         {
                             startupKey.SetValue(OriginRegValueName, OriginRegValue);
 
-                            RegistryKey rkey = RegHelper.OpenRegistryKeyByFullName(OriginRegName);
+                            using RegistryKey rkey = RegHelper.OpenRegistryKeyByFullName(OriginRegName);
 
                             if (rkey != null)
                             {

@@ -47,6 +47,17 @@ namespace BrowserCleaner.Browsers
         #region state
         public static List<Browser> All => new List<Browser> { new Chrome(), new Edge(), new Firefox(), new InternetExplorer(), new Flash(), new Silverlight() };
 
+        /// <summary>
+        /// whether the key exists below HKEY_LOCAL_MACHINE; the key opened to see it is closed again
+        /// </summary>
+        protected static bool LocalMachineKeyExists(string subKey)
+        {
+            using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey))
+            {
+                return key != null;
+            }
+        }
+
         public bool Installed
         {
             get
@@ -122,8 +133,10 @@ namespace BrowserCleaner.Browsers
             }
             foreach (Category category in Categories.Where(c => c.IsActive && c.Count > 0))
             {
-                category.Solve();
-                report.AddLine(string.Format(Properties.Resources.ReportLine, DisplayName, category.DisplayName, category.Count));
+                if (category.Solve()) // a failed clean removed nothing to report
+                {
+                    report.AddLine(string.Format(Properties.Resources.ReportLine, DisplayName, category.DisplayName, category.Count));
+                }
             }
             Check();
             return true;
@@ -160,12 +173,12 @@ namespace BrowserCleaner.Browsers
 
             public IEnumerable<IDetailCtrlItem> SubItems => Enumerable.Empty<IDetailCtrlItem>();
 
-            public void Check() => Count = Run(CountItems);
+            public void Check() => Count = Math.Max(0, Run(CountItems));
 
-            public void Solve() => Run(CleanItems);
+            public bool Solve() => Run(CleanItems) >= 0;
 
             /// <summary>
-            /// a locked database or a missing folder counts as nothing found
+            /// -1 where the action failed: a locked database or a missing folder counts as nothing found
             /// </summary>
             private int Run(Func<int> action)
             {
@@ -176,7 +189,7 @@ namespace BrowserCleaner.Browsers
                 catch (Exception Exc)
                 {
                     Logger.Instance.Exception(Exc, Browser.Id + "." + Name);
-                    return 0;
+                    return -1;
                 }
             }
         }

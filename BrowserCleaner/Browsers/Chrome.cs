@@ -18,7 +18,7 @@ namespace BrowserCleaner.Browsers
 
         protected override string Id => "Chrome";
 
-        protected override bool IsInstalled => Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\App Paths\chrome.exe") != null;
+        protected override bool IsInstalled => LocalMachineKeyExists(@"Software\Microsoft\Windows\CurrentVersion\App Paths\chrome.exe");
 
         protected override bool SupportsCookies => true;
 

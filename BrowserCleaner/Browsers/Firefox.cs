@@ -22,11 +22,11 @@ namespace BrowserCleaner.Browsers
         {
             get
             {
-                var result = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe") != null;
+                var result = LocalMachineKeyExists(@"Software\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe");
                 // Probably running 64bit Windows, Firefox store Registry entry differently...
                 if (result == false)
                 {
-                    result = Registry.LocalMachine.OpenSubKey(@"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe") != null;
+                    result = LocalMachineKeyExists(@"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\App Paths\firefox.exe");
                 }
 
                 return result;

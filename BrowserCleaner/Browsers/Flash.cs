@@ -14,7 +14,7 @@ namespace BrowserCleaner.Browsers
 
         protected override string Id => "Flash";
 
-        protected override bool IsInstalled => Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Macromedia\FlashPlayer") != null;
+        protected override bool IsInstalled => LocalMachineKeyExists(@"Software\Macromedia\FlashPlayer");
 
         private string AppData => Path.Combine(RoamingAppData, @"macromedia\flash player");
 

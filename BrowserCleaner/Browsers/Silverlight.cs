@@ -15,10 +15,10 @@ namespace BrowserCleaner.Browsers
         {
             get
             {
-                bool installed = Registry.LocalMachine.OpenSubKey(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{89F4137D-6C26-4A84-BDB8-2E5A4BB71E00}") != null;
+                bool installed = LocalMachineKeyExists(@"Software\Microsoft\Windows\CurrentVersion\Uninstall\{89F4137D-6C26-4A84-BDB8-2E5A4BB71E00}");
                 if (!installed)
                 {
-                    installed = Registry.LocalMachine.OpenSubKey(@"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{89F4137D-6C26-4A84-BDB8-2E5A4BB71E00}") != null;
+                    installed = LocalMachineKeyExists(@"Software\WOW6432Node\Microsoft\Windows\CurrentVersion\Uninstall\{89F4137D-6C26-4A84-BDB8-2E5A4BB71E00}");
                 }
                 return installed;
             }

@@ -67,7 +67,8 @@ namespace DuplicateFinder.FileSystem
                 count = Size; offset = 0;
             }
             // In 64 bit We can create MD5 one time for each files
-            MD5 md5 = Environment.Is64BitProcess ? MD5.Create() : _md5Static;
+            using MD5 md5OfThisFile = Environment.Is64BitProcess ? MD5.Create() : null;
+            MD5 md5 = md5OfThisFile ?? _md5Static;
             // In 32 but we need static instance for all files
             string retVal;
             if (count == Size)

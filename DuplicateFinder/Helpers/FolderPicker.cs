@@ -59,7 +59,7 @@ namespace DuplicateFinder.Helpers
             {
                 if (!IsWindows7OrBelow())
                 {
-                    CommonOpenFileDialog _dialog = new CommonOpenFileDialog();
+                    using CommonOpenFileDialog _dialog = new CommonOpenFileDialog();
                     _dialog.IsFolderPicker = true;
                     _dialog.EnsurePathExists = true;
                     _dialog.Multiselect = false;

@@ -97,10 +97,12 @@ namespace DuplicateFinder.Model
             if (this._task == null || (this._task?.IsCompleted ?? false))
             {
                 this._cancelation = new CancellationTokenSource();
+                CancellationToken token = this._cancelation.Token;
                 this._task = Task.Run(delegate ()
                 {
-                    this.GetGroupedByHashes(this._cancelation.Token, files);
-                });
+                    this.GetGroupedByHashes(token, files);
+                    token.ThrowIfCancellationRequested(); // the search stops quietly: this makes the task canceled
+                }, token);
             }
             return this._task;
         }

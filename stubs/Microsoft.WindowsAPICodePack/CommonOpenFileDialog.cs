@@ -1,5 +1,6 @@
 // Replacement for Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog of the Windows API Code Pack
 // (not served): the folder picker LorvoTia uses, shown with WPF's OpenFolderDialog.
+using System;
 using Microsoft.Win32;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -11,7 +12,7 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
         Cancel
     }
 
-    public class CommonOpenFileDialog
+    public class CommonOpenFileDialog : IDisposable
     {
         public bool IsFolderPicker { get; set; }
 
@@ -30,6 +31,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
                 return CommonFileDialogResult.Cancel;
             FileName = dialog.FolderName;
             return CommonFileDialogResult.Ok;
+        }
+
+        // the library's dialog holds a native one; OpenFolderDialog holds nothing to release
+        public void Dispose()
+        {
         }
     }
 }

@@ -104,6 +104,8 @@ namespace LorvoTia.Tests.BrowserCleaner
         {
             string profile = ChromeProfile();
             Chrome chrome = Profile<Chrome>();
+            Chrome countedBefore = Profile<Chrome>();
+            Assert.Equal(11, countedBefore.Check());
             using (var locker = new SQLiteConnection($"DataSource={Path.Combine(profile, "Cookies")}; Version=3;"))
             {
                 locker.Open();
@@ -115,6 +117,12 @@ namespace LorvoTia.Tests.BrowserCleaner
 
                 Assert.Equal(8, chrome.Check());
                 Assert.Equal(0, CountOf(chrome, Res.Cookies));
+
+                // the cookies counted before the lock cannot be removed: the report does not list them as removed
+                Assert.True(countedBefore.Clean(report));
+                var lines = (System.Collections.Generic.List<string>)typeof(Report).GetField("Lines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(report);
+                Assert.Contains(lines, line => line.Contains(Res.Cache));
+                Assert.DoesNotContain(lines, line => line.Contains(Res.Cookies));
             }
         }
 

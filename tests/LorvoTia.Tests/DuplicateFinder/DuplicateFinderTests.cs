@@ -91,6 +91,11 @@ namespace LorvoTia.Tests.DuplicateFinder
 
             Assert.Equal("copy_old.mp4", duplicate.Original.Name);
             Assert.Equal(new[] { "copy_new.mp4", "copy_newest.mp4" }, duplicate.Duplicates.Select(file => file.Name).OrderBy(name => name));
+
+            var canceled = new DuplicateFinderAlgorithms();
+            canceled.SetProgressTarget((value, text) => { canceled.Cancel(); return true; }); // the user cancels while it hashes
+            Assert.ThrowsAny<OperationCanceledException>(() => canceled.GetGroupedByHashesAsync(List()).GetAwaiter().GetResult());
+            Assert.True(canceled.IsCanceled);
         }
 
         [Fact]

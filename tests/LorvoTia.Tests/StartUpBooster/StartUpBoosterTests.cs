@@ -95,6 +95,8 @@ namespace LorvoTia.Tests.StartUpBooster
             core.SortItems();
             File.Delete(Path.Combine(folder, "worse.exe")); // cannot be moved any more
 
+            Assert.Equal(2, core.Solve(() => true, p => { })); // canceled: nothing is switched off
+            Assert.True(File.Exists(Path.Combine(folder, "bad.exe")));
             Assert.Equal(1, core.Solve(() => false, p => { }));
 
             StartUpEntry bad = core.Items.First(e => e.OriginPath.EndsWith("bad.exe"));
@@ -107,6 +109,13 @@ namespace LorvoTia.Tests.StartUpBooster
             bad.IsActive = false;
             Assert.False(bad.IsActive);
             Assert.True(File.Exists(bad.OriginPath));
+
+            // switching it on fails once its backup is gone: it stays off and the report says nothing of it
+            File.Delete(bad.OriginPath);
+            bad.IsActive = true;
+            Assert.False(bad.IsActive);
+            var lines = (System.Collections.Generic.List<string>)typeof(LorvoTia.Core.Helpers.Report).GetField("Lines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(bad.Report);
+            Assert.DoesNotContain(lines, line => line.StartsWith("Activate: "));
         }
     }
 }
