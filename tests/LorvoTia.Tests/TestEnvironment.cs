@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
+using System.Reflection;
 using System.Runtime.CompilerServices;
+using LorvoTia.Core.Helpers;
 
 namespace LorvoTia.Tests
 {
@@ -32,6 +35,14 @@ namespace LorvoTia.Tests
             string path = Path.Combine(Home, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(path);
             return path;
+        }
+
+        /// <summary>
+        /// the lines a report holds so far (it writes them only to its html file)
+        /// </summary>
+        public static List<string> ReportLines(Report report)
+        {
+            return (List<string>)typeof(Report).GetField("Lines", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(report);
         }
     }
 }

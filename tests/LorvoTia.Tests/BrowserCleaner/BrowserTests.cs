@@ -120,7 +120,7 @@ namespace LorvoTia.Tests.BrowserCleaner
 
                 // the cookies counted before the lock cannot be removed: the report does not list them as removed
                 Assert.True(countedBefore.Clean(report));
-                var lines = (System.Collections.Generic.List<string>)typeof(Report).GetField("Lines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(report);
+                var lines = TestEnvironment.ReportLines(report);
                 Assert.Contains(lines, line => line.Contains(Res.Cache));
                 Assert.DoesNotContain(lines, line => line.Contains(Res.Cookies));
             }

@@ -47,7 +47,7 @@ namespace LorvoTia.Tests.RegistryCleaner
             RegistryCleanerCore.BlacklistFile = shipped + ".missing";
             try
             {
-                new RegistryCleanerCore().SaveBlacklist();
+                Assert.Null(Record.Exception(() => new RegistryCleanerCore().SaveBlacklist()));
             }
             finally
             {

@@ -114,8 +114,7 @@ namespace LorvoTia.Tests.StartUpBooster
             File.Delete(bad.OriginPath);
             bad.IsActive = true;
             Assert.False(bad.IsActive);
-            var lines = (System.Collections.Generic.List<string>)typeof(LorvoTia.Core.Helpers.Report).GetField("Lines", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(bad.Report);
-            Assert.DoesNotContain(lines, line => line.StartsWith("Activate: "));
+            Assert.DoesNotContain(TestEnvironment.ReportLines(bad.Report), line => line.StartsWith("Activate: "));
         }
     }
 }
